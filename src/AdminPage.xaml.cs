@@ -11,7 +11,6 @@ using Pelviria.Elements;
 using Pelviria.Lang;
 using Pelviria.Views;
 using Pelviria.Views.Elements;
-using Pelviria.Views.PopUps;
 using static Pelviria.Data.WarehouseDataAccess;
 
 namespace Pelviria
@@ -25,7 +24,7 @@ namespace Pelviria
         private EnhancedButton SyncButton, changeWarehouseBtn;
         private Label Process, Ref, Core, Inv, All, VersionNumber;
 
-        private com.pelviria.app.pelviria zenSoap;
+        private pelviria zenSoap;
         private Label enableBarcodeLabel, enableOneToOneLabel, enablePartialOrdersLabel, enableDarkModeLabel;
         private Switch enableBarcode, enableOneToOne, enablePartialOrders, enableDarkMode;
         private string mEnableBarcodeScanner, mAdmin, mOk, mError, mSettings, mEnableOneToOneScanning, mEnablePartialOrders, mEnableDarkMode, mThemeModeMessage, mDarkModeEnabled, mLightModeEnabled;
@@ -51,7 +50,7 @@ namespace Pelviria
 
             Title = mSettings;
 
-            zenSoap = new com.pelviria.app.pelviria(App.WebServiceURL);
+            zenSoap = new pelviria(App.WebServiceURL);
             // The SOAP client timeout is in milliseconds, so 50000 allows each call up to 50
             // seconds before it fails.
             zenSoap.Timeout = 50000;
@@ -183,7 +182,7 @@ namespace Pelviria
             VersionNumber = new Label { Text = "v" + App.VersionNumber };
 
             IPhoneManager.SetSafeZoneArea(this);
-            SetAppThemeColor(BackgroundColorProperty, ZenColor.PageBackground, ZenColor.PageBackgroundDark);
+            this.SetAppThemeColor(BackgroundColorProperty, ZenColor.PageBackground, ZenColor.PageBackgroundDark);
             enableBarcodeLabel.SetAppThemeColor(Label.TextColorProperty, Color.Black, ZenColor.ListHeaderTextDark);
             enableOneToOneLabel.SetAppThemeColor(Label.TextColorProperty, Color.Black, ZenColor.ListHeaderTextDark);
             enablePartialOrdersLabel.SetAppThemeColor(Label.TextColorProperty, Color.Black, ZenColor.ListHeaderTextDark);

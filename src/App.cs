@@ -11,6 +11,9 @@ using Pelviria.Classes;
 using Pelviria.Data;
 using Pelviria.Droid.com.pelviria.app;
 using Pelviria.Rest;
+using User = Pelviria.Data.User;
+using CycleCount = Pelviria.Rest.CycleCount;
+using NetworkAccess = Xamarin.Essentials.NetworkAccess;
 
 namespace Pelviria {
 	public class App : Application {
@@ -19,7 +22,7 @@ namespace Pelviria {
 		public static Session oldSession = null;
 		public static ZenSession restfulSession = null;
 		public static User LoggedInUser = null;
-		public static bool AllocadenceMode = false;
+		public static bool QuaralixMode = false;
 		public static String GainAccessToRest;
 		public static string VersionNumber;
 
@@ -50,7 +53,7 @@ namespace Pelviria {
 			// rejects the certificate before the extra check runs.
 			ServicePointManager.ServerCertificateValidationCallback += CheckCert;
 
-			if (AllocadenceMode) {
+			if (QuaralixMode) {
 				oldUrl = "http://app.warehousehost.example";
 				newUrl = "https://app.warehousehost.example";
 			}
@@ -171,7 +174,7 @@ namespace Pelviria {
 			string oldUrl = "http://app.stockhost.example";
 			string newUrl = "https://app.stockhost.example";
 
-			if (AllocadenceMode) {
+			if (QuaralixMode) {
 				oldUrl = "http://app.warehousehost.example";
 				newUrl = "https://app.warehousehost.example";
 			}
@@ -333,7 +336,7 @@ namespace Pelviria {
 					ReceiveWithoutPOPage page = (ReceiveWithoutPOPage)mainPage;
 					// Highlight colour for the selected supplier and location entries. It is the
 					// same in light and dark themes.
-					Color color = AllocadenceMode ? ZenColor.AllocadenceBlue : ZenColor.ZenBlueGray;
+					Color color = QuaralixMode ? ZenColor.QuaralixBlue : ZenColor.ZenBlueGray;
 
 					foreach (ContentPage subpage in page.Children) {
 						if (subpage.GetType() == typeof(ReceiveWithoutPOGeneralPage)) {

@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using ZenBase.Elements.Views;
 using Pelviria.Data;
 using Pelviria.Elements;
 using Pelviria.Lang;
@@ -381,7 +380,7 @@ namespace Pelviria {
                         itemSearchBar.DropDown.HeightRequest = filter.Count < 3 ? itemSearchBar.DropDown.RowHeight * filter.Count : itemSearchBar.DropDown.RowHeight * 3;
                         // Scrolls to the first match so a new filter does not open partway down
                         // the list.
-                        if(comboListData.Count > 0)itemSearchBar.DropDown.ScrollTo(comboListData[0], position: ScrollToPosition.Start, animate: false);
+                        if(comboListData.Count > 0)itemSearchBar.DropDown.ScrollTo(comboListData[0], position: ScrollToPosition.Start, animated: false);
 
                     }
                     else

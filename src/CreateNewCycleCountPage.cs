@@ -14,6 +14,8 @@ using Pelviria.Views.Elements.DataLists.Cells;
 using Pelviria.Data;
 using Pelviria.Rest;
 using ItemMaster = Pelviria.Data.ItemMaster;
+using CycleCount = Pelviria.Rest.CycleCount;
+using CycleCountLocation = Pelviria.Rest.CycleCountLocation;
 
 namespace Pelviria
 {
@@ -584,9 +586,9 @@ namespace Pelviria
                     {
                         try
                         {
-                            // The server creates the count from the location ids alone. The
-                            // returned object is not used; the page only closes.
-                            CycleCount serverResult = await RestManager.CreateCycleCount(existingCycleCountLocIds);
+                            // The count is created unclaimed, as the offline one below; the returned object is
+                            // not used and the page only closes.
+                            CycleCount serverResult = await RestManager.CreateCycleCount(existingCycleCountLocIds, 0);
                             Device.BeginInvokeOnMainThread(async () => await Navigation.PopModalAsync());
                         }
                         catch (OfflineException offline)

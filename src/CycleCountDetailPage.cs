@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using System.Timers;
 using Xamarin.Forms;
 using XLabs.Forms.Controls;
-using XLabs.Forms.Behaviors;
 using Pelviria.Elements;
 using ZXing.Mobile;
 using Android.Content;
@@ -14,6 +13,7 @@ using Pelviria.Rest;
 using Pelviria.Data;
 using Pelviria.Views.Elements;
 using ItemMaster = Pelviria.Rest.ItemMaster;
+using CycleCountLocation = Pelviria.Rest.CycleCountLocation;
 
 namespace Pelviria
 {

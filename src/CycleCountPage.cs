@@ -13,6 +13,8 @@ using Pelviria.Views;
 using Pelviria.Views.Elements;
 using XLabs.Forms.Controls;
 using Plugin.SimpleAudioPlayer;
+using CycleCountLocation = Pelviria.Rest.CycleCountLocation;
+using CycleCount = Pelviria.Rest.CycleCount;
 
 namespace Pelviria
 {
@@ -121,7 +123,7 @@ namespace Pelviria
         public CycleCountPage()
         {
             new SettingsToolBarMenu().AddSettingsToolBar(this);
-            this.SetSafeZoneArea();
+            IPhoneManager.SetSafeZoneArea(this);
             InitLexicon();
             Title = mTitle;
             this.SetAppThemeColor(VisualElement.BackgroundColorProperty, ZenColor.PageBackground, ZenColor.PageBackgroundDark);

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using Android.OS;
 using Auth0.OidcClient;
-using IdentityModel.OidcClient.Browser;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Pelviria.Data;
@@ -115,20 +114,20 @@ namespace Pelviria
                                 Source = "WarehouseIcon.png",
                                 HeightRequest = 100
                             },
-                            warehouseName = new Label
+                            (warehouseName = new Label
                             {
                                 Text = "",
                                 FontSize = 14,
                                 HorizontalOptions = LayoutOptions.Center,
                                 TextColor= ZenColor.HomeTileText
-                            },
-                            warehouseInitials = new Label
+                            }),
+                            (warehouseInitials = new Label
                             {
                                 Text = "",
                                 FontSize = 30,
                                 HorizontalOptions = LayoutOptions.Center,
                                 TextColor= ZenColor.HomeTileText
-                            }
+                            })
                         }
                     }
                 }
@@ -156,13 +155,13 @@ namespace Pelviria
                                 HorizontalOptions = LayoutOptions.Center,
                                 TextColor = ZenColor.HomeTileText
                             },
-                            deliveriesValue = new Label
+                            (deliveriesValue = new Label
                             {
                                 Text = "",
                                 FontSize = 30,
                                 HorizontalOptions = LayoutOptions.Center,
                                 TextColor = ZenColor.HomeTileText
-                            }
+                            })
                         }
                     }
                 }

@@ -28,7 +28,7 @@ namespace Pelviria
             return true;
         }
 
-        public static void SetSafeZoneArea(Page currentPage)
+        public static void SetSafeZoneArea(Xamarin.Forms.Page currentPage)
         {
             //Sets the Safe area to true as well as remove offset
             currentPage.On<Xamarin.Forms.PlatformConfiguration.iOS>().SetUseSafeArea(true);

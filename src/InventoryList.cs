@@ -4,7 +4,6 @@ using Pelviria.Rest;
 using Pelviria.Views;
 using Xamarin.Forms;
 using Pelviria.Classes;
-using Pelviria.CustomRenderer;
 using Pelviria.Elements;
 using Pelviria.Views.Elements;
 using Pelviria.Views.Elements.DataLists.Cells;
@@ -14,6 +13,7 @@ using System.Threading.Tasks;
 using Plugin.SimpleAudioPlayer;
 using Xamarin.Essentials;
 using XLabs.Forms.Controls;
+using ItemMaster = Pelviria.Data.ItemMaster;
 
 namespace Pelviria
 {

@@ -1,7 +1,6 @@
 using Xamarin.Forms;
 using Pelviria.Views.Elements.DataLists.Cells;
 using Pelviria.Elements;
-using Pelviria.Models;
 using Pelviria.Rest;
 using Pelviria.Views;
 using Xamarin.Forms.PlatformConfiguration.AndroidSpecific;
@@ -26,7 +25,7 @@ namespace Pelviria
         public InventoryLocationPage(InventoryItem imaster)
         {           
             Title = App.GetString("Inventory");
-            SetAppThemeColor(BackgroundColorProperty, ZenColor.PageBackground, ZenColor.PageBackgroundDark);
+            this.SetAppThemeColor(BackgroundColorProperty, ZenColor.PageBackground, ZenColor.PageBackgroundDark);
 
             InitLexicon();
 

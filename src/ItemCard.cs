@@ -30,7 +30,7 @@ namespace Pelviria
         /// </summary>
         public ItemCard()
         {
-            SetAppThemeColor(VisualElement.BackgroundColorProperty, ZenColor.GridCellBackground, ZenColor.GridCellBackgroundDark);
+            this.SetAppThemeColor(VisualElement.BackgroundColorProperty, ZenColor.GridCellBackground, ZenColor.GridCellBackgroundDark);
             HorizontalOptions = LayoutOptions.Fill;
             Padding = new Thickness(0, 5, 0, 0);
             // With 5 of top padding, 115 is split over 6.25 stars in either mode. Each full row

@@ -5,6 +5,9 @@ using System.Text;
 using System.Threading.Tasks;
 using Pelviria.Data;
 using Pelviria.Rest;
+using Serial = Pelviria.Rest.Serial;
+using CycleCount = Pelviria.Rest.CycleCount;
+using CycleCountLocation = Pelviria.Rest.CycleCountLocation;
 
 namespace Pelviria
 {

@@ -15,6 +15,7 @@ using Pelviria.Rest;
 using Pelviria.Views;
 using Pelviria.Views.Elements;
 using Pelviria.Views.Elements.DataLists.Cells;
+using ItemMaster = Pelviria.Data.ItemMaster;
 
 namespace Pelviria
 {
@@ -1272,7 +1273,7 @@ namespace Pelviria
                         serialPopup.ClosePopupElement();
                     };
 
-                    serialPopup = new PopupElement(null, serialPage, moveForScreen: true);
+                    serialPopup = new PopupElement(null, serialPage, isModal: true);
                     Navigation.PushModalAsync(serialPopup);
                     // The subscription removes itself after one message, so each serial popup
                     // resets the button state exactly once.
@@ -1308,7 +1309,7 @@ namespace Pelviria
                 orderSearchBar.Unfocus();
             });
 
-            coPopup = new PopupElement(null, popupPage, moveForScreen: true);
+            coPopup = new PopupElement(null, popupPage, isModal: true);
 
             await Navigation.PushModalAsync(coPopup);
         }

@@ -17,6 +17,7 @@ using Pelviria.Elements;
 using Pelviria.Views;
 using Pelviria.Views.Elements;
 using Pelviria.Views.Elements.DataLists.Cells;
+using ItemMaster = Pelviria.Data.ItemMaster;
 
 namespace Pelviria
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Xamarin.Forms;
-using Pelviria.Assets.Icons;
 using Pelviria.Classes;
 using Pelviria.Data;
 using Pelviria.Elements;
@@ -17,6 +16,7 @@ using Plugin.SimpleAudioPlayer;
 using ZXing.Mobile;
 using ZXing;
 using Xamarin.Essentials;
+using ItemMaster = Pelviria.Data.ItemMaster;
 
 namespace Pelviria
 {

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using ZXing.Net.Mobile.Forms;
 using System.Linq;
 using Pelviria.Classes;
 using Pelviria.Lang;

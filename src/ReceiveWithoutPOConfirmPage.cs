@@ -49,7 +49,7 @@ namespace Pelviria
             settingsToolBar.AddSettingsToolBar(this);
             InitLexicon();
             Title = mAcceptDelivery;
-            SetAppThemeColor(BackgroundColorProperty, ZenColor.PageBackground, ZenColor.PageBackgroundDark);
+            this.SetAppThemeColor(BackgroundColorProperty, ZenColor.PageBackground, ZenColor.PageBackgroundDark);
             // Steps back one page in the parent carousel. The parent must be a CarouselPage, or
             // the cast throws.
             var backCommand = new Command<System.Type>((Type pageType) =>

@@ -144,7 +144,7 @@ namespace Pelviria
 
         public ReceiveWithoutPOItemsPage()
         {
-            this.SetSafeZoneArea();
+            IPhoneManager.SetSafeZoneArea(this);
 
             var settingsMenu = new SettingsToolBarMenu();
             settingsMenu.AddSettingsToolBar(this);

@@ -5,7 +5,6 @@ using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
 using Pelviria.Data;
 using Pelviria.Lang;
-using Pelviria.Rest.RequestResponseClasses;
 using Pelviria.Views.Elements;
 
 

@@ -15,9 +15,10 @@ using Pelviria.Views.Elements;
 using Pelviria.Views.Elements.DataLists.Cells;
 
 using ZXing;
-using ZXing.Net.Mobile.Forms;
 
 using ZXing.Mobile;
+using CycleCountLocation = Pelviria.Rest.CycleCountLocation;
+using ItemMaster = Pelviria.Data.ItemMaster;
 
 namespace Pelviria
 {

@@ -7,6 +7,7 @@ using Xamarin.Essentials;
 using Pelviria.Elements;
 using Pelviria.Rest;
 using System.Threading.Tasks;
+using NetworkAccess = Xamarin.Essentials.NetworkAccess;
 
 namespace Pelviria
 {

@@ -6,7 +6,6 @@ using SQLite;
 using Xamarin.Forms;
 using Pelviria;
 using Pelviria.Data;
-using Pelviria.Data.Enums;
 using Pelviria.Elements;
 using Pelviria.Rest;
 using Pelviria.Views;
@@ -525,7 +524,7 @@ namespace Pelviria
 
             // The popup is required and cannot be closed from outside, so Cancel and Submit are
             // the only ways out.
-            PopupElement popup = new PopupElement(new ScrollView { Content = popUpInside}, null, isRequired: true, allowClose: false);
+            PopupElement popup = new PopupElement(new ScrollView { Content = popUpInside}, null, isModal: true, disableBackground: true);
             await Navigation.PushModalAsync(popup);
         }
 
@@ -715,7 +714,7 @@ namespace Pelviria
             SwipeItemView senderSwipeItem = (SwipeItemView)sender;
             TransferOrderRequestOrReceive sentRequestOrReceive = (TransferOrderRequestOrReceive)senderSwipeItem.CommandParameter;
 
-            ZenAlert result = new ZenAlert(mCancelWarehouseTransferRequestHeader, mCancelWarehouseTransferRequestBody, mYes, mNo, isRequired: true);
+            ZenAlert result = new ZenAlert(mCancelWarehouseTransferRequestHeader, mCancelWarehouseTransferRequestBody, mYes, mNo, isModal: true);
             await result.DisplayZenAlert();
             if (result.Result == true)
             {

@@ -29,7 +29,7 @@ namespace Pelviria
             InitLexicon();
             Title = mPelviria;
 
-            SetAppThemeColor(BackgroundColorProperty, ZenColor.PageBackground, ZenColor.PageBackgroundDark);
+            this.SetAppThemeColor(BackgroundColorProperty, ZenColor.PageBackground, ZenColor.PageBackgroundDark);
 
             WebServerLabel = new Label
             {

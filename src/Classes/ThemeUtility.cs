@@ -1,4 +1,3 @@
-using Pelviria.Models;
 using Xamarin.Forms;
 
 namespace Pelviria.Classes

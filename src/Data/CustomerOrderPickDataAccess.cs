@@ -140,7 +140,7 @@ namespace Pelviria.Data
 		/// so picking can go on offline. A null items or serials list is allowed and simply stores
 		/// nothing for that part.
 		/// </summary>
-		public static void SaveClaimedCustomerOrderOffline(Order order, List<CustomerOrderItemAllocation> items, List<Serial> serials = null)
+		public static void SaveClaimedCustomerOrderOffline(Order order, List<CustomerOrderItemAllocation> items, List<Rest.Serial> serials = null)
 		{
 			// The order is converted before the lock is taken, because conversion only copies
 			// fields.
@@ -161,7 +161,7 @@ namespace Pelviria.Data
 
 				if (serials != null)
 				{
-					foreach (Serial serial in serials)
+					foreach (Rest.Serial serial in serials)
 					{
 						OfflineSerial s = ConvertSerialToOfflineSerial(serial);
 						// A serial belongs to either a customer order or a transfer order. The
@@ -178,7 +178,7 @@ namespace Pelviria.Data
 		/// Same as SaveClaimedCustomerOrderOffline, but the serials are tied to TransferOrderId
 		/// instead.
 		/// </summary>
-		public static void SaveClaimedTransferOrderOffline(Order order, List<TransferOrderItemAllocation> items, List<Serial> serials = null)
+		public static void SaveClaimedTransferOrderOffline(Order order, List<TransferOrderItemAllocation> items, List<Rest.Serial> serials = null)
 		{
 			OfflineOrder c = ConvertOrderToOffline(order);
 
@@ -197,7 +197,7 @@ namespace Pelviria.Data
 
 				if (serials != null)
 				{
-					foreach (Serial serial in serials)
+					foreach (Rest.Serial serial in serials)
 					{
 						OfflineSerial s = ConvertSerialToOfflineSerial(serial);
 						s.AvailableForCustomerOrderId = 0;
@@ -398,7 +398,7 @@ namespace Pelviria.Data
 			}
 		}
 
-		public static void AddOfflineCustomerOrderSerial(Serial serial, int coId)
+		public static void AddOfflineCustomerOrderSerial(Rest.Serial serial, int coId)
 		{
 			lock (BaseDataAccess.locker)
 			{
@@ -426,7 +426,7 @@ namespace Pelviria.Data
 		/// With both ids left at their default of 0, the serial is no longer available to any order
 		/// and drops out of both availability lookups.
 		/// </summary>
-		public static void UpdateOfflineOrderSerial(Serial serial, int coId = 0, int toId = 0)
+		public static void UpdateOfflineOrderSerial(Rest.Serial serial, int coId = 0, int toId = 0)
 		{
 			lock (BaseDataAccess.locker)
 			{
@@ -439,7 +439,7 @@ namespace Pelviria.Data
 			}
 		}
 
-		public static void AddOfflineTransferOrderSerial(Serial serial, int toId)
+		public static void AddOfflineTransferOrderSerial(Rest.Serial serial, int toId)
 		{
 			lock (BaseDataAccess.locker)
 			{
@@ -655,11 +655,11 @@ namespace Pelviria.Data
 		/// serials of item 7 at location 12 share the key (7, 12). An order with no serials gives
 		/// an empty dictionary.
 		/// </summary>
-		public static Dictionary<Tuple<int, int>, List<Serial>> GetAvailableOfflineCustomerOrderSerials(int customerOrderId)
+		public static Dictionary<Tuple<int, int>, List<Rest.Serial>> GetAvailableOfflineCustomerOrderSerials(int customerOrderId)
 		{
 			List<OfflineSerial> offlineSerials = new List<OfflineSerial>();
-			List<Serial> serials = new List<Serial>();
-			Dictionary<Tuple<int, int>, List<Serial>> serialDictionary = new Dictionary<Tuple<int, int>, List<Serial>>();
+			List<Rest.Serial> serials = new List<Rest.Serial>();
+			Dictionary<Tuple<int, int>, List<Rest.Serial>> serialDictionary = new Dictionary<Tuple<int, int>, List<Rest.Serial>>();
 
 			lock (BaseDataAccess.locker)
 			{
@@ -671,7 +671,7 @@ namespace Pelviria.Data
 			{
 				foreach (var s in offlineSerials)
 				{
-					Serial serial = ConvertOfflineSerialToSerial(s);
+					Rest.Serial serial = ConvertOfflineSerialToSerial(s);
 					serials.Add(serial);
 				}
 
@@ -681,7 +681,7 @@ namespace Pelviria.Data
 
 					// A new list is built for every serial, but it is only stored when the key is
 					// seen for the first time.
-					List<Serial> serialsPerDictionaryKey = new List<Serial>();
+					List<Rest.Serial> serialsPerDictionaryKey = new List<Rest.Serial>();
 					serialsPerDictionaryKey.Add(serial);
 					if (serialDictionary.ContainsKey(dictionaryKey))
 					{
@@ -698,11 +698,11 @@ namespace Pelviria.Data
 			return serialDictionary;
 		}
 
-		public static Dictionary<Tuple<int, int>, List<Serial>> GetAvailableOfflineTransferOrderSerials(int transferOrderId)
+		public static Dictionary<Tuple<int, int>, List<Rest.Serial>> GetAvailableOfflineTransferOrderSerials(int transferOrderId)
 		{
 			List<OfflineSerial> offlineSerials = new List<OfflineSerial>();
-			List<Serial> serials = new List<Serial>();
-			Dictionary<Tuple<int, int>, List<Serial>> serialDictionary = new Dictionary<Tuple<int, int>, List<Serial>>();
+			List<Rest.Serial> serials = new List<Rest.Serial>();
+			Dictionary<Tuple<int, int>, List<Rest.Serial>> serialDictionary = new Dictionary<Tuple<int, int>, List<Rest.Serial>>();
 
 			lock (BaseDataAccess.locker)
 			{
@@ -715,7 +715,7 @@ namespace Pelviria.Data
 			{
 				foreach (var s in offlineSerials)
 				{
-					Serial serial = ConvertOfflineSerialToSerial(s);
+					Rest.Serial serial = ConvertOfflineSerialToSerial(s);
 					serials.Add(serial);
 				}
 
@@ -723,7 +723,7 @@ namespace Pelviria.Data
 				{
 					Tuple<int, int> dictionaryKey = new Tuple<int, int>(serial.Item.IMasterId, serial.Location.Id);
 
-					List<Serial> serialsPerDictionaryKey = new List<Serial>();
+					List<Rest.Serial> serialsPerDictionaryKey = new List<Rest.Serial>();
 					serialsPerDictionaryKey.Add(serial);
 					if (serialDictionary.ContainsKey(dictionaryKey))
 					{
@@ -799,7 +799,7 @@ namespace Pelviria.Data
 			}
 
 			offlineitem.CustomerOrderItemId = item.CustomerOrderItemId;
-			offlineitem.CustomerOrderId = item.CustomerOrder.CompanyId;
+			offlineitem.CustomerOrderId = item.CustomerOrder.CustomerOrderId;
 			offlineitem.CompanyId = item.Company.CompanyId;
 			offlineitem.IMasterId = item.ItemMaster.IMasterId;
 			offlineitem.SKU = item.ItemMaster.SKU;
@@ -834,7 +834,7 @@ namespace Pelviria.Data
         {
 			CustomerOrderItemAllocation item = new CustomerOrderItemAllocation();
 			CustomerOrderMini customerOrder = new CustomerOrderMini();
-			customerOrder.CompanyId = offlineItem.CustomerOrderId; 
+			customerOrder.CustomerOrderId = offlineItem.CustomerOrderId; 
 			CompanyMini company = new CompanyMini();
 			company.CompanyId = offlineItem.CompanyId; 
 			ItemMasterMini itemMaster = new ItemMasterMini();
@@ -946,7 +946,7 @@ namespace Pelviria.Data
 		/// The availability ids are not copied from Serial. Callers set AvailableForCustomerOrderId
 		/// and AvailableForTransferOrderId after converting.
 		/// </summary>
-		public static OfflineSerial ConvertSerialToOfflineSerial(Serial serial, OfflineSerial offlineSerial = null)
+		public static OfflineSerial ConvertSerialToOfflineSerial(Rest.Serial serial, OfflineSerial offlineSerial = null)
 		{
 			if (offlineSerial == null)
             {
@@ -975,9 +975,9 @@ namespace Pelviria.Data
 		/// Item and Location are always filled, so the grouping by (IMasterId, location id) never
 		/// sees a null.
 		/// </summary>
-		public static Serial ConvertOfflineSerialToSerial(OfflineSerial offlineSerial)
+		public static Rest.Serial ConvertOfflineSerialToSerial(OfflineSerial offlineSerial)
 		{
-			Serial serial = new Serial();
+			Rest.Serial serial = new Rest.Serial();
 			CompanyMini company = new CompanyMini();
 			ItemMasterMini itemMaster = new ItemMasterMini();
 			WarehouseMini warehouse = new WarehouseMini();

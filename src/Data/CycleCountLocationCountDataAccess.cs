@@ -3,7 +3,6 @@ using System.Linq;
 using SQLite;
 using System.Collections.Generic;
 using Android.OS;
-using Java.Lang;
 using Environment = System.Environment;
 using File = Java.IO.File;
 using JavaList = Java.Util.IList;
@@ -416,7 +415,7 @@ namespace Pelviria.Data
                         string.Format("delete from offlinestockadjustment where offlinestockadjustmentid = {0} and CompanyId = {1}", said, App.Settings.lastcompanyid));
 
                     BaseConn.Query<OfflineCycleCountItemCount>(
-                        string.Format("delete from offlinecyclecountitemcount where offlinestockadjustmentid = {0} and CompanyId = {1}", said, App.Settings.lastcompanyid));
+                        string.Format("delete from offlinecyclecountitemcount where OfflineStockAdjustementId = {0} and CompanyId = {1}", said, App.Settings.lastcompanyid));
                 }
             }
         }
@@ -1003,13 +1002,12 @@ namespace Pelviria.Data
                 cycleCountId = cycleCountId,
                 cycleCountLocationId =  cycleCountLocationId,
                 offlineCycleCountId = offlineCycleCountId,
-                offlineCycleCountLocationId = offlineLocationId             
+                offlineCycleCountLocationId = offlineLocationId,
+                companyId = App.Settings.lastcompanyid
             };
 
             lock (locker)
             {
-                // The company field of the record is not set here, which matters for the company
-                // filter in GetRemoveCycleCountLocations.
                 BaseConn.Insert(removedLocation);
             }
         }

@@ -29,7 +29,7 @@ namespace Pelviria.Data {
 		}
 
 		public static async Task<List<Order>> RemoveUnallocatedOrders(bool includeItems = false, bool includeAllWarehouses = false) {
-			List<CustomerOrder> customerOrders = new List<CustomerOrder>();
+			List<Rest.CustomerOrder> customerOrders = new List<Rest.CustomerOrder>();
 			List<TransferOrder> transferOrders = new List<TransferOrder>();
 			List<Order> orders = new List<Order>();
 			// Both requests start before either is awaited, so they run concurrently.
@@ -45,7 +45,7 @@ namespace Pelviria.Data {
 				}
 				// Transfer orders are added before customer orders, so the list keeps that
 				// grouping.
-				foreach (var co in customerOrders ?? new List<CustomerOrder>()) {
+				foreach (var co in customerOrders ?? new List<Rest.CustomerOrder>()) {
 					orders.Add(new Order(co));
 				}
 			} catch (OfflineException) {

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using Android.Database.Sqlite;
 
 using SQLite;
 using Pelviria.Rest;

@@ -4,9 +4,6 @@ using Android.Content.PM;
 using Android.OS;
 using Android.Runtime;
 using Android.Views;
-using Android.Widget;
-using Android.Util;
-using Android.Text;
 using Xamarin.Forms.Platform.Android;
 using Xamarin.Forms;
 using Pelviria.Data;
@@ -23,7 +20,7 @@ namespace Pelviria.Droid
 	/// called instead. Both intent filters send sign-in callbacks for either host with this path to
 	/// this activity.
 	/// </summary>
-	[Activity (Label = "Pelviria", Icon = "@drawable/icon", Theme = "@style/CustomTheme", MainLauncher = false, ConfigurationChanges = ConfigChanges.ScreenSize | ConfigChanges.Orientation)]
+	[Activity (Label = "Pelviria", Icon = "@drawable/icon", Theme = "@style/CustomTheme", MainLauncher = false, LaunchMode = LaunchMode.SingleTop, ConfigurationChanges = ConfigChanges.ScreenSize | ConfigChanges.Orientation)]
 	[IntentFilter(new[] { Android.Content.Intent.ActionView },
 			  Categories = new[] { Android.Content.Intent.CategoryDefault, Android.Content.Intent.CategoryBrowsable },
 			  DataScheme = "com.pelviria.pelviriadroid",
@@ -106,7 +103,7 @@ namespace Pelviria.Droid
             // These statics are set before LoadApplication so they are in place when App is
             // created.
             App.BaseContext = BaseContext;
-            App.AllocadenceMode = false;
+            App.QuaralixMode = false;
             Context context = Android.App.Application.Context;
             string versionName = context.PackageManager.GetPackageInfo(context.PackageName, 0).VersionName;
             App.VersionNumber = versionName;

@@ -7,6 +7,8 @@ using Xamarin.Forms;
 using Pelviria.Data;
 using Pelviria.Rest;
 using Plugin.SimpleAudioPlayer;
+using CycleCountLocation = Pelviria.Rest.CycleCountLocation;
+using CycleCount = Pelviria.Rest.CycleCount;
 
 namespace Pelviria.Elements
 {
@@ -77,7 +79,7 @@ namespace Pelviria.Elements
             grid.Children.Add(colTwo, 1, 0);
             grid.Children.Add(colThree, 2, 0);
 
-            grid.SetAppThemeColor(BackgroundColorProperty, ZenColor.ListCellBackgroundEven, ZenColor.ListCellBackgroundEvenDark);
+            grid.SetAppThemeColor(VisualElement.BackgroundColorProperty, ZenColor.ListCellBackgroundEven, ZenColor.ListCellBackgroundEvenDark);
 
             View = grid;
 
@@ -104,14 +106,14 @@ namespace Pelviria.Elements
 
             Device.BeginInvokeOnMainThread(() =>
             {
-                colOne.SetAppThemeColor(BackgroundColorProperty, ZenColor.ListCellBackgroundEven, ZenColor.ListCellBackgroundEvenDark);
+                colOne.SetAppThemeColor(VisualElement.BackgroundColorProperty, ZenColor.ListCellBackgroundEven, ZenColor.ListCellBackgroundEvenDark);
                 colOne.SetAppThemeColor(Label.TextColorProperty, Color.Black, ZenColor.ListHeaderTextDark);
-                colTwo.SetAppThemeColor(BackgroundColorProperty, ZenColor.ListCellBackgroundEven, ZenColor.ListCellBackgroundEvenDark);
+                colTwo.SetAppThemeColor(VisualElement.BackgroundColorProperty, ZenColor.ListCellBackgroundEven, ZenColor.ListCellBackgroundEvenDark);
                 colTwo.SetAppThemeColor(Label.TextColorProperty, Color.Black, ZenColor.ListHeaderTextDark);
-                colThree.SetAppThemeColor(BackgroundColorProperty, ZenColor.ListCellBackgroundEven, ZenColor.ListCellBackgroundEvenDark);
+                colThree.SetAppThemeColor(VisualElement.BackgroundColorProperty, ZenColor.ListCellBackgroundEven, ZenColor.ListCellBackgroundEvenDark);
                 colThree.SetAppThemeColor(Label.TextColorProperty, Color.Black, ZenColor.ListHeaderTextDark);
 
-                cv.SetAppThemeColor(BackgroundColorProperty, ZenColor.ListCellBackgroundEven, ZenColor.ListCellBackgroundEvenDark);
+                cv.SetAppThemeColor(VisualElement.BackgroundColorProperty, ZenColor.ListCellBackgroundEven, ZenColor.ListCellBackgroundEvenDark);
             });
 
             _CycleCountId = item.CycleCountId;

@@ -6,6 +6,8 @@ using Xamarin.Forms;
 
 using Pelviria.Data;
 using Pelviria.Rest;
+using CycleCountLocation = Pelviria.Rest.CycleCountLocation;
+using CycleCount = Pelviria.Rest.CycleCount;
 
 namespace Pelviria.Elements
 {

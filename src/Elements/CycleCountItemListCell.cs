@@ -3,6 +3,7 @@ using Xamarin.Forms;
 using Pelviria.Rest;
 using Pelviria.Data;
 using Xamarin.Essentials;
+using ItemMaster = Pelviria.Rest.ItemMaster;
 
 namespace Pelviria.Elements
 {

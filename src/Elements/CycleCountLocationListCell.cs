@@ -4,6 +4,7 @@ using Xamarin.Forms;
 
 using Pelviria.Data;
 using Pelviria.Rest;
+using CycleCountLocation = Pelviria.Rest.CycleCountLocation;
 
 namespace Pelviria.Elements
 {
@@ -33,7 +34,7 @@ namespace Pelviria.Elements
             colOne = new DataListCellLabel();
 
             colOne.SetAppThemeColor(Label.TextColorProperty, Color.Black, Color.White);
-            colOne.SetAppThemeColor(BackgroundColorProperty, ZenColor.ListCellBackgroundEven, ZenColor.ListCellBackgroundEvenDark);
+            colOne.SetAppThemeColor(VisualElement.BackgroundColorProperty, ZenColor.ListCellBackgroundEven, ZenColor.ListCellBackgroundEvenDark);
 
             cv = new ContentView
             {
@@ -41,7 +42,7 @@ namespace Pelviria.Elements
                 Padding = new Thickness(10, 0, -2, 0)
             };
 
-            cv.SetAppThemeColor(BackgroundColorProperty, ZenColor.ListCellBackgroundEven, ZenColor.ListCellBackgroundEvenDark);
+            cv.SetAppThemeColor(VisualElement.BackgroundColorProperty, ZenColor.ListCellBackgroundEven, ZenColor.ListCellBackgroundEvenDark);
 
             grid.ColumnSpacing = 0;
             grid.RowSpacing = 0;
@@ -49,7 +50,7 @@ namespace Pelviria.Elements
 
             grid.Children.Add(cv, 0, 0);
 
-            grid.SetAppThemeColor(BackgroundColorProperty, ZenColor.ListCellBackgroundEven, ZenColor.ListCellBackgroundEvenDark);
+            grid.SetAppThemeColor(VisualElement.BackgroundColorProperty, ZenColor.ListCellBackgroundEven, ZenColor.ListCellBackgroundEvenDark);
 
             View = grid;
         }

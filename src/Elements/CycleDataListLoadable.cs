@@ -9,6 +9,10 @@ using Pelviria.Data;
 using Pelviria.Lang;
 using Pelviria.Droid;
 using Xamarin.Forms;
+using CycleCount = Pelviria.Rest.CycleCount;
+using CycleCountLocation = Pelviria.Rest.CycleCountLocation;
+using Serial = Pelviria.Rest.Serial;
+using ItemMaster = Pelviria.Rest.ItemMaster;
 
 namespace Pelviria.Elements {
 	public class CycleDataListLoadable : DataListLoadable<CycleCount> {
@@ -65,7 +69,7 @@ namespace Pelviria.Elements {
 
             _Table.ItemTemplate = new DataTemplate (typeof(CycleCountDataListCell));
             _Table.SetAppThemeColor(BackgroundColorProperty, ZenColor.PageBackground, ZenColor.ListCellBackgroundEvenDark);
-            SetAppThemeColor(BackgroundColorProperty, ZenColor.PageBackground, ZenColor.PageBackgroundDark);
+            this.SetAppThemeColor(BackgroundColorProperty, ZenColor.PageBackground, ZenColor.PageBackgroundDark);
         }
 
         public async override Task LoadDataListAsync() {
@@ -417,7 +421,7 @@ namespace Pelviria.Elements {
 
             _Table.ItemTemplate = new DataTemplate (typeof(CycleCountLocationListCell));
             _Table.SetAppThemeColor(Xamarin.Forms.ListView.SeparatorColorProperty, ZenColor.PageBackgroundDark, ZenColor.ListSeperatorDark);
-            SetAppThemeColor(BackgroundColorProperty, ZenColor.PageBackground, ZenColor.PageBackgroundDark);
+            this.SetAppThemeColor(BackgroundColorProperty, ZenColor.PageBackground, ZenColor.PageBackgroundDark);
         }
 
         public async override Task LoadDataListAsync() {

@@ -50,7 +50,7 @@ namespace Pelviria.Elements
 		public InputRow( string labelText, int labelColWidth, int entryColWidth, bool isPassword ) {
 			
 			_RowLabel = new InputLabel(labelText);
-			_RowEntry = new BorderlessInputEntry
+			_RowEntry = new BorderlessEntry
 			{
 				IsPassword = isPassword
 			};

@@ -60,14 +60,14 @@ namespace Pelviria.Elements
 
             skuLabel.LineBreakMode = LineBreakMode.TailTruncation;
 
-            skuLabel.SetAppThemeColor(BackgroundColorProperty, ZenColor.GridCellBackground, ZenColor.GridCellBackgroundDark);
+            skuLabel.SetAppThemeColor(VisualElement.BackgroundColorProperty, ZenColor.GridCellBackground, ZenColor.GridCellBackgroundDark);
             skuLabel.SetAppThemeColor(Label.TextColorProperty, Color.Black, ZenColor.ListHeaderTextDark);
             skuLabel.FontAttributes = FontAttributes.Bold;
 
             descLabel = new DataListCellLabel();
             descLabel.SetBinding(Label.TextProperty, "Description");
             descLabel.SetBinding(ClassIdProperty, "SKU");
-            descLabel.SetAppThemeColor(BackgroundColorProperty, ZenColor.GridCellBackground, ZenColor.GridCellBackgroundDark);
+            descLabel.SetAppThemeColor(VisualElement.BackgroundColorProperty, ZenColor.GridCellBackground, ZenColor.GridCellBackgroundDark);
             descLabel.SetAppThemeColor(Label.TextColorProperty, Color.Black, ZenColor.ListHeaderTextDark);
 
             descLabel.LineBreakMode = LineBreakMode.MiddleTruncation;
@@ -77,7 +77,7 @@ namespace Pelviria.Elements
             stockLabel.SetBinding(Label.TextProperty, "InStock");
             stockLabel.SetBinding(ClassIdProperty, "SKU");
             stockLabel.FontAttributes = FontAttributes.Bold;
-            stockLabel.SetAppThemeColor(BackgroundColorProperty, ZenColor.GridCellBackground, ZenColor.GridCellBackgroundDark);
+            stockLabel.SetAppThemeColor(VisualElement.BackgroundColorProperty, ZenColor.GridCellBackground, ZenColor.GridCellBackgroundDark);
             stockLabel.SetAppThemeColor(Label.TextColorProperty, Color.Black, ZenColor.ListHeaderTextDark);
 
             itemCard = new ItemCard();

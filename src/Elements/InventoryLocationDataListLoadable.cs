@@ -31,7 +31,7 @@ namespace Pelviria.Elements
             // fetches fresh data.
             _AsyncAction = RestManager.GetItemLocationsAsync(imasterid);
 
-            SetAppThemeColor(BackgroundColorProperty, ZenColor.ListCellBackgroundEven, ZenColor.ListCellBackgroundEvenDark);
+            this.SetAppThemeColor(BackgroundColorProperty, ZenColor.ListCellBackgroundEven, ZenColor.ListCellBackgroundEvenDark);
 
             //Set Up Header.
             _Header.ColumnDefinitions = new ColumnDefinitionCollection
@@ -62,7 +62,7 @@ namespace Pelviria.Elements
             _Table.ItemTemplate = new DataTemplate(typeof(InventoryLocationItemDataListCell));
 
             _Table.SetAppThemeColor(BackgroundColorProperty, ZenColor.PageBackground, ZenColor.ListCellBackgroundEvenDark);
-            SetAppThemeColor(BackgroundColorProperty, ZenColor.PageBackground, ZenColor.PageBackgroundDark);
+            this.SetAppThemeColor(BackgroundColorProperty, ZenColor.PageBackground, ZenColor.PageBackgroundDark);
         }
 
 

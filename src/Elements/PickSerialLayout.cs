@@ -6,6 +6,7 @@ using Xamarin.Forms;
 
 using Pelviria.Data;
 using Pelviria.Rest;
+using Serial = Pelviria.Rest.Serial;
 
 namespace Pelviria.Elements
 {

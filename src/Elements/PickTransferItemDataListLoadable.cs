@@ -7,6 +7,7 @@ using Xamarin.Forms;
 
 using Pelviria.Rest;
 using Pelviria.Data;
+using Serial = Pelviria.Rest.Serial;
 
 namespace Pelviria.Elements
 {

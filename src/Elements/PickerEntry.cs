@@ -6,6 +6,14 @@ namespace Pelviria.Elements
     public class PickerEntry : Entry
     {
         /// <summary>
+        /// The largest amount allowed. Typed text above it is cut back to Max, and the cut sets
+        /// ShowAlertForAmountPicked so the dialog asks to confirm the amount before saving; the
+        /// dialogs clear the flag once they have asked.
+        /// </summary>
+        public int Max { get; set; }
+        public bool ShowAlertForAmountPicked { get; set; }
+
+        /// <summary>
         /// Only useDecimal selects the numeric keyboard; otherwise the default keyboard is used, so
         /// the format check below is what keeps text numeric.
         /// </summary>
@@ -34,6 +42,11 @@ namespace Pelviria.Elements
                     if (result < 0)
                     {
                         Text = "0";
+                    }
+                    else if (result > Max)
+                    {
+                        Text = Max.ToString();
+                        ShowAlertForAmountPicked = true;
                     }
                 }
                 else

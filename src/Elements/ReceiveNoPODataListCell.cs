@@ -1,8 +1,6 @@
 using System;
 using System.Linq;
-using Android.Bluetooth;
 using Android.Content.Res;
-using Java.Time.Temporal;
 using Xamarin.Forms;
 using Pelviria.Data;
 using Xamarin.Forms.Platform.Android;

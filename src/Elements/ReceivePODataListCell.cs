@@ -4,11 +4,8 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 using Pelviria.Classes;
 using Pelviria.Data;
-using Pelviria.Resources;
 using Pelviria.Views;
 using Pelviria.Views.Elements.DataLists.Cells;
-using Pelviria.Views.Elements.Search;
-using Pelviria.Views.Pages.Receive;
 
 namespace Pelviria.Elements
 {

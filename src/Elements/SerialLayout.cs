@@ -6,6 +6,7 @@ using Pelviria.Data;
 using System.Threading.Tasks;
 using Pelviria.Lang;
 using Pelviria.Rest;
+using ItemMaster = Pelviria.Data.ItemMaster;
 
 namespace Pelviria.Elements
 {

@@ -21,7 +21,7 @@ namespace Pelviria.Elements
             };
 
             serialCol = new DataListCellLabel();
-            serialCol.SetAppThemeColor(BackgroundColorProperty, ZenColor.PageBackground, ZenColor.PageBackgroundDark);
+            serialCol.SetAppThemeColor(VisualElement.BackgroundColorProperty, ZenColor.PageBackground, ZenColor.PageBackgroundDark);
             // Binds ClassId rather than Text; the visible text is set by hand in
             // OnBindingContextChanged.
             serialCol.SetBinding(ClassIdProperty, "SVM.SerialNumber");

@@ -196,8 +196,8 @@ namespace Pelviria.Elements
 
             // Colours follow the light or dark app theme, unlike the fixed colours of the other
             // popup buttons.
-            SetAppThemeColor(BackgroundColorProperty, ZenColor.PopupAllBackground, ZenColor.PopupAllBackgroundDark);
-            SetAppThemeColor(TextColorProperty, ZenColor.PopupAllText, ZenColor.PopupAllTextDark);
+            this.SetAppThemeColor(BackgroundColorProperty, ZenColor.PopupAllBackground, ZenColor.PopupAllBackgroundDark);
+            this.SetAppThemeColor(TextColorProperty, ZenColor.PopupAllText, ZenColor.PopupAllTextDark);
 
             HorizontalOptions = LayoutOptions.FillAndExpand;
             VerticalOptions = LayoutOptions.End;
@@ -227,16 +227,16 @@ namespace Pelviria.Elements
         {
             // Light or dark theme colours; SetBackgroundColor and SetTextColor replace them with
             // fixed ones.
-            SetAppThemeColor(BackgroundColorProperty, ZenColor.PageBackground, ZenColor.PageBackgroundDark);
-            SetAppThemeColor(TextColorProperty, Color.Black, Color.White);
+            this.SetAppThemeColor(BackgroundColorProperty, ZenColor.PageBackground, ZenColor.PageBackgroundDark);
+            this.SetAppThemeColor(TextColorProperty, Color.Black, Color.White);
 
             SetLayoutOptions(LayoutOptions.CenterAndExpand, LayoutOptions.CenterAndExpand);
         }
 
         public GridLabel(string text)
         {
-            SetAppThemeColor(BackgroundColorProperty, ZenColor.PageBackground, ZenColor.PageBackgroundDark);
-            SetAppThemeColor(TextColorProperty, Color.Black, Color.White);
+            this.SetAppThemeColor(BackgroundColorProperty, ZenColor.PageBackground, ZenColor.PageBackgroundDark);
+            this.SetAppThemeColor(TextColorProperty, Color.Black, Color.White);
 
             SetLayoutOptions(LayoutOptions.CenterAndExpand, LayoutOptions.CenterAndExpand);
 
@@ -250,13 +250,13 @@ namespace Pelviria.Elements
         /// </summary>
         public GridLabel(string textBindingPath, string bindingFormat = null)
         {
-            SetAppThemeColor(BackgroundColorProperty, ZenColor.PageBackground, ZenColor.PageBackgroundDark);
-            SetAppThemeColor(TextColorProperty, Color.Black, Color.White);
+            this.SetAppThemeColor(BackgroundColorProperty, ZenColor.PageBackground, ZenColor.PageBackgroundDark);
+            this.SetAppThemeColor(TextColorProperty, Color.Black, Color.White);
 
             SetLayoutOptions(LayoutOptions.CenterAndExpand, LayoutOptions.CenterAndExpand);
             if (!string.IsNullOrEmpty(textBindingPath))
             {
-                SetBinding(Label.TextProperty, textBindingPath, stringFormat: bindingFormat);
+                this.SetBinding(Label.TextProperty, textBindingPath, stringFormat: bindingFormat);
             }
         }
 
@@ -369,7 +369,7 @@ namespace Pelviria.Elements
     {
         public SwipeViewGrid()
         {
-            SetAppThemeColor(BackgroundColorProperty, ZenColor.PageBackground, ZenColor.PageBackgroundDark);
+            this.SetAppThemeColor(BackgroundColorProperty, ZenColor.PageBackground, ZenColor.PageBackgroundDark);
             // No bottom margin, so stacked rows are separated only by the 5 top margin of the next
             // row.
             Margin = new Thickness(5, 5, 5, 0);

@@ -88,9 +88,9 @@ namespace Pelviria.Lang
 		/// <summary>
 		/// Both the concept code and the field code must exist, or the dictionary lookup throws.
 		/// </summary>
-		public static string GetField( string conceptCode, string fieldCode, bool abbrev ) {
+		public static string GetField( string conceptCode, string fieldCode, bool field_optional ) {
 			
-			if( !abbrev) {
+			if( !field_optional) {
 				return Lexicon._Concepts[conceptCode].fields[fieldCode].fieldname;
 			}
 			else {

@@ -10,6 +10,7 @@ using System.Linq;
 using System.Text;
 using ModernHttpClient;
 using Xamarin.Essentials;
+using NetworkAccess = Xamarin.Essentials.NetworkAccess;
 
 namespace Pelviria.Rest
 {
@@ -705,7 +706,7 @@ namespace Pelviria.Rest
                 // This expects that master to exist locally.
                 if (item.IMasterId > 0)
                 {
-                    ItemMaster iMaster = ItemMasterDataAccess.GetItemMasterById(item.IMasterId);
+                    Data.ItemMaster iMaster = ItemMasterDataAccess.GetItemMasterById(item.IMasterId);
                     items[index].UPC = iMaster.imasterupc;
                 }
                 index++;
@@ -746,7 +747,7 @@ namespace Pelviria.Rest
                 }
                 else
                 {
-                    ItemMaster im = ItemMasterDataAccess.GetItemMasterById(item.IMasterId);
+                    Data.ItemMaster im = ItemMasterDataAccess.GetItemMasterById(item.IMasterId);
                     offlineinvitemtemp = new InvItem
                     {
                         invitemid = item.InvItemId,

@@ -5,12 +5,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using Xamarin.Insights;
 using Pelviria;
 using Pelviria.Data;
 using Pelviria.Lang;
-using Pelviria.Models;
-using Pelviria.ViewModels;
 using static Pelviria.Rest.RestManager;
 
 namespace Pelviria.Rest

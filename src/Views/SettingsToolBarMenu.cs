@@ -7,8 +7,6 @@ using Xamarin.Forms;
 using Pelviria.Data;
 using Pelviria.Droid.com.pelviria.app;
 using Pelviria.Elements;
-using Pelviria.Features.OneToOne;
-using Pelviria.Features.Receiving;
 using Pelviria.Lang;
 using Pelviria.Rest;
 using Pelviria.Views;

@@ -10,6 +10,7 @@ using Pelviria.Rest;
 using Pelviria.Views.Elements;
 using Pelviria.Views.Elements.DataLists.Cells;
 using ZXing.Mobile;
+using ItemMaster = Pelviria.Data.ItemMaster;
 
 namespace Pelviria.Views
 {
@@ -105,7 +106,7 @@ namespace Pelviria.Views
             InitLexicon();
 
             Title = mWarehouseTransferOrder;
-            SetAppThemeColor(BackgroundColorProperty, ZenColor.PageBackground, ZenColor.PageBackgroundDark);
+            this.SetAppThemeColor(BackgroundColorProperty, ZenColor.PageBackground, ZenColor.PageBackgroundDark);
             warehouseId = whid;
             this.autoReplenish = autoReplenish;
             this.toRequest = toRequest;
@@ -477,7 +478,7 @@ namespace Pelviria.Views
                     // Re-read from the device by its offline id, so the update and the offline
                     // fallback both work on the stored record, with the new required-by date
                     // applied.
-                    var offlineReceive = TransferOrderReceiveDataAccess.GetOfflineTransferOrderReceive(id: 0, companyId: App.Settings.lastcompanyid, offlineTransferOrderReceiveId: toReceive.OfflineTransferOrderReceiveId);
+                    var offlineReceive = TransferOrderReceiveDataAccess.GetOfflineTransferOrderReceive(transferOrderId: 0, companyId: App.Settings.lastcompanyid, offlineTransferOrderid: toReceive.OfflineTransferOrderReceiveId);
                     offlineReceive.RequiredBy = requiredBy;
 
                     try
@@ -512,7 +513,7 @@ namespace Pelviria.Views
                             var receiveItem = currentItemReceives.Find(i => i.OfflineTransferOrderItemId == item.offlineTransferOrderRequestItemId);
                             if (receiveItem != null)
                             {
-                                var offlineReceiveItem = TransferOrderReceiveDataAccess.GetTransferOrderItemReceive(id: 0, companyId: App.Settings.lastcompanyid, orderId: toReceive.OfflineTransferOrderReceiveId, offlineTransferOrderItemId: receiveItem.OfflineTransferOrderItemId);
+                                var offlineReceiveItem = TransferOrderReceiveDataAccess.GetTransferOrderItemReceive(transferOrderItemId: 0, companyId: App.Settings.lastcompanyid, offlineTransferOrderReceiveId: toReceive.OfflineTransferOrderReceiveId, offlineTransferOrderItemId: receiveItem.OfflineTransferOrderItemId);
                                 // Receive quantities are stored as float, so request counts are
                                 // narrowed from double here.
                                 offlineReceiveItem.Quantity = (float)item.requestCount;

@@ -2,7 +2,6 @@ using Xamarin.Forms;
 using System;
 
 using System.Timers;
-using Pelviria.Views.XamlViews;
 
 namespace Pelviria.Views.Elements
 {

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Threading.Tasks;
 using Xamarin.Forms;
-using Pelviria.Views.XamlViews;
 
 namespace Pelviria.Views.Elements
 {
@@ -20,6 +19,7 @@ namespace Pelviria.Views.Elements
         Button cancel;
         bool isModal;
         bool result = false;
+        TaskCompletionSource<bool> closed;
 
         StackLayout buttonStack;
         Label title;
@@ -268,14 +268,22 @@ namespace Pelviria.Views.Elements
 
 
 
+        /// <summary>
+        /// Shows the alert over the current page and completes with Result once it has closed.
+        /// </summary>
         public Task<bool> DisplayZenAlert()
         {
-            var waitEvent = new System.Threading.EventWaitHandle(false, System.Threading.EventResetMode.AutoReset);
-            EventHandler handler = (s, e) =>
+            closed = new TaskCompletionSource<bool>();
+            INavigation navigation = Application.Current.MainPage.Navigation;
+            if (isModal)
             {
-                waitEvent.Set();
-            };
-            return System.Threading.Tasks.Task.Factory.StartNew(() => waitEvent.WaitOne());
+                navigation.PushModalAsync(this);
+            }
+            else
+            {
+                navigation.PushAsync(this);
+            }
+            return closed.Task;
         }
 
         void Accept_Clicked(object sender, System.EventArgs e)
@@ -335,6 +343,7 @@ namespace Pelviria.Views.Elements
             {
                 await Navigation.PopModalAsync();
             }
+            closed?.TrySetResult(result);
         }
 
         protected override void OnDisappearing()

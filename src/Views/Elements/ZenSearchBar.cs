@@ -1,5 +1,4 @@
 using Xamarin.Forms;
-using Pelviria.Views.XamlViews;
 
 namespace Pelviria.Views.Elements
 {

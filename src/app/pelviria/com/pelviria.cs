@@ -1,4 +1,4 @@
-namespace Pelviria.app.pelviria.com {
+namespace Pelviria.Droid.com.pelviria.app {
     using System;
     using System.Web.Services;
     using System.Diagnostics;

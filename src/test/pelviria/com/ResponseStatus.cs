@@ -1,4 +1,4 @@
-namespace Pelviria.test.pelviria.com {
+namespace Pelviria.Droid.com.pelviria.app {
     using System;
     using System.Xml.Serialization;
     
