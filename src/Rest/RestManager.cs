@@ -83,11 +83,11 @@ namespace Pelviria.Rest
         /// surface as OfflineException. Callers such as GetOrdersCountAsync rely on that type to
         /// fall back to stored counts.
         /// </summary>
-        private static Task<string> RequestAsync(string endPoint, HttpMethodType methodtype, bool expectedStatusCode = false, bool useNewApi = false, string content = "", bool usePublicApi = false)
+        private static async Task<string> RequestAsync(string endPoint, HttpMethodType methodtype, bool expectedStatusCode = false, bool useNewApi = false, string content = "", bool usePublicApi = false)
         {
             try
             {
-                return ActualRequestAsync(endPoint, methodtype, content, expectedStatusCode, useNewApi, usePublicApi);
+                return await ActualRequestAsync(endPoint, methodtype, content, expectedStatusCode, useNewApi, usePublicApi).ConfigureAwait(false);
             }
             catch (System.Net.Sockets.SocketException)
             {
