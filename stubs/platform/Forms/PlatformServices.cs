@@ -76,9 +76,8 @@ namespace Headless
 			}
 		}
 
-		/// <summary>Only image renderers use this store, and there are none here.</summary>
-		public IIsolatedStorageFile GetUserStoreForApplication() =>
-			throw new NotSupportedException("No isolated storage on the headless platform.");
+		/// <summary>The app's private store; UriImageSource keeps its image cache there.</summary>
+		public IIsolatedStorageFile GetUserStoreForApplication() => new IsolatedStore();
 
 		public void OpenUriAction(Uri uri) => Console.WriteLine("[open] " + uri);
 
@@ -155,5 +154,23 @@ namespace Headless
 			style.Setters.Add(new Setter { Property = Label.FontSizeProperty, Value = fontSize });
 			return style;
 		}
+	}
+
+	/// <summary>Android's isolated storage for the app: a folder in the app's data folder.</summary>
+	internal sealed class IsolatedStore : IIsolatedStorageFile
+	{
+		static string Full(string path) => Path.Combine(Xamarin.Essentials.FileSystem.AppDataDirectory, "isolatedstorage", path);
+
+		public Task CreateDirectoryAsync(string path) => Task.FromResult(Directory.CreateDirectory(Full(path)));
+
+		public Task<bool> GetDirectoryExistsAsync(string path) => Task.FromResult(Directory.Exists(Full(path)));
+
+		public Task<bool> GetFileExistsAsync(string path) => Task.FromResult(File.Exists(Full(path)));
+
+		public Task<DateTimeOffset> GetLastWriteTimeAsync(string path) => Task.FromResult(new DateTimeOffset(File.GetLastWriteTime(Full(path))));
+
+		public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access) => Task.FromResult<Stream>(File.Open(Full(path), mode, access));
+
+		public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access, FileShare share) => Task.FromResult<Stream>(File.Open(Full(path), mode, access, share));
 	}
 }
