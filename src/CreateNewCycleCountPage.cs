@@ -709,6 +709,11 @@ namespace Pelviria
                             savePressed = false;
                         }
                     }
+                    else
+                    {
+                        await DisplayAlert("", mSelectOneValidLocationForCycleCount, mOk);
+                        savePressed = false;
+                    }
                     failedLocIds = null;
                     existingCycleCountLocIds = null;
                 }

@@ -564,7 +564,7 @@ namespace Pelviria.Elements {
             GroupedItems.Clear(); // Clear existing grouped items
 
             List<ItemMaster> tempAllItems = allItems.ToList();
-            foreach (ItemMaster item in allItems)
+            foreach (ItemMaster item in allItems.ToList())
             {
                 // A group key is item master id, lot, serial and expiry; SKU is not part of it,
                 // unlike the removal below.
@@ -579,8 +579,8 @@ namespace Pelviria.Elements {
                     else
                     {
                         // im2 is the first match itself, not a copy, so these sums change that
-                        // item in allItems too and calling GroupItems again adds them a second
-                        // time.
+                        // item in allItems too; m is dropped from allItems below, so calling
+                        // GroupItems again does not add it a second time.
                         im2.Expected += m.Expected;
                         if (!String.IsNullOrEmpty(im2.Serial))
                         {
@@ -595,6 +595,7 @@ namespace Pelviria.Elements {
                             im2.Found += m.Found;
                             im2.Damaged += m.Damaged;
                         }
+                        allItems.Remove(m);
                     }
                 }
                 if (im2 != null)
