@@ -911,12 +911,13 @@ class Server
         return Json(CycleCountJson(db.One("select * from cyclecount where cyclecountid = @p0", ccid), true));
     }
 
+    /// <summary>The locations of a count still to be counted.</summary>
     IResult CycleCountLocations(int id)
     {
         var cc = db.One("select * from cyclecount where cyclecountid = @p0", id);
         if (cc == null)
             return Error(404, "not_found", "The requested resource doesn't exist", "id");
-        var list = db.Q("select * from cyclecountlocation where cyclecountid = @p0 and removed = 0 order by cyclecountlocationid", id)
+        var list = db.Q("select * from cyclecountlocation where cyclecountid = @p0 and removed = 0 and completed = 0 order by cyclecountlocationid", id)
             .Select(l => CycleCountLocationJson(l, cc)).ToList();
         return Json(list);
     }
