@@ -213,11 +213,6 @@ namespace Pelviria
                 List<ReceivedNoPoItem> itemsToAdd = new List<ReceivedNoPoItem>();
                 List<ReceivedNoPoSerial> serialsToAdd = new List<ReceivedNoPoSerial>();
 
-                // The save assigns receiptid on this object. Items and serials read it afterwards
-                // to link to the receipt, so this call must come before the loops below.
-                PurchaseOrderDataAccess.SaveReceivedReceiptNoPo(newReceipt);
-                int newReceiptId = newReceipt.receiptid;
-
                 foreach (ReceivedNoPoItem receivedItem in ReceiveWithoutPOGeneralPage.receivedItems)
                 {
                     // Lot-tracked items (tracklot == 1) need a lot number before anything else is
@@ -242,7 +237,6 @@ namespace Pelviria
                         receivedItem.expirydate = "0001-01-01 00:00:00";
                     }
                         
-                    receivedItem.receiptid = newReceiptId;
                     itemsToAdd.Add(receivedItem);
                 }
 
@@ -264,6 +258,12 @@ namespace Pelviria
                     }
                 }
 
+                // The save assigns receiptid on this object. Items and serials read it afterwards
+                // to link to the receipt, so this call comes after the checks above and before the
+                // loops below.
+                PurchaseOrderDataAccess.SaveReceivedReceiptNoPo(newReceipt);
+                int newReceiptId = newReceipt.receiptid;
+
                 foreach (ReceivedNoPoSerial serial in ReceiveWithoutPOGeneralPage.receivedSerials)
                 {
                     serial.receiptid = newReceiptId;
@@ -275,7 +275,10 @@ namespace Pelviria
                 foreach (ReceivedNoPoItem item in itemsToAdd)
                 {
                     if (item != null)
+                    {
+                        item.receiptid = newReceiptId;
                         PurchaseOrderDataAccess.SaveReceivedNoPoItem(item);
+                    }
                 }
 
                 foreach (ReceivedNoPoSerial serial in serialsToAdd)

@@ -1,0 +1,184 @@
+using System;
+using System.IO;
+using System.Linq;
+using Headless;
+using Pelviria.Data;
+using Pelviria.Elements;
+using Pelviria.Views.Elements.DataLists.Cells;
+using Xamarin.Forms;
+using Xunit;
+using static Pelviria.Tests.Harness;
+
+namespace Pelviria.Tests
+{
+	public class NoPOAndTransferRequestTests
+	{
+		[Fact]
+		public void ReceiveTwoItemsWithoutAPurchaseOrderAndSynchronise()
+		{
+			using (var server = new Server())
+			{
+				Start(server);
+				var home = Login("receiver", "receiver123");
+				var carousel = OpenReceiveWithoutPO(home);
+				var general = Ui.Run(() => (ContentPage)carousel.CurrentPage);
+
+				// Next without a supplier shows the page's own message.
+				Click(general, App.GetString("Next"));
+				string alert = AnswerAlert(App.GetString("Ok"));
+				Assert.True(alert.Contains("Please select a Supplier"), alert);
+
+				var items = ChooseSupplierAndGoOn(carousel, "RCPT-77", "Northwind Parts");
+
+				// A plain item: an item count of 0 shows the page's message, then 3 units.
+				SearchItem(items, "WIDGET-001");
+				var dialog = WaitForPopup();
+				TypeQuantity(dialog, "0");
+				Click(dialog, App.GetString("Save"));
+				Assert.Equal("Item Count is empty or 0", AnswerAlert(App.GetString("Ok")).Trim());
+				TypeQuantity(dialog, "3");
+				Click(dialog, App.GetString("Save"));
+				Assert.True(Ui.WaitUntil(() => Top == carousel, Long));
+
+				// A serialized item: 2 units with their serials.
+				SearchItem(items, "SCAN-004");
+				dialog = WaitForPopup();
+				TypeQuantity(dialog, "2");
+				Click(dialog, string.Format(App.GetString("ScanSerial"), "Serial Number") + "s");
+				Assert.True(Ui.WaitUntil(() => Top != dialog && Top.GetType().Name == "PopupElement", Long));
+				var serials = Ui.Run(() => Top);
+				Type(serials, e => true, "sn-9001");
+				Type(serials, e => true, "sn-9002");
+				Click(serials, App.GetString("Close"));
+				Assert.True(Ui.WaitUntil(() => Top == dialog, Long));
+				Click(dialog, App.GetString("Save"));
+				Assert.True(Ui.WaitUntil(() => Top == carousel, Long));
+
+				var cards = Ui.Run(() => Find<ListView>(items, l => l.ItemsSource is System.Collections.Generic.List<ReceiveNoPOViewModel>).ItemsSource.Cast<ReceiveNoPOViewModel>().ToList());
+				Assert.Equal(new[] { "WIDGET-001 3 A-01", "SCAN-004 2 B-01" }, cards.Select(c => $"{c.polvitemno} {c.polqty} {c.polocation}"));
+
+				Click(items, App.GetString("Next"));
+				Assert.True(Ui.WaitUntil(() => carousel.CurrentPage is ReceiveWithoutPOConfirmPage, Long));
+				Click(Ui.Run(() => carousel.CurrentPage), App.GetString("AcceptDelivery"));
+				WaitFor<ReceivePage>();
+
+				double widgets = StockAt(server, 3, 101), scanners = StockAt(server, 6, 104);
+				Synchronise(home);
+				Assert.Equal(widgets + 3, StockAt(server, 3, 101));
+				Assert.Equal(scanners + 2, StockAt(server, 6, 104));
+				Assert.Equal(new[] { "SN-9001", "SN-9002" }, server.Query<SerialRow>("select serialno from serials where imasterid = 104 and whid = 1 and invlocationid = 6 and serialno like 'SN-900%' order by serialno").Select(s => s.serialno));
+				Assert.Equal("RCPT-77", server.Scalar<string>("select ponumber from receipt where supplierid = 2"));
+			}
+		}
+
+		[Fact]
+		public void AFailedCheckAtAcceptLeavesNoReceiptBehind()
+		{
+			using (var server = new Server())
+			{
+				Start(server);
+				var home = Login("receiver", "receiver123");
+				var carousel = OpenReceiveWithoutPO(home);
+				var items = ChooseSupplierAndGoOn(carousel, "RCPT-78", "Acme Supply");
+
+				// A lot-tracked item saved without its lot.
+				SearchItem(items, "RESIN-002");
+				var dialog = WaitForPopup();
+				TypeQuantity(dialog, "4");
+				Click(dialog, App.GetString("Save"));
+				Assert.True(Ui.WaitUntil(() => Top == carousel, Long));
+				Click(items, App.GetString("Next"));
+				Assert.True(Ui.WaitUntil(() => carousel.CurrentPage is ReceiveWithoutPOConfirmPage, Long));
+				var confirm = Ui.Run(() => carousel.CurrentPage);
+				Click(confirm, App.GetString("AcceptDelivery"));
+				string alert = AnswerAlert(App.GetString("Ok"));
+				Assert.True(alert.Contains("Item Incomplete") && alert.Contains("RESIN-002"), alert);
+				Assert.True(Ui.WaitUntil(() => carousel.CurrentPage == items, Long));
+				Assert.Empty(PurchaseOrderDataAccess.GetReceipts());
+
+				// The lot is filled in from the card, and Accept then writes one receipt.
+				var list = Find<ListView>(items, l => l.ItemsSource is System.Collections.Generic.List<ReceiveNoPOViewModel>);
+				Ui.Run(() => list.NotifyRowTapped(0, null));
+				dialog = WaitForPopup();
+				Type(dialog, e => e.ClassId == "Lot Number Entry", "LOT-R9");
+				Click(dialog, App.GetString("Save"));
+				Assert.True(Ui.WaitUntil(() => Top == carousel, Long));
+				Click(items, App.GetString("Next"));
+				Click(confirm, App.GetString("AcceptDelivery"));
+				WaitFor<ReceivePage>();
+				var receipt = Assert.Single(PurchaseOrderDataAccess.GetReceipts());
+				Assert.Equal(1, receipt.supplierid);
+				Assert.Equal(new[] { $"{receipt.receiptid} 4 LOT-R9" }, InventoryRows<ReceivedNoPoItem>("select * from receivednopoitem").Select(r => $"{r.receiptid} {r.deliveredquantity} {r.lotnumber}"));
+			}
+		}
+
+		public class SerialRow { public string serialno { get; set; } }
+
+		static System.Collections.Generic.List<T> InventoryRows<T>(string sql) where T : new()
+		{
+			string path = Path.Combine(Phone.AppDataDirectory, App.Settings.lastcompanyid.ToString(), "zen_inventory.sqlite");
+			using (var db = new SQLite.SQLiteConnection(path, SQLite.SQLiteOpenFlags.ReadOnly))
+				return db.Query<T>(sql);
+		}
+
+		static ReceiveWithoutPOPage OpenReceiveWithoutPO(HomePage home)
+		{
+			OpenMenu(home, App.GetString("Receiving"));
+			var receive = WaitFor<ReceivePage>();
+			Click(receive, App.GetString("Receive") + " " + string.Format(App.GetString("WithoutPO"), "PO"));
+			return WaitFor<ReceiveWithoutPOPage>();
+		}
+
+		/// <summary>General page: types the receipt number, picks the supplier in its popup, Next.</summary>
+		static ReceiveWithoutPOItemsPage ChooseSupplierAndGoOn(ReceiveWithoutPOPage carousel, string receiptNo, string supplier)
+		{
+			var general = Ui.Run(() => (ContentPage)carousel.CurrentPage);
+			Type(general, e => e.Placeholder == "Add Custom Receipt #", receiptNo);
+			Ui.Run(() => Find<Label>(general, l => l.Text == "Select Supplier").GestureRecognizers.OfType<TapGestureRecognizer>().First().SendTapped(null));
+			var popup = WaitForPopup();
+			var suppliers = Find<ListView>(popup);
+			Ui.Run(() => suppliers.SelectedItem = suppliers.ItemsSource.Cast<SupplierListData>().First(s => s.SupplierName == supplier));
+			Click(popup, "OK");
+			Assert.True(Ui.WaitUntil(() => Top == carousel, Long));
+			Click(general, App.GetString("Next"));
+			Assert.True(Ui.WaitUntil(() => carousel.CurrentPage is ReceiveWithoutPOItemsPage, Long));
+			return Ui.Run(() => (ReceiveWithoutPOItemsPage)carousel.CurrentPage);
+		}
+
+		static double StockAt(Server server, int location, int item) =>
+			server.Scalar<double>("select coalesce(sum(quantity), 0) from stock where invlocationid = ? and imasterid = ?", location, item);
+
+		static void OpenMenu(HomePage home, string name)
+		{
+			var menu = Find<ListView>(home);
+			int row = Ui.Run(() => menu.ItemsSource.Cast<NavigationMenuItem>().ToList().FindIndex(i => i.Name == name));
+			Assert.True(row >= 0, "no menu entry " + name);
+			Ui.Run(() => menu.NotifyRowTapped(row, null));
+		}
+
+		/// <summary>Types into the item search bar and leaves it, as a typed SKU is entered.</summary>
+		static void SearchItem(ReceiveWithoutPOItemsPage items, string text)
+		{
+			var bar = Find<SearchBar>(items, b => b is ComboBoxEntry && b.Placeholder == App.GetString("ScanOrSearchItems"));
+			Ui.Run(() => bar.Text = text);
+		}
+
+		static Page WaitForPopup()
+		{
+			Assert.True(Ui.WaitUntil(() => Top.GetType().Name == "PopupElement", Long), "no popup; dialogs: " + string.Join(" | ", Dialogs.Log));
+			return Ui.Run(() => Top);
+		}
+
+		static void TypeQuantity(Page dialog, string quantity) => Type(dialog, e => e is PickerEntry, quantity);
+
+		static void Synchronise(HomePage home)
+		{
+			OpenMenu(home, App.GetString("Settings"));
+			var admin = WaitFor<AdminPage>();
+			Click(admin, "Synchronize Database");
+			Assert.True(Ui.WaitUntil(() => Descendants(admin).OfType<Label>().Any(l => l.Text == "All Done" || l.Text == "All Failed" || l.Text == "Upload Failed"), Long));
+			string states = Ui.Run(() => string.Join(", ", Descendants(admin).OfType<Label>().Select(l => l.Text)));
+			Assert.True(states.Contains("Upload Done"), states);
+		}
+	}
+}
