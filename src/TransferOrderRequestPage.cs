@@ -419,10 +419,9 @@ namespace Pelviria
                 // push returns early.
                 cancelPressed = true;
                 // The date and time pickers are joined as text and parsed back, e.g. "03/14/2025
-                // 14:30:00". The string uses MM/dd/yyyy, so the parse relies on the current
-                // culture reading month first.
-                string datetime = string.Format("{0} {1}", datePicker.Date.ToString("MM/dd/yyyy"), timePicker.Time.ToString());
-                DateTime requiredByDateTime = DateTime.Parse(datetime);
+                // 14:30:00", both in the invariant culture, which reads month first.
+                string datetime = string.Format("{0} {1}", datePicker.Date.ToString("MM/dd/yyyy", System.Globalization.CultureInfo.InvariantCulture), timePicker.Time.ToString());
+                DateTime requiredByDateTime = DateTime.Parse(datetime, System.Globalization.CultureInfo.InvariantCulture);
 
                 // The modal popup is closed before the detail page is pushed on the page's own
                 // navigation stack.
@@ -982,8 +981,8 @@ namespace Pelviria
             // Views from the old template are dropped; new rows add themselves again as they are
             // created.
             swipeViewList = new List<SwipeView>();
-            // Assigned to the field, not the property, so no change notice fires yet; the page
-            // content is re-added below.
+            // Assigned to the field, not the property, so no change notice fires until the list is
+            // filled; the page content is re-added below.
             existingRequests = new List<TransferOrderRequest>();
 
             try
@@ -1016,6 +1015,7 @@ namespace Pelviria
                     };
                 }
                 existingRequests.AddRange(savedRequests);
+                ExistingRequests = existingRequests;
                 // The bottom request button shows only when there are rows; an empty list shows
                 // the button inside the empty view instead.
                 requestTransfer.IsVisible = existingRequests.Count() > 0;

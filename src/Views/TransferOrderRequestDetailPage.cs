@@ -429,6 +429,7 @@ namespace Pelviria.Views
                     try
                     {
                         await RestManager.CreateTransferOrderRequest(woReq);
+                        await OfflineManager.SaveTransferOrderReceivesOffline();
                     }
                     catch (OfflineException)
                     {

@@ -112,7 +112,110 @@ namespace Pelviria.Tests
 			}
 		}
 
+		[Fact]
+		public void RequestEditAndCancelAWarehouseTransfer()
+		{
+			using (var server = new Server())
+			{
+				Start(server);
+				var home = Login("transfer", "transfer123");
+				// A phone set to British English (day before month).
+				var culture = Ui.Run(() => System.Globalization.CultureInfo.CurrentCulture);
+				Ui.Run(() => System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("en-GB"));
+				try
+				{
+				OpenMenu(home, "Request Warehouse Transfer");
+				var page = WaitFor<TransferOrderRequestPage>();
+				// Nothing is cached yet, so the list shows its empty view with the request button.
+				Assert.Empty(Requests(page));
+				Click(Ui.Run(() => (View)Find<CollectionView>(page).EmptyView), App.GetString("RequestTransfer"));
+				var popup = WaitForPopup();
+				Click(popup, App.GetString("Manually"));
+
+				// Submit with no warehouse chosen does nothing.
+				Click(popup, App.GetString("Submit"));
+				Assert.True(Ui.WaitIdle());
+				Assert.Same(popup, Ui.Run(() => Top));
+
+				var warehouses = Find<CollectionView>(popup);
+				Ui.Run(() => warehouses.SelectedItem = warehouses.ItemsSource.Cast<Warehouse>().Single(w => w.whname == "Main Warehouse"));
+				DateTime requiredBy = DateTime.Today.AddDays(40).AddHours(14).AddMinutes(30);
+				Ui.Run(() => Find<DatePicker>(popup).Date = requiredBy.Date);
+				Ui.Run(() => Find<TimePicker>(popup).Time = requiredBy.TimeOfDay);
+				Click(popup, App.GetString("Submit"));
+				var detail = WaitFor<Views.TransferOrderRequestDetailPage>();
+				var search = Find<SearchBar>(detail, b => b is ComboBoxEntry);
+				Ui.Run(() => search.Text = "WIDGET-001");
+				Ui.Run(() => search.Text = "CABLE-005");
+				SetRequestCount(detail, "WIDGET-001", "4");
+				SetRequestCount(detail, "CABLE-005", "6");
+				Click(detail, App.GetString("Submit"));
+				WaitFor<TransferOrderRequestPage>();
+
+				int id = server.Scalar<int>("select max(transferorderid) from transferorder");
+				Assert.True(id > 9002);
+				Assert.Equal(1, server.Scalar<int>("select count(*) from transferorder where transferorderid = ? and originwhid = 1 and destinationwhid = 2 and cancelled = 0 and requiredby = ?", id, requiredBy.ToString("yyyy-MM-dd HH:mm:ss")));
+				Assert.Equal("101 4, 105 6", Lines(server, id));
+				Assert.True(Ui.WaitUntil(() => Requests(page).Any(r => r.TransferOrderId == id.ToString()), Long), "the request is not listed");
+
+				// Swipe the row and edit: 7 widgets.
+				SwipeAndInvoke(page, id, App.GetString("Edit").ToUpper());
+				popup = WaitForPopup();
+				Click(popup, App.GetString("Submit"));
+				detail = WaitFor<Views.TransferOrderRequestDetailPage>();
+				SetRequestCount(detail, "WIDGET-001", "7");
+				Click(detail, App.GetString("Submit"));
+				WaitFor<TransferOrderRequestPage>();
+				Assert.Equal("101 7, 105 6", Lines(server, id));
+				Assert.Equal(requiredBy.ToString("yyyy-MM-dd HH:mm:ss"), server.Scalar<string>("select requiredby from transferorder where transferorderid = ?", id));
+
+				// Swipe the row and cancel it.
+				SwipeAndInvoke(page, id, App.GetString("Cancel").ToUpper());
+				AnswerAlert(App.GetString("Yes"));
+				Assert.True(Ui.WaitUntil(() => !Requests(page).Any(r => r.TransferOrderId == id.ToString()), Long), "the cancelled request is still listed");
+				Assert.Equal(1, server.Scalar<int>("select cancelled from transferorder where transferorderid = ?", id));
+				}
+				finally
+				{
+					Ui.Run(() => System.Globalization.CultureInfo.CurrentCulture = culture);
+				}
+			}
+		}
+
 		public class SerialRow { public string serialno { get; set; } }
+
+		static string Lines(Server server, int transferOrderId) =>
+			string.Join(", ", server.Query<LineRow>("select imasterid, quantity from transferorderitems where transferorderid = ? order by imasterid", transferOrderId).Select(l => $"{l.imasterid} {l.quantity}"));
+
+		public class LineRow { public int imasterid { get; set; } public double quantity { get; set; } }
+
+		static System.Collections.Generic.List<Rest.TransferOrderRequest> Requests(TransferOrderRequestPage page) =>
+			(Find<CollectionView>(page).ItemsSource as System.Collections.Generic.IEnumerable<Rest.TransferOrderRequest>)?.ToList() ?? new System.Collections.Generic.List<Rest.TransferOrderRequest>();
+
+		/// <summary>Taps the row of this item, types the count into the quantity popup and saves.</summary>
+		static void SetRequestCount(Views.TransferOrderRequestDetailPage detail, string sku, string count)
+		{
+			var rows = Find<CollectionView>(detail);
+			Ui.Run(() => rows.SelectedItem = rows.ItemsSource.Cast<OfflineTransferOrderRequestItems>().Single(i => i.sku == sku));
+			var popup = WaitForPopup();
+			TypeQuantity(popup, count);
+			Click(popup, App.GetString("Save"));
+			Assert.True(Ui.WaitUntil(() => Top == detail, Long));
+		}
+
+		/// <summary>Swipes the list row of this transfer order open, as its cell shows it, and taps
+		/// the swipe item with this caption.</summary>
+		static void SwipeAndInvoke(TransferOrderRequestPage page, int transferOrderId, string caption)
+		{
+			var list = Find<CollectionView>(page);
+			Ui.Run(() =>
+			{
+				var row = (SwipeView)list.ItemTemplate.CreateContent();
+				row.BindingContext = Requests(page).Single(r => r.TransferOrderId == transferOrderId.ToString());
+				var item = row.LeftItems.OfType<SwipeItemView>().Single(v => Descendants(v).OfType<Label>().Any(l => l.Text == caption));
+				item.OnInvoked();
+			});
+		}
 
 		static System.Collections.Generic.List<T> InventoryRows<T>(string sql) where T : new()
 		{
