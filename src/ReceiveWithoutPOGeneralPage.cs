@@ -392,6 +392,7 @@ namespace Pelviria
 			Supplier.Header = headerLayout;
 
 			Warehouse.Title = mSelectWarehouse;
+			Warehouse.SelectedIndexChanged += (sender, e) => WarehouseId = warehouses[Warehouse.SelectedIndex].whid;
 
 			if (Warehouse.Items != null && Warehouse.Items.Count > 0)
 			{

@@ -72,13 +72,15 @@ namespace Pelviria.Tests
 		}
 
 		[Fact]
-		public void AFailedCheckAtAcceptLeavesNoReceiptBehind()
+		public void ChangingTheSupplierAndAFailedCheckAtAcceptLeaveOneReceipt()
 		{
 			using (var server = new Server())
 			{
 				Start(server);
 				var home = Login("receiver", "receiver123");
 				var carousel = OpenReceiveWithoutPO(home);
+				// The supplier popup opens again to change the supplier.
+				PickSupplier(carousel, "Fresh Farms");
 				var items = ChooseSupplierAndGoOn(carousel, "RCPT-78", "Acme Supply");
 
 				// A lot-tracked item saved without its lot.
@@ -109,6 +111,37 @@ namespace Pelviria.Tests
 				var receipt = Assert.Single(PurchaseOrderDataAccess.GetReceipts());
 				Assert.Equal(1, receipt.supplierid);
 				Assert.Equal(new[] { $"{receipt.receiptid} 4 LOT-R9" }, InventoryRows<ReceivedNoPoItem>("select * from receivednopoitem").Select(r => $"{r.receiptid} {r.deliveredquantity} {r.lotnumber}"));
+			}
+		}
+
+		[Fact]
+		public void AUserWhoSpecifiesPutawayPutsItemsAwayInTheirWarehouse()
+		{
+			string seed = File.ReadAllText(Path.Combine(RepoRoot, "stubs", "server", "seed.sql"));
+			string putaway = seed.Replace("'RECEIVER-KEY-0002', 0,", "'RECEIVER-KEY-0002', 1,");
+			Assert.NotEqual(seed, putaway);
+			string seedPath = Path.Combine(NewFolder("seed"), "seed.sql");
+			File.WriteAllText(seedPath, putaway);
+			using (var server = new Server(seedPath))
+			{
+				Start(server);
+				var home = Login("receiver", "receiver123");
+				var carousel = OpenReceiveWithoutPO(home);
+				var items = ChooseSupplierAndGoOn(carousel, "RCPT-79", "Acme Supply");
+				SearchItem(items, "WIDGET-001");
+				var dialog = WaitForPopup();
+				var putawayPicker = Find<Picker>(dialog, p => p.Title == "Select Location");
+				// The picker offers the locations of the user's warehouse.
+				Assert.Equal(new[] { "A-01", "A-02", "Aisle A", "Aisle B", "B-01", "Receiving", "Shipping" }, Ui.Run(() => putawayPicker.Items.OrderBy(i => i, StringComparer.Ordinal).ToArray()));
+				Ui.Run(() => putawayPicker.SelectedIndex = putawayPicker.Items.IndexOf("A-02"));
+				TypeQuantity(dialog, "2");
+				Click(dialog, App.GetString("Save"));
+				Assert.True(Ui.WaitUntil(() => Top == carousel, Long));
+				Click(items, App.GetString("Next"));
+				Assert.True(Ui.WaitUntil(() => carousel.CurrentPage is ReceiveWithoutPOConfirmPage, Long));
+				Click(Ui.Run(() => carousel.CurrentPage), App.GetString("AcceptDelivery"));
+				WaitFor<ReceivePage>();
+				Assert.Equal(new[] { "101 2 4" }, InventoryRows<ReceivedNoPoItem>("select * from receivednopoitem").Select(r => $"{r.imasterid} {r.deliveredquantity} {r.invlocationid}"));
 			}
 		}
 
@@ -232,20 +265,27 @@ namespace Pelviria.Tests
 			return WaitFor<ReceiveWithoutPOPage>();
 		}
 
-		/// <summary>General page: types the receipt number, picks the supplier in its popup, Next.</summary>
+		/// <summary>General page: types the receipt number, picks the supplier, Next.</summary>
 		static ReceiveWithoutPOItemsPage ChooseSupplierAndGoOn(ReceiveWithoutPOPage carousel, string receiptNo, string supplier)
 		{
-			var general = Ui.Run(() => (ContentPage)carousel.CurrentPage);
+			var general = Ui.Run(() => carousel.Children[0]);
 			Type(general, e => e.Placeholder == "Add Custom Receipt #", receiptNo);
-			Ui.Run(() => Find<Label>(general, l => l.Text == "Select Supplier").GestureRecognizers.OfType<TapGestureRecognizer>().First().SendTapped(null));
+			PickSupplier(carousel, supplier);
+			Click(general, App.GetString("Next"));
+			Assert.True(Ui.WaitUntil(() => carousel.CurrentPage is ReceiveWithoutPOItemsPage, Long));
+			return Ui.Run(() => (ReceiveWithoutPOItemsPage)carousel.CurrentPage);
+		}
+
+		/// <summary>Taps the supplier field, picks the supplier in its popup list and confirms.</summary>
+		static void PickSupplier(ReceiveWithoutPOPage carousel, string supplier)
+		{
+			var field = Find<Label>(Ui.Run(() => carousel.Children[0]), l => l.GestureRecognizers.Count > 0);
+			Ui.Run(() => field.GestureRecognizers.OfType<TapGestureRecognizer>().First().SendTapped(field));
 			var popup = WaitForPopup();
 			var suppliers = Find<ListView>(popup);
 			Ui.Run(() => suppliers.SelectedItem = suppliers.ItemsSource.Cast<SupplierListData>().First(s => s.SupplierName == supplier));
 			Click(popup, "OK");
-			Assert.True(Ui.WaitUntil(() => Top == carousel, Long));
-			Click(general, App.GetString("Next"));
-			Assert.True(Ui.WaitUntil(() => carousel.CurrentPage is ReceiveWithoutPOItemsPage, Long));
-			return Ui.Run(() => (ReceiveWithoutPOItemsPage)carousel.CurrentPage);
+			Assert.True(Ui.WaitUntil(() => Top == carousel && field.Text == supplier, Long));
 		}
 
 		static double StockAt(Server server, int location, int item) =>

@@ -99,6 +99,8 @@ namespace Pelviria.Views.Elements
         protected override async void OnAppearing()
         {
             base.OnAppearing();
+            // A popup shown again (the same instance) can be closed again.
+            isClosed = false;
             backgroundBox.FadeTo(1, 250, null);
             await content.ScaleTo(1, 500, null);
         }
