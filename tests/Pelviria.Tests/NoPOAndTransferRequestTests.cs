@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using Headless;
@@ -54,7 +56,7 @@ namespace Pelviria.Tests
 				Click(dialog, App.GetString("Save"));
 				Assert.True(Ui.WaitUntil(() => Top == carousel, Long));
 
-				var cards = Ui.Run(() => Find<ListView>(items, l => l.ItemsSource is System.Collections.Generic.List<ReceiveNoPOViewModel>).ItemsSource.Cast<ReceiveNoPOViewModel>().ToList());
+				var cards = Ui.Run(() => Find<ListView>(items, l => l.ItemsSource is List<ReceiveNoPOViewModel>).ItemsSource.Cast<ReceiveNoPOViewModel>().ToList());
 				Assert.Equal(new[] { "WIDGET-001 3 A-01", "SCAN-004 2 B-01" }, cards.Select(c => $"{c.polvitemno} {c.polqty} {c.polocation}"));
 
 				Click(items, App.GetString("Next"));
@@ -99,13 +101,14 @@ namespace Pelviria.Tests
 				Assert.Empty(PurchaseOrderDataAccess.GetReceipts());
 
 				// The lot is filled in from the card, and Accept then writes one receipt.
-				var list = Find<ListView>(items, l => l.ItemsSource is System.Collections.Generic.List<ReceiveNoPOViewModel>);
+				var list = Find<ListView>(items, l => l.ItemsSource is List<ReceiveNoPOViewModel>);
 				Ui.Run(() => list.NotifyRowTapped(0, null));
 				dialog = WaitForPopup();
 				Type(dialog, e => e.ClassId == "Lot Number Entry", "LOT-R9");
 				Click(dialog, App.GetString("Save"));
 				Assert.True(Ui.WaitUntil(() => Top == carousel, Long));
 				Click(items, App.GetString("Next"));
+				Assert.True(Ui.WaitUntil(() => carousel.CurrentPage == confirm, Long));
 				Click(confirm, App.GetString("AcceptDelivery"));
 				WaitFor<ReceivePage>();
 				var receipt = Assert.Single(PurchaseOrderDataAccess.GetReceipts());
@@ -153,64 +156,64 @@ namespace Pelviria.Tests
 				Start(server);
 				var home = Login("transfer", "transfer123");
 				// A phone set to British English (day before month).
-				var culture = Ui.Run(() => System.Globalization.CultureInfo.CurrentCulture);
-				Ui.Run(() => System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("en-GB"));
+				var culture = Ui.Run(() => CultureInfo.CurrentCulture);
+				Ui.Run(() => CultureInfo.CurrentCulture = new CultureInfo("en-GB"));
 				try
 				{
-				OpenMenu(home, "Request Warehouse Transfer");
-				var page = WaitFor<TransferOrderRequestPage>();
-				// Nothing is cached yet, so the list shows its empty view with the request button.
-				Assert.Empty(Requests(page));
-				Click(Ui.Run(() => (View)Find<CollectionView>(page).EmptyView), App.GetString("RequestTransfer"));
-				var popup = WaitForPopup();
-				Click(popup, App.GetString("Manually"));
+					OpenMenu(home, "Request Warehouse Transfer");
+					var page = WaitFor<TransferOrderRequestPage>();
+					// Nothing is cached yet, so the list shows its empty view with the request button.
+					Assert.Empty(Requests(page));
+					Click(Ui.Run(() => (View)Find<CollectionView>(page).EmptyView), App.GetString("RequestTransfer"));
+					var popup = WaitForPopup();
+					Click(popup, App.GetString("Manually"));
 
-				// Submit with no warehouse chosen does nothing.
-				Click(popup, App.GetString("Submit"));
-				Assert.True(Ui.WaitIdle());
-				Assert.Same(popup, Ui.Run(() => Top));
+					// Submit with no warehouse chosen does nothing.
+					Click(popup, App.GetString("Submit"));
+					Assert.True(Ui.WaitIdle());
+					Assert.Same(popup, Ui.Run(() => Top));
 
-				var warehouses = Find<CollectionView>(popup);
-				Ui.Run(() => warehouses.SelectedItem = warehouses.ItemsSource.Cast<Warehouse>().Single(w => w.whname == "Main Warehouse"));
-				DateTime requiredBy = DateTime.Today.AddDays(40).AddHours(14).AddMinutes(30);
-				Ui.Run(() => Find<DatePicker>(popup).Date = requiredBy.Date);
-				Ui.Run(() => Find<TimePicker>(popup).Time = requiredBy.TimeOfDay);
-				Click(popup, App.GetString("Submit"));
-				var detail = WaitFor<Views.TransferOrderRequestDetailPage>();
-				var search = Find<SearchBar>(detail, b => b is ComboBoxEntry);
-				Ui.Run(() => search.Text = "WIDGET-001");
-				Ui.Run(() => search.Text = "CABLE-005");
-				SetRequestCount(detail, "WIDGET-001", "4");
-				SetRequestCount(detail, "CABLE-005", "6");
-				Click(detail, App.GetString("Submit"));
-				WaitFor<TransferOrderRequestPage>();
+					var warehouses = Find<CollectionView>(popup);
+					Ui.Run(() => warehouses.SelectedItem = warehouses.ItemsSource.Cast<Warehouse>().Single(w => w.whname == "Main Warehouse"));
+					DateTime requiredBy = DateTime.Today.AddDays(40).AddHours(14).AddMinutes(30);
+					Ui.Run(() => Find<DatePicker>(popup).Date = requiredBy.Date);
+					Ui.Run(() => Find<TimePicker>(popup).Time = requiredBy.TimeOfDay);
+					Click(popup, App.GetString("Submit"));
+					var detail = WaitFor<Views.TransferOrderRequestDetailPage>();
+					var search = Find<SearchBar>(detail, b => b is ComboBoxEntry);
+					Ui.Run(() => search.Text = "WIDGET-001");
+					Ui.Run(() => search.Text = "CABLE-005");
+					SetRequestCount(detail, "WIDGET-001", "4");
+					SetRequestCount(detail, "CABLE-005", "6");
+					Click(detail, App.GetString("Submit"));
+					WaitFor<TransferOrderRequestPage>();
 
-				int id = server.Scalar<int>("select max(transferorderid) from transferorder");
-				Assert.True(id > 9002);
-				Assert.Equal(1, server.Scalar<int>("select count(*) from transferorder where transferorderid = ? and originwhid = 1 and destinationwhid = 2 and cancelled = 0 and requiredby = ?", id, requiredBy.ToString("yyyy-MM-dd HH:mm:ss")));
-				Assert.Equal("101 4, 105 6", Lines(server, id));
-				Assert.True(Ui.WaitUntil(() => Requests(page).Any(r => r.TransferOrderId == id.ToString()), Long), "the request is not listed");
+					int id = server.Scalar<int>("select max(transferorderid) from transferorder");
+					Assert.True(id > 9002);
+					Assert.Equal(1, server.Scalar<int>("select count(*) from transferorder where transferorderid = ? and originwhid = 1 and destinationwhid = 2 and cancelled = 0 and requiredby = ?", id, requiredBy.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture)));
+					Assert.Equal("101 4, 105 6", Lines(server, id));
+					Assert.True(Ui.WaitUntil(() => Requests(page).Any(r => r.TransferOrderId == id.ToString()), Long), "the request is not listed");
 
-				// Swipe the row and edit: 7 widgets.
-				SwipeAndInvoke(page, id, App.GetString("Edit").ToUpper());
-				popup = WaitForPopup();
-				Click(popup, App.GetString("Submit"));
-				detail = WaitFor<Views.TransferOrderRequestDetailPage>();
-				SetRequestCount(detail, "WIDGET-001", "7");
-				Click(detail, App.GetString("Submit"));
-				WaitFor<TransferOrderRequestPage>();
-				Assert.Equal("101 7, 105 6", Lines(server, id));
-				Assert.Equal(requiredBy.ToString("yyyy-MM-dd HH:mm:ss"), server.Scalar<string>("select requiredby from transferorder where transferorderid = ?", id));
+					// Swipe the row and edit: 7 widgets.
+					SwipeAndInvoke(page, id, App.GetString("Edit").ToUpper());
+					popup = WaitForPopup();
+					Click(popup, App.GetString("Submit"));
+					detail = WaitFor<Views.TransferOrderRequestDetailPage>();
+					SetRequestCount(detail, "WIDGET-001", "7");
+					Click(detail, App.GetString("Submit"));
+					WaitFor<TransferOrderRequestPage>();
+					Assert.Equal("101 7, 105 6", Lines(server, id));
+					Assert.Equal(requiredBy.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture), server.Scalar<string>("select requiredby from transferorder where transferorderid = ?", id));
 
-				// Swipe the row and cancel it.
-				SwipeAndInvoke(page, id, App.GetString("Cancel").ToUpper());
-				AnswerAlert(App.GetString("Yes"));
-				Assert.True(Ui.WaitUntil(() => !Requests(page).Any(r => r.TransferOrderId == id.ToString()), Long), "the cancelled request is still listed");
-				Assert.Equal(1, server.Scalar<int>("select cancelled from transferorder where transferorderid = ?", id));
+					// Swipe the row and cancel it.
+					SwipeAndInvoke(page, id, App.GetString("Cancel").ToUpper());
+					AnswerAlert(App.GetString("Yes"));
+					Assert.True(Ui.WaitUntil(() => !Requests(page).Any(r => r.TransferOrderId == id.ToString()), Long), "the cancelled request is still listed");
+					Assert.Equal(1, server.Scalar<int>("select cancelled from transferorder where transferorderid = ?", id));
 				}
 				finally
 				{
-					Ui.Run(() => System.Globalization.CultureInfo.CurrentCulture = culture);
+					Ui.Run(() => CultureInfo.CurrentCulture = culture);
 				}
 			}
 		}
@@ -222,8 +225,8 @@ namespace Pelviria.Tests
 
 		public class LineRow { public int imasterid { get; set; } public double quantity { get; set; } }
 
-		static System.Collections.Generic.List<Rest.TransferOrderRequest> Requests(TransferOrderRequestPage page) =>
-			(Find<CollectionView>(page).ItemsSource as System.Collections.Generic.IEnumerable<Rest.TransferOrderRequest>)?.ToList() ?? new System.Collections.Generic.List<Rest.TransferOrderRequest>();
+		static List<Rest.TransferOrderRequest> Requests(TransferOrderRequestPage page) =>
+			(Find<CollectionView>(page).ItemsSource as IEnumerable<Rest.TransferOrderRequest>)?.ToList() ?? new List<Rest.TransferOrderRequest>();
 
 		/// <summary>Taps the row of this item, types the count into the quantity popup and saves.</summary>
 		static void SetRequestCount(Views.TransferOrderRequestDetailPage detail, string sku, string count)
@@ -250,7 +253,7 @@ namespace Pelviria.Tests
 			});
 		}
 
-		static System.Collections.Generic.List<T> InventoryRows<T>(string sql) where T : new()
+		static List<T> InventoryRows<T>(string sql) where T : new()
 		{
 			string path = Path.Combine(Phone.AppDataDirectory, App.Settings.lastcompanyid.ToString(), "zen_inventory.sqlite");
 			using (var db = new SQLite.SQLiteConnection(path, SQLite.SQLiteOpenFlags.ReadOnly))
