@@ -147,6 +147,9 @@ insert into itemmaster values (102, 'RESIN-002', '012345678912', 'Epoxy Resin Ki
 insert into itemmaster values (103, 'MILK-003', '012345678929', 'Fresh Milk 1L', 'Food', 'L', 1.25, 1.0, 24, 2, 0, 'milk.png', 1, 0, 1, 0, 0, 0, 0, '', '', '', '', '');
 insert into itemmaster values (104, 'SCAN-004', '012345678936', 'Handheld Scanner', 'Electronics', 'EA', 249.00, 0.5, 1, 14, 0, 'scanner.png', 0, 0, 1, 0, 0, 0, 1, '', '', '', '', '');
 insert into itemmaster values (105, 'CABLE-005', '012345678943', 'USB Cable 2m', 'Hardware', 'EA', 3.10, 0.1, 20, 5, 0, 'cable.png', 0, 0, 1, 0, 0, 0, 0, '', '', '', '', '');
+-- Items 201-255: plain bulk items BULK-001..BULK-055, so the inventory list has more than one page of 50.
+insert into itemmaster with recursive n(i) as (select 1 union all select i + 1 from n where i < 55)
+  select 200 + i, printf('BULK-%03d', i), printf('0999%08d', i), printf('Bulk Part %d', i), 'Hardware', 'EA', 1.00, 0.1, 10, 5, 0, '', 0, 0, 1, 0, 0, 0, 0, '', '', '', '', '' from n;
 
 create table itemmasteruom (imuomid integer primary key, imasterid integer, uomid integer, quantity integer, splituomid integer);
 insert into itemmasteruom (imasterid, uomid, quantity, splituomid) values (101, 1, 1, 0), (101, 2, 12, 1), (102, 1, 1, 0), (103, 3, 1, 0), (104, 1, 1, 0), (105, 1, 1, 0), (105, 2, 12, 1);
@@ -171,6 +174,9 @@ insert into stock (stockid, whid, invlocationid, imasterid, lotnumber, expirydat
   (8, 2, 13, 101, '', '', 5, 'EA', '2024-01-20 09:00:00', 4.50),
   (9, 2, 13, 102, 'LOT-N1', '', 12, 'EA', '2024-01-20 09:00:00', 19.99),
   (10, 2, 13, 104, '', '', 2, 'EA', '2024-01-20 09:00:00', 249.00);
+-- Bulk items 201-255: 10 each in Aisle A (location 2) of warehouse 1.
+insert into stock (whid, invlocationid, imasterid, quantity, uom, datedelivered, purchasedprice)
+  select 1, 2, imasterid, 10, 'EA', '2024-03-01 09:00:00', 1.00 from itemmaster where imasterid between 201 and 255;
 
 -- Serial numbers. picked = 1: picked for an order and no longer in stock (in transit when reservefortransferid is set).
 create table serials (serialid integer primary key, imasterid integer, whid integer, invlocationid integer, serialno text,

@@ -1,0 +1,181 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using Headless;
+using Pelviria.Rest;
+using Pelviria.Views.Elements.DataLists.Cells;
+using Xamarin.Forms;
+using Xunit;
+using static Pelviria.Tests.Harness;
+
+namespace Pelviria.Tests
+{
+	public class InventoryTests
+	{
+		[Fact]
+		public void BrowseSearchAndAdjustStock()
+		{
+			using (var server = new Server())
+			{
+				Start(server);
+				var list = OpenInventory(Login("admin", "admin123"));
+				var table = InventoryList.InventoryListView.Table;
+
+				// 60 items in stock: the first 50, then the next page.
+				Assert.True(Ui.WaitUntil(() => Shown(table).Count == 50, Long));
+				Assert.Equal("BULK-001", Ui.Run(() => Shown(table)[0].SKU));
+				Click(list, "Next 50");
+				Assert.True(Ui.WaitUntil(() => Shown(table).Count == 10, Long));
+				Assert.Equal(new[] { "BULK-051", "BULK-052", "BULK-053", "BULK-054", "BULK-055", "CABLE-005", "MILK-003", "RESIN-002", "SCAN-004", "WIDGET-001" },
+					Ui.Run(() => Shown(table).Select(i => i.SKU).ToArray()));
+
+				// Search one by SKU and open its stock per location, as the server holds it.
+				Search(list, "BULK-007");
+				Assert.Equal(10, Ui.Run(() => Shown(table)[0].InStock));
+				Ui.Run(() => table.NotifyRowTapped(0, null));
+				Assert.Equal(new[] { "Aisle A Qty: 10" }, Rows());
+
+				// Adjust the row: found 7, damaged 1 leaves 6 on hand, at the server and on reopening.
+				var adjust = OpenRow(0);
+				Type(adjust, e => e.AutomationId == "foundEntry", "7");
+				Type(adjust, e => e.AutomationId == "damagedEntry", "1");
+				Loaded(adjust);
+				Press(adjust, App.GetString("Submit"));
+				Assert.True(Ui.WaitUntil(() => Top.GetType().Name == "PopupElement", Long), "the adjustment page did not close");
+				Assert.Equal(6, server.Scalar<double>("select quantity from stock where imasterid = 207 and invlocationid = 2"));
+				Assert.Equal(new[] { "Aisle A Qty: 6" }, Rows());
+				Assert.Equal(6, Ui.Run(() => Shown(table)[0].InStock));
+				Click(Ui.Run(() => Top), "Close");
+				WaitFor<InventoryList>();
+				Ui.Run(() => table.NotifyRowTapped(0, null));
+				Assert.Equal(new[] { "Aisle A Qty: 6" }, Rows());
+				Click(Ui.Run(() => Top), "Close");
+
+				// Add an unexpected lot-tracked item at a location.
+				WaitFor<InventoryList>();
+				Search(list, "RESIN-002");
+				Ui.Run(() => table.NotifyRowTapped(0, null));
+				Rows();
+				Press(Ui.Run(() => Top), "Add Unexpected Item");
+				Assert.True(Ui.WaitUntil(() => Top.GetType().Name == "StockAdjustPage", Long), "the adjustment page did not open");
+				var unexpected = Ui.Run(() => Top);
+				Enter(unexpected, "locationSearchBar", "Aisle B");
+				Enter(unexpected, "lotOrSerialEntry", "LOT-NEW");
+				Type(unexpected, e => e.AutomationId == "foundEntry", "4");
+				Loaded(unexpected);
+				Press(unexpected, App.GetString("Submit"));
+				Assert.True(Ui.WaitUntil(() => Top.GetType().Name == "PopupElement", Long), "the adjustment page did not close");
+				Assert.Equal(4, server.Scalar<double>("select quantity from stock where imasterid = 102 and invlocationid = 5 and lotnumber = 'LOT-NEW'"));
+				Assert.True(Rows().Any(r => r == "Aisle B Qty: 4"));
+			}
+		}
+
+		[Fact]
+		public void AdjustmentsAreRefusedUnderAnActiveCountAndWithoutTheRole()
+		{
+			using (var server = new Server())
+			{
+				// A-01 is in the open cycle count 8001: the adjustment is refused and nothing changes.
+				Start(server);
+				var home = Login("admin", "admin123");
+				var list = OpenInventory(home);
+				var table = InventoryList.InventoryListView.Table;
+				Search(list, "WIDGET-001");
+				Ui.Run(() => table.NotifyRowTapped(0, null));
+				Assert.Equal(new[] { "A-01 Qty: 40", "A-02 Qty: 10" }, Rows());
+				var adjust = OpenRow(0);
+				Type(adjust, e => e.AutomationId == "foundEntry", "7");
+				Loaded(adjust);
+				Press(adjust, App.GetString("Submit"));
+				string alert = AnswerAlert(App.GetString("Ok"));
+				Assert.True(alert.Contains("The stock adjustment could not be saved.") && alert.Contains("This Location is in an active cycle count."), alert);
+				Assert.Equal("StockAdjustPage", Ui.Run(() => Top.GetType().Name));
+				Assert.Equal(40, server.Scalar<double>("select quantity from stock where stockid = 1"));
+				Assert.Equal(0, server.Scalar<int>("select count(*) from stockadjustment"));
+
+				// View Inventory only: the stock shows, but no row opens an adjustment and there is
+				// no Add Unexpected Item.
+				Start(server);
+				list = OpenInventory(Login("viewer", "viewer123"));
+				table = InventoryList.InventoryListView.Table;
+				Search(list, "WIDGET-001");
+				Ui.Run(() => table.NotifyRowTapped(0, null));
+				Assert.Equal(new[] { "A-01 Qty: 40", "A-02 Qty: 10" }, Rows());
+				var dialog = Ui.Run(() => Top);
+				Assert.False(Ui.Run(() => Descendants(dialog).OfType<Button>().Any(b => b.Text == "Add Unexpected Item")));
+				var stockList = Find<ListView>(dialog);
+				Ui.Run(() => stockList.NotifyRowTapped(0, null));
+				Ui.WaitIdle();
+				Assert.Same(dialog, Ui.Run(() => Top));
+			}
+		}
+
+		// ---- helpers
+
+		static InventoryList OpenInventory(HomePage home)
+		{
+			var menu = Find<ListView>(home);
+			int index = Ui.Run(() => menu.ItemsSource.Cast<NavigationMenuItem>().ToList().FindIndex(i => i.Name == App.GetString("ViewInventory")));
+			Assert.True(index >= 0, "no View Inventory menu");
+			Ui.Run(() => menu.NotifyRowTapped(index, null));
+			return WaitFor<InventoryList>();
+		}
+
+		static List<InventoryItem> Shown(ListView table) => (table.ItemsSource as IEnumerable<InventoryItem>)?.ToList() ?? new List<InventoryItem>();
+
+		/// <summary>Types the SKU into the search bar once the list has loaded; one item matches.</summary>
+		static void Search(InventoryList list, string sku)
+		{
+			var table = InventoryList.InventoryListView.Table;
+			Assert.True(Ui.WaitUntil(() => Shown(table).Count > 0, Long), "the items did not load");
+			Ui.Run(() => Find<SearchBar>(list).Text = sku);
+			Assert.True(Ui.WaitUntil(() => Shown(table).Select(i => i.SKU).SequenceEqual(new[] { sku }), Long), "the search did not find " + sku);
+		}
+
+		/// <summary>The rows of the item's location dialog once it shows, as "location quantity".</summary>
+		static string[] Rows()
+		{
+			Assert.True(Ui.WaitUntil(() => Top.GetType().Name == "PopupElement", Long), "the location dialog did not open");
+			var stockList = Find<ListView>(Ui.Run(() => Top));
+			return Ui.Run(() => ((IEnumerable<StockAdjustItem>)stockList.ItemsSource).Select(r => r.Location + " " + r.Expected).ToArray());
+		}
+
+		/// <summary>Taps a row of the open location dialog and waits for the adjustment page.</summary>
+		static Page OpenRow(int index)
+		{
+			var stockList = Find<ListView>(Ui.Run(() => Top));
+			Ui.Run(() => stockList.NotifyRowTapped(index, null));
+			Assert.True(Ui.WaitUntil(() => Top.GetType().Name == "StockAdjustPage", Long), "the adjustment page did not open");
+			return Ui.Run(() => Top);
+		}
+
+		/// <summary>Types into an entry between gaining and losing focus, as a touch and a tap
+		/// elsewhere would (Entry.Focus/Unfocus do nothing without a renderer).</summary>
+		static void Enter(Element root, string automationId, string text)
+		{
+			var entry = (IVisualElementController)Find<Entry>(root, e => e.AutomationId == automationId);
+			Ui.Run(() =>
+			{
+				entry.SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, true);
+				((Entry)entry).Text = text;
+				entry.SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, false);
+			});
+		}
+
+		/// <summary>Waits until the adjustment page holds the item's stock and the cycle counts it
+		/// asks for on opening (a user takes longer than that to fill it in).</summary>
+		static void Loaded(Page page)
+		{
+			var flags = BindingFlags.Instance | BindingFlags.NonPublic;
+			Assert.True(Ui.WaitUntil(() => page.GetType().GetField("splitLocations", flags).GetValue(page) != null
+				&& ((System.Collections.IList)page.GetType().GetField("cycleCounts", flags).GetValue(page)).Count > 0, Long));
+		}
+
+		/// <summary>Presses a button whose handler listens to Pressed.</summary>
+		static void Press(Element root, string text)
+		{
+			Button button = Find<Button>(root, b => b.Text == text);
+			Ui.Run(() => ((IButtonController)button).SendPressed());
+		}
+	}
+}
