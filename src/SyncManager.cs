@@ -465,14 +465,12 @@ namespace Pelviria
                     }
                     catch (System.Exception e)
                     {
-                        // Only the exception path sends ProcessInventoryFailure. A failed status
-                        // just returns its error.
-                        Messager.SendMessage(SyncMessager.ProcessInventoryFailure, mErrorProcessInventoryData);
                         returnError = mErrorProcessInventoryData;
                     }
 
                     if (!String.IsNullOrEmpty(returnError))
                     {
+                        Messager.SendMessage(SyncMessager.ProcessInventoryFailure, returnError);
                         return returnError;
                     }
 

@@ -1,0 +1,205 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Headless;
+using Pelviria.Data;
+using SQLite;
+using Xamarin.Forms;
+using Xunit;
+using static Pelviria.Tests.Harness;
+
+namespace Pelviria.Tests
+{
+	public class HomeTests
+	{
+		[Fact]
+		public void AdministratorSeesTheCountsAndEveryFeatureInTheMenu()
+		{
+			using (var server = new Server())
+			{
+				Start(server);
+				var home = Login("admin", "admin123");
+				Assert.Equal("Main Warehouse", Ui.Run(() => HomePage.warehouseName.Text));
+				Assert.Equal("MW", Ui.Run(() => HomePage.warehouseInitials.Text));
+				Assert.Equal("2", Ui.Run(() => HomePage.deliveriesValue.Text));
+				Assert.True(Ui.WaitUntil(() => home.cycleCountValue.Text == "1", Long), Ui.Run(() => home.cycleCountValue.Text));
+				Assert.True(Ui.WaitUntil(() => home.ordersReadyValue.Text == "4", Long), Ui.Run(() => home.ordersReadyValue.Text));
+
+				Assert.Equal(new[] { "Request Warehouse Transfer", App.GetString("ViewInventory"), Lang.Lexicon.GetConcept("CYCLECOUNT"),
+					App.GetString("Orders"), App.GetString("Receiving"), App.GetString("Settings"), App.GetString("Logout") }, MenuNames(home));
+				var pages = new[] { typeof(TransferOrderRequestPage), typeof(InventoryList), typeof(CycleCountPage), typeof(PickingPage), typeof(ReceivePage), typeof(AdminPage) };
+				for (int i = 0; i < pages.Length; i++)
+				{
+					TapMenu(home, MenuNames(home)[i]);
+					Assert.True(Ui.WaitUntil(() => Top.GetType() == pages[i], Long), $"{pages[i].Name}: the screen shows {Ui.Run(() => Top.GetType().Name)}");
+					Ui.Await(() => home.Navigation.PopAsync());
+					WaitFor<HomePage>();
+				}
+
+				// The server's data changes: a new cycle count, and order SO-7005 is now fully allocated.
+				Exec(server, "insert into cyclecount (cyclecountid, whid, createdby, datestarted) values (8002, 1, 1, '2024-06-21 07:00:00')");
+				Exec(server, "insert into cyclecountlocation (cyclecountid, invlocationid) values (8002, 7)");
+				Exec(server, "update customerorderallocation set allocatedquantity = 10 where allocationid = 7");
+				TapTile(HomePage.cycleCountLabel);
+				TapTile(HomePage.ordersReadyLabel);
+				Assert.True(Ui.WaitUntil(() => home.cycleCountValue.Text == "2", Long), Ui.Run(() => home.cycleCountValue.Text));
+				Assert.True(Ui.WaitUntil(() => home.ordersReadyValue.Text == "5", Long), Ui.Run(() => home.ordersReadyValue.Text));
+
+				// The server goes down: the count tiles show "-".
+				server.Dispose();
+				TapTile(HomePage.cycleCountLabel);
+				TapTile(HomePage.ordersReadyLabel);
+				Assert.True(Ui.WaitUntil(() => home.cycleCountValue.Text == "-" && home.ordersReadyValue.Text == "-", Long));
+				Assert.IsType<HomePage>(Ui.Run(() => Top));
+			}
+		}
+
+		[Fact]
+		public void APickerSeesOnlyWhatThePickerRoleAllowsAndLogsOut()
+		{
+			using (var server = new Server())
+			{
+				Start(server);
+				var home = Login("picker", "picker123");
+				Assert.Equal(new[] { App.GetString("ViewInventory"), App.GetString("Orders"), App.GetString("Settings"), App.GetString("Logout") }, MenuNames(home));
+				TapMenu(home, App.GetString("Logout"));
+				WaitFor<LoginPage>();
+				Assert.Null(App.LoggedInUser);
+			}
+		}
+
+		[Fact]
+		public void ChangeWarehouseMovesTheTilesAndListsToTheOtherWarehouse()
+		{
+			using (var server = new Server())
+			{
+				Start(server, dialogs: d => d.Kind == "ActionSheet" ? "North Warehouse" : d.Buttons.FirstOrDefault());
+				var home = Login("admin", "admin123");
+				Assert.True(Ui.WaitUntil(() => home.ordersReadyValue.Text == "4", Long));
+				TapMenu(home, App.GetString("Receiving"));
+				var receive = WaitFor<ReceivePage>();
+				var item = Ui.Run(() => receive.ToolbarItems.First(t => t.Text == "Change Warehouse"));
+				Ui.Run(() => ((IMenuItemController)item).Activate());
+
+				Assert.True(Ui.WaitUntil(() => HomePage.warehouseName.Text == "North Warehouse", Long), string.Join(" | ", Dialogs.Log));
+				Assert.Equal(2, server.Scalar<int>("select whid from users where userid = 1"));
+				Assert.Equal(2, App.LoggedInUser.whid);
+				Assert.Equal("NW", Ui.Run(() => HomePage.warehouseInitials.Text));
+				// Warehouse 2 expects PO-5004 and transfer order 9002; it has no cycle count, and
+				// one order ready to pick (SO-7004).
+				Assert.True(Ui.WaitUntil(() => HomePage.deliveriesValue.Text == "1" && home.cycleCountValue.Text == "0" && home.ordersReadyValue.Text == "1", Long),
+					Ui.Run(() => HomePage.deliveriesValue.Text + " " + home.cycleCountValue.Text + " " + home.ordersReadyValue.Text));
+				Assert.Equal(new[] { "PO-5004" }, Ui.Run(() => ReceivePage.PurchaseOrdersList.Table.ItemsSource.Cast<Classes.Receivable>().Select(r => r.AltId).ToArray()));
+			}
+		}
+
+		[Fact]
+		public void TheSettingsAreKeptWhenLeftAndAfterARestart()
+		{
+			using (var server = new Server())
+			{
+				Start(server);
+				string data = Phone.AppDataDirectory;
+				var home = Login("admin", "admin123");
+				TapMenu(home, App.GetString("Settings"));
+				var admin = WaitFor<AdminPage>();
+				Assert.Equal(new[] { true, false, false }, Switches(admin));
+				Ui.Run(() => { foreach (var s in Descendants(admin).OfType<Switch>()) s.IsToggled = !s.IsToggled; });
+				// The partial orders switch saves once the orders for offline picking are stored.
+				Assert.True(Ui.WaitUntil(() => DeviceSettingsDataAccess.GetDeviceSettings().enablepartialorders == 1, Long));
+				DeviceSettings saved = DeviceSettingsDataAccess.GetDeviceSettings();
+				Assert.Equal(new[] { 0, 1 }, new[] { (int)saved.enablebarcodeapplication, (int)saved.enableonetoonescanning });
+				Ui.Await(() => home.Navigation.PopAsync());
+				TapMenu(home, App.GetString("Settings"));
+				Assert.Equal(new[] { false, true, true }, Switches(WaitFor<AdminPage>()));
+
+				Start(server, data);
+				home = Login("admin", "admin123");
+				TapMenu(home, App.GetString("Settings"));
+				Assert.Equal(new[] { false, true, true }, Switches(WaitFor<AdminPage>()));
+			}
+		}
+
+		[Fact]
+		public void AReceiptGoesUpWithTheNextSynchronisationOnce()
+		{
+			using (var server = new Server())
+			{
+				Start(server);
+				var home = Login("admin", "admin123");
+				// 5 Blue Widgets received on PO-5001 into A-01, saved as the receive page saves them.
+				var line = PurchaseOrderDataAccess.GetPurchaseOrder(5001).Items.Single(l => l.polid == 1);
+				PurchaseOrderDataAccess.SaveReceivedItem(line, 5, 4.50m, 3);
+				string stock = "select sum(quantity) from stock where invlocationid = 3 and imasterid = 101";
+				Assert.Equal(40.0, server.Scalar<double>(stock));
+
+				TapMenu(home, App.GetString("Settings"));
+				var admin = WaitFor<AdminPage>();
+				Click(admin, "Synchronize Database");
+				WaitForLabels(admin, "Upload Done", "Reference Done", "Core Done", "Inventory Done", "All Done");
+				Assert.Equal(45.0, server.Scalar<double>(stock));
+				Assert.Equal(5.0, server.Scalar<double>("select delivered from poline where polid = 1"));
+				// The next download holds the delivery.
+				Assert.Equal(5.0, PurchaseOrderDataAccess.GetPurchaseOrder(5001).Items.Single(l => l.polid == 1).delivered);
+
+				Click(admin, "Synchronize Database");
+				WaitForLabels(admin, "Upload Done", "Reference Done", "Core Done", "Inventory Done", "All Done");
+				Assert.Equal(45.0, server.Scalar<double>(stock));
+				Assert.Equal(5.0, server.Scalar<double>("select delivered from poline where polid = 1"));
+			}
+		}
+
+		[Fact]
+		public void WithTheServerStoppedTheSynchronisationFails()
+		{
+			using (var server = new Server())
+			{
+				Start(server);
+				var home = Login("admin", "admin123");
+				TapMenu(home, App.GetString("Settings"));
+				var admin = WaitFor<AdminPage>();
+				server.Dispose();
+				Click(admin, "Synchronize Database");
+				string alert = AnswerAlert(App.GetString("Ok"));
+				Assert.True(alert.Contains(App.GetString("ConnectionError")), alert);
+				WaitForLabels(admin, "Upload Done", "Reference Failed", "Core Failed", "Inventory Failed", "All Failed");
+
+				// A receipt waiting to go up fails to upload, and is kept for the next synchronisation.
+				var line = PurchaseOrderDataAccess.GetPurchaseOrder(5001).Items.Single(l => l.polid == 1);
+				PurchaseOrderDataAccess.SaveReceivedItem(line, 5, 4.50m, 3);
+				Click(admin, "Synchronize Database");
+				WaitForLabels(admin, "Upload Failed");
+				Assert.Equal(1, InventoryDataAccess.GetChangesCount());
+			}
+		}
+
+		// ---------------------------------------------------------------- helpers
+
+		static void Exec(Server server, string sql)
+		{
+			using (var db = new SQLiteConnection(server.StatePath))
+				db.Execute(sql);
+		}
+
+		static void TapMenu(HomePage home, string name)
+		{
+			var menu = Find<ListView>(home);
+			int index = MenuNames(home).IndexOf(name);
+			Ui.Run(() => menu.NotifyRowTapped(index, null));
+		}
+
+		/// <summary>Taps the tile that holds the view.</summary>
+		static void TapTile(View view) =>
+			Ui.Run(() => ((TapGestureRecognizer)((View)view.Parent).GestureRecognizers[0]).SendTapped((View)view.Parent));
+
+		static bool[] Switches(AdminPage admin) =>
+			Ui.Run(() => Descendants(admin).OfType<Switch>().Where(s => s.IsVisible).Select(s => s.IsToggled).ToArray());
+
+		static void WaitForLabels(Page page, params string[] texts) =>
+			Assert.True(Ui.WaitUntil(() => texts.All(t => Descendants(page).OfType<Label>().Any(l => l.IsVisible && l.Text == t)), Long),
+				string.Join(", ", Ui.Run(() => Descendants(page).OfType<Label>().Where(l => l.IsVisible).Select(l => l.Text))));
+
+		static List<string> MenuNames(HomePage home) =>
+			Ui.Run(() => Find<ListView>(home).ItemsSource.Cast<NavigationMenuItem>().Select(i => i.Name).ToList());
+	}
+}
