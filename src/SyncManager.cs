@@ -173,16 +173,17 @@ namespace Pelviria
                 // In this path saved requests are replayed before any database file is replaced.
                 RestRecoveryManager.ProcessSavedRequests();
 
-                bool error = false;
+                string returnError = "";
 
                 try
                 {
                     // The connection is closed before the file is overwritten and reset
                     // afterwards, so later queries open the replaced database.
                     Pelviria.Data.ReferenceDataAccess.CloseConnection();
-                    SaveDatabase(dbs.ReferenceData.Database, dbs.ReferenceData.MD5, "zen_reference");
+                    bool saved = SaveDatabase(dbs.ReferenceData.Database, dbs.ReferenceData.MD5, "zen_reference");
                     Pelviria.Data.ReferenceDataAccess.ResetConnection();
 
+                    if (!saved) { throw new IOException(mErrorDownloadRefernceDatabase); }
                     Messager.SendMessage(SyncMessager.DownloadReferenceSuccess);
                 }
                 catch (Exception e)
@@ -191,49 +192,51 @@ namespace Pelviria
                     // SaveDatabase, which treats an empty URL as nothing to replace.
                     if (!String.IsNullOrEmpty(dbs.ReferenceData.Database))
                     {
-                        Messager.SendMessage(SyncMessager.DownloadDatabasesFailure);
-                        error = true;
+                        Messager.SendMessage(SyncMessager.DownloadReferenceFailure, mErrorDownloadRefernceDatabase);
+                        returnError += " " + mErrorDownloadRefernceDatabase;
                     }
                 }
 
-                // Each database is attempted even when an earlier one failed. error only chooses
-                // the final message.
+                // Each database is attempted even when an earlier one failed. returnError only
+                // chooses the final message.
                 try
                 {
                     Pelviria.Data.InventoryDataAccess.CloseConnection();
-                    SaveDatabase(dbs.InvData.Database, dbs.InvData.MD5, "zen_inventory");
+                    bool saved = SaveDatabase(dbs.InvData.Database, dbs.InvData.MD5, "zen_inventory");
                     Pelviria.Data.InventoryDataAccess.ResetConnection();
 
+                    if (!saved) { throw new IOException(mErrorDownloadInventoryDatabase); }
                     Messager.SendMessage(SyncMessager.DownloadInventorySuccess);
                 }
                 catch (Exception e)
                 {
                     if (!String.IsNullOrEmpty(dbs.InvData.Database))
                     {
-                        Messager.SendMessage(SyncMessager.DownloadInventoryFailure);
-                        error = true;
+                        Messager.SendMessage(SyncMessager.DownloadInventoryFailure, mErrorDownloadInventoryDatabase);
+                        returnError += " " + mErrorDownloadInventoryDatabase;
                     }
                 }
 
                 try
                 {
                     Pelviria.Data.CoreDataAccess.CloseConnection();
-                    SaveDatabase(dbs.CoreData.Database, dbs.CoreData.MD5, "zen_core");
+                    bool saved = SaveDatabase(dbs.CoreData.Database, dbs.CoreData.MD5, "zen_core");
                     Pelviria.Data.CoreDataAccess.ResetConnection();
+                    if (!saved) { throw new IOException(mErrorDownloadCoreDatabase); }
                     Messager.SendMessage(SyncMessager.DownloadCoreSuccess);
                 }
                 catch (Exception e)
                 {
                     if (!String.IsNullOrEmpty(dbs.CoreData.Database))
                     {
-                        Messager.SendMessage(SyncMessager.DownloadCoreFailure);
-                        error = true;
+                        Messager.SendMessage(SyncMessager.DownloadCoreFailure, mErrorDownloadCoreDatabase);
+                        returnError += " " + mErrorDownloadCoreDatabase;
                     }
                 }
 
-                if (error)
+                if (returnError != "")
                 {
-                    Messager.SendMessage(SyncMessager.DownloadDatabasesFailure);
+                    Messager.SendMessage(SyncMessager.DownloadDatabasesFailure, returnError.Trim());
                 }
                 else
                 {
@@ -438,9 +441,17 @@ namespace Pelviria
                 if (zenSoap == null)
                 {
                     // Wait() holds this call until the REST upload has finished, before success is
-                    // signalled.
-                    Task.Run(() => { RestManager.ProcessInvDb(encodedDB, checksum); })
-                        .Wait();
+                    // signalled; as over SOAP, the changes are purged only once the server took them.
+                    try
+                    {
+                        Task.Run(() => RestManager.ProcessInvDb(encodedDB, checksum)).Wait();
+                    }
+                    catch (System.Exception e)
+                    {
+                        Messager.SendMessage(SyncMessager.ProcessInventoryFailure, mErrorProcessInventoryData);
+                        return mErrorProcessInventoryData;
+                    }
+                    Data.InventoryDataAccess.PurgeChanges();
                 }
                 else
                 {

@@ -845,10 +845,7 @@ namespace Pelviria.Rest
             return resp.Status;
         }
 
-        /// <summary>
-        /// async void means the caller cannot await this, and failures are not returned to it.
-        /// </summary>
-        public static async void ProcessInvDb(string encodedDb, string checkSum)
+        public static async Task ProcessInvDb(string encodedDb, string checkSum)
         {
             string j = JsonConvert.SerializeObject(new
             {
@@ -872,10 +869,10 @@ namespace Pelviria.Rest
             // The session id and the local core, inventory and reference versions go in the query,
             // so the server can answer relative to what the device already holds.
             string uriPath = String.Format("/users/dbs?sessionId={0}&coreversion={1}&inventoryversion={2}&referenceversion={3}", sessionId, coreVersion, inventoryVersion, referenceVersion);
-            string uriresult = await RequestAsync(uriPath, HttpMethodType.Get, false, false, "", true);
             ZenDatabases zenPushLocation;
             try
             {
+                string uriresult = await RequestAsync(uriPath, HttpMethodType.Get, false, false, "", true);
                 zenPushLocation = JsonConvert.DeserializeObject<ZenDatabases>(uriresult);
             }
             catch (Exception ex)

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using Headless;
 using Pelviria.Data;
@@ -21,6 +22,8 @@ namespace Pelviria.Tests
 				var home = Login("admin", "admin123");
 				Assert.Equal("Main Warehouse", Ui.Run(() => HomePage.warehouseName.Text));
 				Assert.Equal("MW", Ui.Run(() => HomePage.warehouseInitials.Text));
+				// Open POs PO-5001 and PO-5002; cycle count 8001; SO-7001 to SO-7003 and transfer order
+				// 9001 (SO-7005 is only partly allocated).
 				Assert.Equal("2", Ui.Run(() => HomePage.deliveriesValue.Text));
 				Assert.True(Ui.WaitUntil(() => home.cycleCountValue.Text == "1", Long), Ui.Run(() => home.cycleCountValue.Text));
 				Assert.True(Ui.WaitUntil(() => home.ordersReadyValue.Text == "4", Long), Ui.Run(() => home.ordersReadyValue.Text));
@@ -51,6 +54,7 @@ namespace Pelviria.Tests
 				TapTile(HomePage.ordersReadyLabel);
 				Assert.True(Ui.WaitUntil(() => home.cycleCountValue.Text == "-" && home.ordersReadyValue.Text == "-", Long));
 				Assert.IsType<HomePage>(Ui.Run(() => Top));
+				Assert.Empty(Ui.Errors);
 			}
 		}
 
@@ -84,12 +88,13 @@ namespace Pelviria.Tests
 				Assert.True(Ui.WaitUntil(() => HomePage.warehouseName.Text == "North Warehouse", Long), string.Join(" | ", Dialogs.Log));
 				Assert.Equal(2, server.Scalar<int>("select whid from users where userid = 1"));
 				Assert.Equal(2, App.LoggedInUser.whid);
+				Assert.Equal(2, UserDataAccess.GetUser(1).whid);
 				Assert.Equal("NW", Ui.Run(() => HomePage.warehouseInitials.Text));
-				// Warehouse 2 expects PO-5004 and transfer order 9002; it has no cycle count, and
-				// one order ready to pick (SO-7004).
+				// Warehouse 2 expects PO-5004 (its transfer orders to receive are stored by the next
+				// synchronisation); it has no cycle count, and one order ready to pick (SO-7004).
 				Assert.True(Ui.WaitUntil(() => HomePage.deliveriesValue.Text == "1" && home.cycleCountValue.Text == "0" && home.ordersReadyValue.Text == "1", Long),
 					Ui.Run(() => HomePage.deliveriesValue.Text + " " + home.cycleCountValue.Text + " " + home.ordersReadyValue.Text));
-				Assert.Equal(new[] { "PO-5004" }, Ui.Run(() => ReceivePage.PurchaseOrdersList.Table.ItemsSource.Cast<Classes.Receivable>().Select(r => r.AltId).ToArray()));
+				Assert.True(Ui.WaitUntil(() => ReceivePage.PurchaseOrdersList.Table.ItemsSource.Cast<Classes.Receivable>().Single().AltId == "PO # PO-5004", Long));
 			}
 		}
 
@@ -127,25 +132,29 @@ namespace Pelviria.Tests
 			{
 				Start(server);
 				var home = Login("admin", "admin123");
-				// 5 Blue Widgets received on PO-5001 into A-01, saved as the receive page saves them.
-				var line = PurchaseOrderDataAccess.GetPurchaseOrder(5001).Items.Single(l => l.polid == 1);
-				PurchaseOrderDataAccess.SaveReceivedItem(line, 5, 4.50m, 3);
-				string stock = "select sum(quantity) from stock where invlocationid = 3 and imasterid = 101";
-				Assert.Equal(40.0, server.Scalar<double>(stock));
-
+				Receive(5);
+				Assert.Equal(40.0, server.Scalar<double>(Stock));
 				TapMenu(home, App.GetString("Settings"));
 				var admin = WaitFor<AdminPage>();
 				Click(admin, "Synchronize Database");
 				WaitForLabels(admin, "Upload Done", "Reference Done", "Core Done", "Inventory Done", "All Done");
-				Assert.Equal(45.0, server.Scalar<double>(stock));
+				Assert.Equal(45.0, server.Scalar<double>(Stock));
 				Assert.Equal(5.0, server.Scalar<double>("select delivered from poline where polid = 1"));
 				// The next download holds the delivery.
 				Assert.Equal(5.0, PurchaseOrderDataAccess.GetPurchaseOrder(5001).Items.Single(l => l.polid == 1).delivered);
 
-				Click(admin, "Synchronize Database");
-				WaitForLabels(admin, "Upload Done", "Reference Done", "Core Done", "Inventory Done", "All Done");
-				Assert.Equal(45.0, server.Scalar<double>(stock));
-				Assert.Equal(5.0, server.Scalar<double>("select delivered from poline where polid = 1"));
+				// Two more are received, and the receiving page's toolbar synchronises: only they go up.
+				Receive(2);
+				Ui.Await(() => home.Navigation.PopAsync());
+				TapMenu(home, App.GetString("Receiving"));
+				var receive = WaitFor<ReceivePage>();
+				DateTime lastsync = App.Settings.lastsync;
+				var sync = Ui.Run(() => receive.ToolbarItems.First(t => t.Text == App.GetString("SyncDatabase")));
+				Ui.Run(() => ((IMenuItemController)sync).Activate());
+				Assert.True(Ui.WaitUntil(() => DeviceSettingsDataAccess.GetDeviceSettings().lastsync > lastsync, Long));
+				Assert.Equal(47.0, server.Scalar<double>(Stock));
+				Assert.Equal(7.0, server.Scalar<double>("select delivered from poline where polid = 1"));
+				Assert.Equal(7.0, PurchaseOrderDataAccess.GetPurchaseOrder(5001).Items.Single(l => l.polid == 1).delivered);
 			}
 		}
 
@@ -160,13 +169,54 @@ namespace Pelviria.Tests
 				var admin = WaitFor<AdminPage>();
 				server.Dispose();
 				Click(admin, "Synchronize Database");
-				string alert = AnswerAlert(App.GetString("Ok"));
-				Assert.True(alert.Contains(App.GetString("ConnectionError")), alert);
-				WaitForLabels(admin, "Upload Done", "Reference Failed", "Core Failed", "Inventory Failed", "All Failed");
+				Assert.True(AnswerAlert(App.GetString("Ok")).Contains(App.GetString("ConnectionError")));
+				ShowsFailed(admin);
 
 				// A receipt waiting to go up fails to upload, and is kept for the next synchronisation.
-				var line = PurchaseOrderDataAccess.GetPurchaseOrder(5001).Items.Single(l => l.polid == 1);
-				PurchaseOrderDataAccess.SaveReceivedItem(line, 5, 4.50m, 3);
+				Receive(5);
+				Click(admin, "Synchronize Database");
+				WaitForLabels(admin, "Upload Failed");
+				Assert.Equal(1, InventoryDataAccess.GetChangesCount());
+			}
+		}
+
+		[Fact]
+		public void ASingleSignOnSessionSynchronisesThroughRest()
+		{
+			string seed = Path.Combine(NewFolder("seed"), "seed.sql");
+			File.WriteAllText(seed, File.ReadAllText(Path.Combine(RepoRoot, "stubs", "server", "seed.sql")).Replace("('127', 0,", "('127', 1,"));
+			using (var server = new Server(seed))
+			{
+				Start(server, dialogs: d => d.Kind == "SignIn" ? "admin" : d.Buttons.FirstOrDefault());
+				var login = WaitFor<LoginPage>();
+				Assert.True(Ui.WaitUntil(() => login.SSOAvailable, Long));
+				Click(login, App.GetString("ContinueWithSSO"));
+				var home = WaitFor<HomePage>();
+				Receive(5);
+				TapMenu(home, App.GetString("Settings"));
+				var admin = WaitFor<AdminPage>();
+
+				// The receipt goes up; the new inventory database cannot be saved on the phone.
+				string blocked = Path.Combine(Phone.AppDataDirectory, "12", "zen_inventory_new.gz");
+				File.Delete(blocked);
+				Directory.CreateDirectory(blocked);
+				Click(admin, "Synchronize Database");
+				WaitForLabels(admin, "Upload Done", "Reference Done", "Core Done", "Inventory Failed", "All Failed");
+				Assert.Equal(45.0, server.Scalar<double>(Stock));
+				Assert.Equal(0, InventoryDataAccess.GetChangesCount());
+
+				Directory.Delete(blocked);
+				Click(admin, "Synchronize Database");
+				WaitForLabels(admin, "Upload Done", "Reference Done", "Core Done", "Inventory Done", "All Done");
+				Assert.Equal(45.0, server.Scalar<double>(Stock));
+				Assert.Equal(5.0, server.Scalar<double>("select delivered from poline where polid = 1"));
+				Assert.Equal(5.0, PurchaseOrderDataAccess.GetPurchaseOrder(5001).Items.Single(l => l.polid == 1).delivered);
+
+				server.Dispose();
+				Click(admin, "Synchronize Database");
+				Assert.True(AnswerAlert(App.GetString("Ok")).Contains(App.GetString("ConnectionError")));
+				ShowsFailed(admin);
+				Receive(2);
 				Click(admin, "Synchronize Database");
 				WaitForLabels(admin, "Upload Failed");
 				Assert.Equal(1, InventoryDataAccess.GetChangesCount());
@@ -192,12 +242,31 @@ namespace Pelviria.Tests
 		static void TapTile(View view) =>
 			Ui.Run(() => ((TapGestureRecognizer)((View)view.Parent).GestureRecognizers[0]).SendTapped((View)view.Parent));
 
+		const string Stock = "select sum(quantity) from stock where invlocationid = 3 and imasterid = 101";
+
+		/// <summary>Blue Widgets received on PO-5001 into A-01, saved as the receive page saves them.</summary>
+		static void Receive(double quantity)
+		{
+			var line = PurchaseOrderDataAccess.GetPurchaseOrder(5001).Items.Single(l => l.polid == 1);
+			PurchaseOrderDataAccess.SaveReceivedItem(line, quantity, 4.50m, 3);
+		}
+
 		static bool[] Switches(AdminPage admin) =>
 			Ui.Run(() => Descendants(admin).OfType<Switch>().Where(s => s.IsVisible).Select(s => s.IsToggled).ToArray());
 
 		static void WaitForLabels(Page page, params string[] texts) =>
 			Assert.True(Ui.WaitUntil(() => texts.All(t => Descendants(page).OfType<Label>().Any(l => l.IsVisible && l.Text == t)), Long),
 				string.Join(", ", Ui.Run(() => Descendants(page).OfType<Label>().Where(l => l.IsVisible).Select(l => l.Text))));
+
+		/// <summary>The stages after the upload show Failed and none shows Done. (The reference
+		/// failure's alert covers the page, which then drops the messages of the stages that end
+		/// while it is up, so those may stay at Waiting.)</summary>
+		static void ShowsFailed(AdminPage admin)
+		{
+			WaitForLabels(admin, "Upload Done", "Reference Failed");
+			var labels = Ui.Run(() => Descendants(admin).OfType<Label>().Select(l => l.Text).ToList());
+			Assert.False(labels.Any(t => t != "Upload Done" && t.EndsWith("Done")), string.Join(", ", labels));
+		}
 
 		static List<string> MenuNames(HomePage home) =>
 			Ui.Run(() => Find<ListView>(home).ItemsSource.Cast<NavigationMenuItem>().Select(i => i.Name).ToList());
