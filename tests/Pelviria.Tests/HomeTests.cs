@@ -114,8 +114,9 @@ namespace Pelviria.Tests
 				Assert.True(Ui.WaitUntil(() => DeviceSettingsDataAccess.GetDeviceSettings().enablepartialorders == 1, Long));
 				DeviceSettings saved = DeviceSettingsDataAccess.GetDeviceSettings();
 				Assert.Equal(new[] { 0, 1 }, new[] { (int)saved.enablebarcodeapplication, (int)saved.enableonetoonescanning });
+				// Back, and in again through the toolbar's admin icon.
 				Ui.Await(() => home.Navigation.PopAsync());
-				TapMenu(home, App.GetString("Settings"));
+				Ui.Run(() => ((IMenuItemController)home.ToolbarItems.Single(t => t.ClassId == "admin")).Activate());
 				Assert.Equal(new[] { false, true, true }, Switches(WaitFor<AdminPage>()));
 
 				Start(server, data);
