@@ -194,6 +194,13 @@ namespace Pelviria
 				DeviceSettingsDataAccess.UpdateSettings(App.Settings);
 
 				ZenDatabases dbs = await RestManager.GetZenDatabases();
+				if (dbs == null)
+				{
+					App.restfulSession = null;
+					App.SSOEnabled = false;
+					ErrorLabel.Text = mLoginError;
+					return;
+				}
 				await Task.Run(() => DownloadDatabases(dbs, null));
 
 				App.LoggedInUser = UserDataAccess.GetUser(int.Parse(App.restfulSession.user.userid));
