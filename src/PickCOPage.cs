@@ -217,8 +217,6 @@ namespace Pelviria
                 else
                 {
                     await ClaimOrder();
-
-                    ConfirmPickBtn.IsEnabled = true;
                 }
             };
 
@@ -900,6 +898,7 @@ namespace Pelviria
                         _Claimed = true;
                         ClaimBtn.Text = mRemoveClaim;
                         this.Title = mTitle2;
+                        ConfirmPickBtn.IsEnabled = true;
 
                         RestOrder.PickClaimerId = App.LoggedInUser.userid;
 
@@ -1345,7 +1344,7 @@ namespace Pelviria
 
                 // Pick All takes the picker maximum, the full remaining quantity; Pick takes the
                 // entered value.
-                int pickQty = sender == PickAllBtn ? pickerView.PickerEntry.Max : Convert.ToInt32(pickerView.PickerEntry.Text);
+                double pickQty = sender == PickAllBtn ? pickerView.PickerEntry.Max : Convert.ToDouble(pickerView.PickerEntry.Text);
 
                 if (item.Serialized)
                 {

@@ -179,7 +179,6 @@ namespace Pelviria
                 else
                 {
                     await ClaimOrder();
-                    ConfirmPickBtn.IsEnabled = true;
                 }
             };
 
@@ -1018,6 +1017,7 @@ namespace Pelviria
                         _Claimed = true;
                         ClaimBtn.Text = mRemoveClaim;
                         Title = mTitle2;
+                        ConfirmPickBtn.IsEnabled = true;
                         //Attach to Order Object 
                         RestOrder.PickClaimerId = App.LoggedInUser.userid;
 
@@ -1421,21 +1421,21 @@ namespace Pelviria
                 // Pick All takes the picker maximum, which is the remaining quantity from when the
                 // dialog opened; Pick parses the typed text, so non-numeric text throws here
                 // before anything is recorded.
-                int plusX = sender == PickAllBtn ? pickerView.PickerEntry.Max : System.Convert.ToInt32(pickerView.PickerEntry.Text);
+                double plusX = sender == PickAllBtn ? pickerView.PickerEntry.Max : System.Convert.ToDouble(pickerView.PickerEntry.Text);
                 // For serialized items the scanned serial count must equal the quantity exactly;
                 // on a mismatch the buttons are toggled back on and nothing is added to the pick.
                 if (item.Serialized)
                 {
                     if (PickSerials.Count > plusX)
                     {
-                        int extra = PickSerials.Count - plusX;
+                        var extra = PickSerials.Count - plusX;
                         await new ZenAlert("", String.Format(mOverScanned, extra.ToString()), mOk, "").DisplayZenAlert();
                         ToggleDialogButtons();
                         return;
                     }
                     else if (PickSerials.Count < plusX)
                     {
-                        int extra = plusX - PickSerials.Count;
+                        var extra = plusX - PickSerials.Count;
                         await new ZenAlert("", String.Format(mUnderScanned, extra.ToString()), mOk, "").DisplayZenAlert();
                         ToggleDialogButtons();
                         return;

@@ -309,16 +309,13 @@ namespace Pelviria
 									{
 										await new ZenAlert("", mPartialOrderCompletedMessage, mOk, "", true).DisplayZenAlert();
 									}
-									else if (claimer != null)
-									{
-										// This branch comes before the empty-items check, so a
-										// transfer order with any claimer record opens even when
-										// it has no allocation.
-										await Navigation.PushAsync(new PickTOPage(order.TransferOrderId, claimer.UserId == App.LoggedInUser.userid, ref order));
-									}
 									else if(items.Count == 0)
 									{
 										await new ZenAlert(mUnallocatedOrderTitle, mUnallocatedOrderBody, mOk).DisplayZenAlert();
+									}
+									else if (claimer != null)
+									{
+										await Navigation.PushAsync(new PickTOPage(order.TransferOrderId, claimer.UserId == App.LoggedInUser.userid, ref order));
 									}
                                     else
                                     {
