@@ -467,9 +467,9 @@ namespace Pelviria
 			PutawayLocationRow.RowPicker.SetAppThemeColor(VisualElement.BackgroundColorProperty, ZenColor.PageBackground, ZenColor.ListCellBackgroundEvenDark);
 			PutawayLocationRow.RowPicker.SetAppThemeColor(Picker.TextColorProperty, Color.Black, Color.White);
 			PutawayLocationRow.SetAppThemeColor(VisualElement.BackgroundColorProperty, ZenColor.PageBackground, ZenColor.ListCellBackgroundEvenDark);
-			// The putaway picker starts on the same index, but PutawayLocationId stays 0 until the
-			// user changes it.
+			// The putaway picker starts on the same index, and PutawayLocationId with it.
 			PutawayLocationRow.RowPicker.SelectedIndex = defaultSelectIndex;
+			PutawayLocationId = PutawayLocations[PutawayLocationRow.RowPicker.SelectedIndex].ilid;
 			PutawayLocationRow.RowPicker.SelectedIndexChanged += (sender, e) => {
 				PutawayLocationId = PutawayLocations[PutawayLocationRow.RowPicker.SelectedIndex].ilid;
 			};
@@ -726,9 +726,12 @@ namespace Pelviria
 						if (output != 0)
 						{
 							//Breaks up the list using the commas to update the list of serial boxes correctly
-							foreach (string singleSerial in item.SerialNumbers.Split(","))
+							if (singleItem.serialized == 1)
 							{
-								SerialDataAccess.SaveReceivedSerial(singleSerial, poLine.polid, poLine.polimasterid, location);
+								foreach (string singleSerial in item.SerialNumbers.Split(","))
+								{
+									SerialDataAccess.SaveReceivedSerial(singleSerial, poLine.polid, poLine.polimasterid, location);
+								}
 							}
 							// OriginalDelivered moves up only after the line saved, so a failed
 							// line stays eligible on the next attempt.
@@ -1088,7 +1091,7 @@ namespace Pelviria
 		}
         
         ItemMaster itemMaster = ItemMasterDataAccess.GetItemMasterById(toi == null ? poLine.polimasterid : toi.ItemId);
-        decimal unitCost = Convert.ToDecimal(CostEntry.Text);
+        decimal unitCost = itemModel.unitcost;
         
         // One-to-one scanning always receives exactly one unit per scan, so the check for less
         // than one below never triggers.
@@ -1450,6 +1453,12 @@ namespace Pelviria
 		//If Item requires a lot number, show lot number.
 
 		List<int> rowRatios = new List<int>() { 1, 1 };
+
+		if (!isTransferOrder)
+		{
+			CostEntry.Text = itemModel.unitcost.ToString();
+			dialogInputContainer.Children.Add(new InputGrid(new List<View>() { new DialogInputLabel("Unit Cost:"), CostEntry }, rowRatios));
+		}
 
 
 		var lotLabel = new DialogInputLabel(Lexicon.GetField("ITEMMASTER", "IMFLOTNO") + ":");
@@ -2465,6 +2474,7 @@ namespace Pelviria
 		{
 			//clear old search and display new blank one
 			ItemsList.ClearReceiveSearch(ItemsModelList);
+			ItemsList.IsEnabled = !bar.IsFocused;
 
 			//Show everything
 			itemSearchBar.DropDown.ItemsSource = comboData;

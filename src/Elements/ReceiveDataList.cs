@@ -36,12 +36,15 @@ namespace Pelviria.Elements
                 List<Receivable> filteredOrders = _Orders.FindAll(orders =>
                     orders.AltId.ToLower().Contains(searchTerm));
 
-                // If every order matches, the table keeps whatever it showed, and _Modified stays
-                // false.
+                // If every order matches, the full list is shown again.
                 if (filteredOrders.Count != _Orders.Count)
                 {
                     _Table.ItemsSource = filteredOrders;
                     _Modified = true;
+                }
+                else
+                {
+                    ClearSearch();
                 }
             }
         }
