@@ -678,6 +678,8 @@ namespace Pelviria
 					foreach (var transferOrderItem in transferOrderItems)
 					{
 						var offlineItem = TransferOrderReceiveDataAccess.GetTransferOrderItemReceive(transferOrderItem.TransferOrderItemId, App.Settings.lastcompanyid, TransferOrder.OfflineTransferOrderReceiveId, transferOrderItem.OfflineTransferOrderItemId);
+						// Received on the server, so the stored line has nothing left to replay.
+						transferOrderItem.ReceivedQuantity = 0;
 						TransferOrderReceiveDataAccess.UpdateTransferOrderItemReceive(TransferOrderReceiveDataAccess.ConvertTransferOrderItemReceiveToOffline(transferOrderItem, TransferOrder.OfflineTransferOrderReceiveId, offlineItem));
 					}
 				}
@@ -1170,8 +1172,7 @@ namespace Pelviria
 					}
 				}
 
-				// The earlier ReceivedQuantity is kept so a failed call can restore it on both the
-				// item and the view model.
+				// The earlier ReceivedQuantity is kept so a failed call can restore it on the item.
 				float oldReceiveQty = transferOrderItem.ReceivedQuantity;
                 transferOrderItem.ReceivedQuantity = (float)quantity;
                 transferOrderItem.DeliveredQuantity += (float)quantity;
@@ -1197,7 +1198,6 @@ namespace Pelviria
 				catch (Exception ex)
 				{
 					output = 0;
-					itemModel.delivered = oldReceiveQty;
 					transferOrderItem.ReceivedQuantity = oldReceiveQty;
 					quantity = 0.0;
 
@@ -1256,7 +1256,6 @@ namespace Pelviria
 				catch (Exception ex)
 				{
 					output = 0;
-					itemModel.delivered = oldReceiveQty;
 					transferOrderItem.ReceivedQuantity = oldReceiveQty;
 					quantity = 0.0;
 				}
@@ -1277,11 +1276,16 @@ namespace Pelviria
         }
 
         // The line counters rise only after a successful save; a failed transfer call set quantity
-        // to 0 and returned above.
-        itemModel.delivered += quantity;
+        // to 0 and returned above. A transfer scan is already received on the server, so it counts
+        // as accepted and Accept Delivery does not send it again.
 		if (!isTransferOrder)
 		{ 
+			itemModel.delivered += quantity;
 			poLine.delivered += quantity;
+		}
+		else
+		{
+			itemModel.OriginalDelivered += quantity;
 		}
         // Listeners get the item id so they can refresh that item's delivered figure.
         MessagingCenter.Send(this, "updateDelivered", (poLine == null ? toi.ItemId : poLine.polimasterid));
