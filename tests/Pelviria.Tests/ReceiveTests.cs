@@ -1,0 +1,337 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Headless;
+using Pelviria.Classes;
+using Pelviria.Data;
+using Pelviria.Elements;
+using SQLite;
+using Xamarin.Forms;
+using Xunit;
+using static Pelviria.Tests.Harness;
+
+namespace Pelviria.Tests
+{
+	public class ReceiveTests
+	{
+		[Fact]
+		public void ReceiveADeliveryAgainstAPurchaseOrderAndSynchronise()
+		{
+			using (var server = new Server())
+			{
+				Start(server);
+				var home = Login("receiver", "receiver123");
+				double stockBefore = server.Scalar<double>("select sum(quantity) from stock where whid = 1");
+				OpenMenu(home, App.GetString("Receiving"));
+				var receive = WaitFor<ReceivePage>();
+				// A camera scan into the search bar filters the list to the order.
+				Phone.EnqueueBarcode("PO-5001");
+				TapImage(receive);
+				Assert.True(Ui.WaitUntil(() => Orders().Count == 1, Long));
+				var page = OpenOrder("PO-5001");
+				Assert.Equal("Supplier: Acme Supply", Find<Label>(page).Text);
+				Assert.Equal("0/20 0/10 0/12 0/3", Shown(page));
+
+				Receive(page, 0, "5");
+				Receive(page, 1, "10", lot: "LOT-Z9");
+				// The invoice price differs from the order's for the perishable line.
+				Receive(page, 2, "12", expiry: new DateTime(2031, 1, 31), cost: "1.10");
+				Receive(page, 3, "2", serials: new[] { "SN-9001", "SN-9002" });
+				Click(page, "Accept Delivery");
+				WaitFor<ReceivePage>();
+				Assert.Equal("SN-9001 SN-9002", string.Join(" ", Local<ReceivedSerial>("select * from receivedserial order by serialno").Select(r => r.serialno)));
+
+				page = OpenOrder("PO-5001");
+				Assert.Equal("5/20 10/10 12/12 2/3", Shown(page));
+				Ui.Run(() => page.Navigation.PopToRootAsync());
+				WaitFor<HomePage>();
+				OpenMenu(home, App.GetString("Settings"));
+				var admin = WaitFor<AdminPage>();
+				Click(admin, "Synchronize Database");
+				Assert.True(Ui.WaitUntil(() => Descendants(admin).OfType<Label>().Any(l => l.Text == "All Done"), Long));
+
+				Assert.Equal("5 10 12 2", string.Join(" ", server.Query<Num>("select delivered as n from poline where pohid = 5001 order by polid").Select(r => r.n)));
+				Assert.Equal(stockBefore + 29, server.Scalar<double>("select sum(quantity) from stock where whid = 1"));
+				Assert.Equal(45, server.Scalar<double>("select quantity from stock where invlocationid = 3 and imasterid = 101"));
+				Assert.Equal(10, server.Scalar<double>("select quantity from stock where invlocationid = 3 and imasterid = 102 and lotnumber = 'LOT-Z9' and purchasedprice = 19.99"));
+				Assert.Equal(12, server.Scalar<double>("select quantity from stock where invlocationid = 4 and imasterid = 103 and expirydate = '2031-01-31' and purchasedprice = 1.1"));
+				Assert.Equal(7, server.Scalar<double>("select quantity from stock where invlocationid = 6 and imasterid = 104"));
+				Assert.Equal(2, server.Scalar<int>("select count(*) from serials where invlocationid = 6 and serialno in ('SN-9001', 'SN-9002')"));
+			}
+		}
+
+		[Fact]
+		public void ReceiveATransferOrderInTwoParts()
+		{
+			using (var server = new Server())
+			{
+				Start(server);
+				var home = Login("transfer", "transfer123");
+				OpenMenu(home, App.GetString("Receiving"));
+				var receive = WaitFor<ReceivePage>();
+				// The open transfer orders are fetched by a synchronise.
+				ToolbarItem(receive, App.GetString("SyncDatabase"));
+				Assert.True(Ui.WaitUntil(() => Orders().Any(o => o == "TO# 9002"), Long));
+
+				// A line the origin warehouse has not shipped yet.
+				var page = OpenOrder("TO# 9001");
+				Ui.Run(() => Lines(page).NotifyRowTapped(0, null));
+				Assert.Equal("This line is awaiting Shipment from the origin Warehouse.", AnswerAlert(App.GetString("Ok")).Trim());
+				Ui.Run(() => page.Navigation.PopAsync());
+
+				page = OpenOrder("TO# 9002");
+				Assert.Equal("Warehouse: Main Warehouse", Find<Label>(page).Text);
+				Assert.Equal("0/4 0/2 0/1", Shown(page));
+				Receive(page, 0, "2");
+				Receive(page, 1, "2");
+				Click(page, "Accept Delivery");
+				WaitFor<ReceivePage>();
+				Assert.Equal("2 2 0", Delivered(server));
+				Assert.Equal(2, server.Scalar<double>("select quantity from stock where invlocationid = 13 and imasterid = 102 and lotnumber = 'LOT-A1'"));
+				Assert.Equal(2, server.Scalar<double>("select quantity from stock where invlocationid = 13 and imasterid = 105"));
+
+				// A synchronise in between sends nothing again.
+				Ui.Run(() => receive.Navigation.PopToRootAsync());
+				OpenMenu(home, App.GetString("Settings"));
+				var admin = WaitFor<AdminPage>();
+				Click(admin, "Synchronize Database");
+				Assert.True(Ui.WaitUntil(() => Descendants(admin).OfType<Label>().Any(l => l.Text == "All Done"), Long));
+				Ui.WaitIdle();
+				Ui.Run(() => admin.Navigation.PopToRootAsync());
+				OpenMenu(home, App.GetString("Receiving"));
+				page = OpenOrder("TO# 9002");
+				Assert.Equal("2/4 2/2 0/1", Shown(page));
+				Assert.Equal("2 2 0", Delivered(server));
+				Receive(page, 0, "2");
+				Receive(page, 2, "1", serials: new[] { "SN-1006" });
+				Click(page, "Accept Delivery");
+				WaitFor<ReceivePage>();
+				Assert.Equal("4 2 1", Delivered(server));
+				Assert.Equal(1, server.Scalar<int>("select completed from transferorder where transferorderid = 9002"));
+				Assert.Equal(4, server.Scalar<double>("select quantity from stock where invlocationid = 13 and imasterid = 102 and lotnumber = 'LOT-A1'"));
+				Assert.Equal(3, server.Scalar<double>("select quantity from stock where invlocationid = 13 and imasterid = 104"));
+				Assert.Equal(1, server.Scalar<int>("select count(*) from serials where serialno = 'SN-1006' and whid = 2 and invlocationid = 13"));
+				Assert.Equal(-1, Orders().IndexOf("TO# 9002"));
+			}
+		}
+
+		[Fact]
+		public void PurchaseOrderSearchSerialsPutawayAndOneToOne()
+		{
+			using (var server = new Server())
+			{
+				// The receiver must specify the putaway location.
+				Change(server, "update users set specifyputaway = 1 where userloginname = 'receiver'");
+				Start(server);
+				var home = Login("receiver", "receiver123");
+				OpenMenu(home, App.GetString("Receiving"));
+				WaitFor<ReceivePage>();
+				// A narrower search and then a wider one that matches every order.
+				Ui.Run(() => ReceivePage.purchaseOrderSearchBar.Text = "5001");
+				Assert.Equal("PO # PO-5001", string.Join(" ", Orders()));
+				Ui.Run(() => ReceivePage.purchaseOrderSearchBar.Text = "PO");
+				Assert.Equal("PO # PO-5001 PO # PO-5002", string.Join(" ", Orders()));
+				var page = OpenOrder("PO-5001");
+
+				// An item that is not on this order opens nothing and stays in the search bar.
+				ScanItem("CABLE-005");
+				Ui.WaitIdle();
+				Assert.Same(page, Ui.Run(() => Top));
+				Assert.Equal("CABLE-005", Ui.Run(() => ReceivePOPage.itemSearchBar.SearchBar.Text));
+				Ui.Run(() => ReceivePOPage.itemSearchBar.SearchBar.Text = "");
+
+				// The item list is usable again once the search bar has lost focus.
+				Touch(ReceivePOPage.itemSearchBar.SearchBar, true);
+				Assert.False(Ui.Run(() => Enabled(Lines(page))));
+				Touch(ReceivePOPage.itemSearchBar.SearchBar, false);
+				Assert.True(Ui.Run(() => Enabled(Lines(page))));
+
+				// Serials: one scanned twice and one already on record are refused.
+				Ui.Run(() => Lines(page).NotifyRowTapped(3, null));
+				Assert.True(Ui.WaitUntil(() => Top?.GetType().Name == "PopupElement", Long));
+				var dialog = Ui.Run(() => Top);
+				Assert.Equal("Receiving", Ui.Run(() => Find<Picker>(dialog).SelectedItem));
+				Ui.Run(() => Find<PickerEntry>(dialog).Text = "2");
+				var panel = OpenSerials(dialog);
+				Type(panel, e => true, "sn-9001");
+				Type(panel, e => true, "SN-9001");
+				Assert.Equal("Serial Number already scanned.", SerialResult(panel));
+				Type(panel, e => true, "SN-1001");
+				Assert.Equal("Serial Number already scanned.", SerialResult(panel));
+				Type(panel, e => true, "SN-9002");
+				Assert.Equal("Serial Number: 2 of 2 Limit reached", SerialResult(panel));
+				Click(panel, App.GetString("Close"));
+				Assert.True(Ui.WaitUntil(() => Top == dialog, Long));
+				Click(dialog, App.GetString("Save"));
+				Assert.True(Ui.WaitUntil(() => Top == page, Long), string.Join(" | ", Dialogs.Log));
+
+				// One-to-one: each scan receives one at once, at the putaway location.
+				ToolbarItem(page, App.GetString("EnableOneToOneScanning"));
+				ScanItem("012345678905");
+				Assert.True(Ui.WaitUntil(() => Cards(page)[0].PercentageComplete == "1/20", Long), string.Join(" | ", Dialogs.Log));
+				Assert.Equal("1 1 4.5", string.Join(" ", Local<ReceivedItem>("select * from receiveditem").Select(r => $"{r.deliveredquantity} {r.invlocationid} {r.purchasedprice}")));
+
+				Click(page, "Accept Delivery");
+				WaitFor<ReceivePage>();
+				Assert.Equal("1 1, 1 1", string.Join(", ", Local<ReceivedItem>("select * from receiveditem where polid = 4").Select(r => $"{r.deliveredquantity} {r.invlocationid}")));
+				Assert.Equal("SN-9001 1 SN-9002 1", string.Join(" ", Local<ReceivedSerial>("select * from receivedserial order by serialno").Select(r => $"{r.serialno} {r.invlocationid}")));
+			}
+		}
+
+		[Fact]
+		public void TransferOrderOneToOneScans()
+		{
+			using (var server = new Server())
+			{
+				Start(server);
+				var home = Login("transfer", "transfer123");
+				OpenMenu(home, App.GetString("Receiving"));
+				var receive = WaitFor<ReceivePage>();
+				ToolbarItem(receive, App.GetString("SyncDatabase"));
+				Assert.True(Ui.WaitUntil(() => Orders().Any(o => o == "TO# 9002"), Long));
+				var page = OpenOrder("TO# 9002");
+				ToolbarItem(page, App.GetString("EnableOneToOneScanning"));
+
+				// Each scan is received on the server at once, and only once.
+				ScanItem("RESIN-002");
+				Assert.True(Ui.WaitUntil(() => Shown(page) == "1/4 0/2 0/1", Long), Shown(page));
+				Assert.Equal("1 0 0", Delivered(server));
+				ScanItem("RESIN-002");
+				Assert.True(Ui.WaitUntil(() => Shown(page) == "2/4 0/2 0/1", Long), Shown(page));
+				Assert.Equal("2 0 0", Delivered(server));
+				Click(page, "Accept Delivery");
+				Assert.Equal("0 items have been received", AnswerAlert(App.GetString("Ok")).Trim());
+				Assert.Equal("2 0 0", Delivered(server));
+
+				// One more saved in the dialog, then the order is deleted at the office: the scan
+				// fails and the line keeps its count.
+				Receive(page, 0, "1");
+				Assert.Equal("3/4 0/2 0/1", Shown(page));
+				Change(server, "update transferorder set deleted = 1 where transferorderid = 9002");
+				ScanItem("RESIN-002");
+				Assert.Equal("this WHTO may not be shipped yet", AnswerAlert(App.GetString("Ok")).Trim());
+				Assert.Equal("3/4 0/2 0/1", Shown(page));
+				Assert.Equal("2 0 0", Delivered(server));
+			}
+		}
+
+		// ---- helpers
+
+		public class Num { public double n { get; set; } }
+
+		static string Delivered(Server server) =>
+			string.Join(" ", server.Query<Num>("select deliveredquantity as n from transferorderitems where transferorderid = 9002 order by transferorderitemid").Select(r => r.n));
+
+		static List<T> Local<T>(string sql) where T : new()
+		{
+			using (var db = new SQLiteConnection(Path.Combine(Phone.AppDataDirectory, "12", "zen_inventory.sqlite"), SQLiteOpenFlags.ReadOnly))
+				return db.Query<T>(sql);
+		}
+
+		/// <summary>Changes the server's state as its back office would.</summary>
+		static void Change(Server server, string sql)
+		{
+			using (var db = new SQLiteConnection(server.StatePath))
+				db.Execute(sql);
+		}
+
+		static void OpenMenu(HomePage home, string name)
+		{
+			var menu = Find<ListView>(home);
+			int index = Ui.Run(() => menu.ItemsSource.Cast<NavigationMenuItem>().ToList().FindIndex(i => i.Name == name));
+			Ui.Run(() => menu.NotifyRowTapped(index, null));
+		}
+
+		static void ToolbarItem(Page page, string text)
+		{
+			var item = Ui.Run(() => page.ToolbarItems.First(i => i.Text == text));
+			Ui.Run(() => ((IMenuItemController)item).Activate());
+		}
+
+		static void TapImage(Element root)
+		{
+			var image = Find<Image>(root, i => i.GestureRecognizers.Count > 0);
+			Ui.Run(() => ((TapGestureRecognizer)image.GestureRecognizers[0]).SendTapped(image));
+		}
+
+		/// <summary>The orders the receive list shows.</summary>
+		static List<string> Orders() =>
+			Ui.Run(() => ((IEnumerable)ReceivePage.PurchaseOrdersList.Table.ItemsSource).Cast<Receivable>().Select(r => r.AltId).ToList());
+
+		static ReceivePOPage OpenOrder(string altIdEnd)
+		{
+			WaitFor<ReceivePage>();
+			int row = Orders().FindIndex(o => o.EndsWith(altIdEnd));
+			Ui.Run(() => ReceivePage.PurchaseOrdersList.Table.NotifyRowTapped(row, null));
+			return WaitFor<ReceivePOPage>();
+		}
+
+		static ListView Lines(ReceivePOPage page) =>
+			Ui.Run(() => Descendants(page).OfType<ListView>().First(l => l.ItemsSource is List<ReceivePOViewModel>));
+
+		static List<ReceivePOViewModel> Cards(ReceivePOPage page) =>
+			Ui.Run(() => ((IEnumerable)Lines(page).ItemsSource).Cast<ReceivePOViewModel>().ToList());
+
+		/// <summary>The received/expected figure of each card.</summary>
+		static string Shown(ReceivePOPage page) => string.Join(" ", Cards(page).Select(c => c.PercentageComplete));
+
+		/// <summary>Taps a card and fills and saves its dialog.</summary>
+		static void Receive(ReceivePOPage page, int row, string qty, string lot = null, DateTime? expiry = null, string[] serials = null, string cost = null)
+		{
+			var lines = Lines(page);
+			Assert.True(Ui.Run(() => Enabled(lines)), "the item list is disabled");
+			Ui.Run(() => lines.NotifyRowTapped(row, null));
+			Assert.True(Ui.WaitUntil(() => Top?.GetType().Name == "PopupElement", Long), "no dialog: " + string.Join(" | ", Dialogs.Log));
+			var dialog = Ui.Run(() => Top);
+			Ui.Run(() => Find<PickerEntry>(dialog).Text = qty);
+			if (cost != null)
+				Type(dialog, e => e.ClassId == "InputEntry", cost);
+			if (lot != null)
+				Type(dialog, e => e.ClassId == "Lot Number Entry", lot);
+			if (expiry != null)
+				Ui.Run(() => Find<DatePicker>(dialog).Date = expiry.Value);
+			if (serials != null)
+			{
+				var panel = OpenSerials(dialog);
+				foreach (string serial in serials)
+					Type(panel, e => true, serial);
+				Click(panel, App.GetString("Close"));
+				Assert.True(Ui.WaitUntil(() => Top == dialog, Long));
+			}
+			Click(dialog, App.GetString("Save"));
+			Assert.True(Ui.WaitUntil(() => Top == page, Long), "the dialog stays: " + string.Join(" | ", Dialogs.Log));
+		}
+
+		static Page OpenSerials(Page dialog)
+		{
+			Click(dialog, Ui.Run(() => Find<SerialScanButton>(dialog).Text));
+			Assert.True(Ui.WaitUntil(() => Top != dialog, Long));
+			return Ui.Run(() => Top);
+		}
+
+		/// <summary>A hardware scanner fills the item search bar.</summary>
+		static void ScanItem(string code) => Ui.Run(() => ReceivePOPage.itemSearchBar.SearchBar.Text = code);
+
+		static string SerialResult(Page panel) =>
+			Ui.Run(() => Descendants(panel).OfType<Label>().Select(l => l.Text).Last(t => !string.IsNullOrEmpty(t)));
+
+		/// <summary>The user touches the field (focus) or elsewhere (focus lost), as the renderer
+		/// reports it.</summary>
+		static void Touch(VisualElement e, bool focused)
+		{
+			var key = (BindablePropertyKey)typeof(VisualElement).GetField("IsFocusedPropertyKey", BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public).GetValue(null);
+			Ui.Run(() => ((IVisualElementController)e).SetValueFromRenderer(key, focused));
+		}
+
+		static bool Enabled(VisualElement e)
+		{
+			for (Element el = e; el != null; el = el.Parent)
+				if (el is VisualElement v && !v.IsEnabled)
+					return false;
+			return true;
+		}
+	}
+}
