@@ -467,9 +467,9 @@ namespace Pelviria
 			PutawayLocationRow.RowPicker.SetAppThemeColor(VisualElement.BackgroundColorProperty, ZenColor.PageBackground, ZenColor.ListCellBackgroundEvenDark);
 			PutawayLocationRow.RowPicker.SetAppThemeColor(Picker.TextColorProperty, Color.Black, Color.White);
 			PutawayLocationRow.SetAppThemeColor(VisualElement.BackgroundColorProperty, ZenColor.PageBackground, ZenColor.ListCellBackgroundEvenDark);
-			// The putaway picker starts on the same index, but PutawayLocationId stays 0 until the
-			// user changes it.
+			// The putaway picker starts on the same index, and PutawayLocationId with it.
 			PutawayLocationRow.RowPicker.SelectedIndex = defaultSelectIndex;
+			PutawayLocationId = PutawayLocations[PutawayLocationRow.RowPicker.SelectedIndex].ilid;
 			PutawayLocationRow.RowPicker.SelectedIndexChanged += (sender, e) => {
 				PutawayLocationId = PutawayLocations[PutawayLocationRow.RowPicker.SelectedIndex].ilid;
 			};
@@ -678,6 +678,8 @@ namespace Pelviria
 					foreach (var transferOrderItem in transferOrderItems)
 					{
 						var offlineItem = TransferOrderReceiveDataAccess.GetTransferOrderItemReceive(transferOrderItem.TransferOrderItemId, App.Settings.lastcompanyid, TransferOrder.OfflineTransferOrderReceiveId, transferOrderItem.OfflineTransferOrderItemId);
+						// Received on the server, so the stored line has nothing left to replay.
+						transferOrderItem.ReceivedQuantity = 0;
 						TransferOrderReceiveDataAccess.UpdateTransferOrderItemReceive(TransferOrderReceiveDataAccess.ConvertTransferOrderItemReceiveToOffline(transferOrderItem, TransferOrder.OfflineTransferOrderReceiveId, offlineItem));
 					}
 				}
@@ -726,9 +728,12 @@ namespace Pelviria
 						if (output != 0)
 						{
 							//Breaks up the list using the commas to update the list of serial boxes correctly
-							foreach (string singleSerial in item.SerialNumbers.Split(","))
+							if (singleItem.serialized == 1)
 							{
-								SerialDataAccess.SaveReceivedSerial(singleSerial, poLine.polid, poLine.polimasterid, location);
+								foreach (string singleSerial in item.SerialNumbers.Split(","))
+								{
+									SerialDataAccess.SaveReceivedSerial(singleSerial, poLine.polid, poLine.polimasterid, location);
+								}
 							}
 							// OriginalDelivered moves up only after the line saved, so a failed
 							// line stays eligible on the next attempt.
@@ -1088,7 +1093,7 @@ namespace Pelviria
 		}
         
         ItemMaster itemMaster = ItemMasterDataAccess.GetItemMasterById(toi == null ? poLine.polimasterid : toi.ItemId);
-        decimal unitCost = Convert.ToDecimal(CostEntry.Text);
+        decimal unitCost = itemModel.unitcost;
         
         // One-to-one scanning always receives exactly one unit per scan, so the check for less
         // than one below never triggers.
@@ -1167,8 +1172,7 @@ namespace Pelviria
 					}
 				}
 
-				// The earlier ReceivedQuantity is kept so a failed call can restore it on both the
-				// item and the view model.
+				// The earlier ReceivedQuantity is kept so a failed call can restore it on the item.
 				float oldReceiveQty = transferOrderItem.ReceivedQuantity;
                 transferOrderItem.ReceivedQuantity = (float)quantity;
                 transferOrderItem.DeliveredQuantity += (float)quantity;
@@ -1194,7 +1198,6 @@ namespace Pelviria
 				catch (Exception ex)
 				{
 					output = 0;
-					itemModel.delivered = oldReceiveQty;
 					transferOrderItem.ReceivedQuantity = oldReceiveQty;
 					quantity = 0.0;
 
@@ -1253,7 +1256,6 @@ namespace Pelviria
 				catch (Exception ex)
 				{
 					output = 0;
-					itemModel.delivered = oldReceiveQty;
 					transferOrderItem.ReceivedQuantity = oldReceiveQty;
 					quantity = 0.0;
 				}
@@ -1274,11 +1276,16 @@ namespace Pelviria
         }
 
         // The line counters rise only after a successful save; a failed transfer call set quantity
-        // to 0 and returned above.
-        itemModel.delivered += quantity;
+        // to 0 and returned above. A transfer scan is already received on the server, so it counts
+        // as accepted and Accept Delivery does not send it again.
 		if (!isTransferOrder)
 		{ 
+			itemModel.delivered += quantity;
 			poLine.delivered += quantity;
+		}
+		else
+		{
+			itemModel.OriginalDelivered += quantity;
 		}
         // Listeners get the item id so they can refresh that item's delivered figure.
         MessagingCenter.Send(this, "updateDelivered", (poLine == null ? toi.ItemId : poLine.polimasterid));
@@ -1450,6 +1457,12 @@ namespace Pelviria
 		//If Item requires a lot number, show lot number.
 
 		List<int> rowRatios = new List<int>() { 1, 1 };
+
+		if (!isTransferOrder)
+		{
+			CostEntry.Text = itemModel.unitcost.ToString();
+			dialogInputContainer.Children.Add(new InputGrid(new List<View>() { new DialogInputLabel("Unit Cost:"), CostEntry }, rowRatios));
+		}
 
 
 		var lotLabel = new DialogInputLabel(Lexicon.GetField("ITEMMASTER", "IMFLOTNO") + ":");
@@ -2465,6 +2478,7 @@ namespace Pelviria
 		{
 			//clear old search and display new blank one
 			ItemsList.ClearReceiveSearch(ItemsModelList);
+			ItemsList.IsEnabled = !bar.IsFocused;
 
 			//Show everything
 			itemSearchBar.DropDown.ItemsSource = comboData;
