@@ -248,6 +248,12 @@ namespace Pelviria
 
 		async Task ShowHomePage()
 		{
+			if (Connectivity.NetworkAccess == NetworkAccess.Internet)
+			{
+				// As after every download, the orders, claimed counts and transfer orders are kept
+				// for offline work.
+				await OfflineManager.SaveOfflineTableData();
+			}
 			Lexicon.Build();
 			MessagingCenter.Unsubscribe<App, bool>(this, "updateSSOAvailable");
 			MessagingCenter.Unsubscribe<WebServerPage, bool>(this, "updateSSOAvailable");

@@ -90,11 +90,12 @@ namespace Pelviria.Tests
 				Assert.Equal(2, App.LoggedInUser.whid);
 				Assert.Equal(2, UserDataAccess.GetUser(1).whid);
 				Assert.Equal("NW", Ui.Run(() => HomePage.warehouseInitials.Text));
-				// Warehouse 2 expects PO-5004 (its transfer orders to receive are stored by the next
-				// synchronisation); it has no cycle count, and one order ready to pick (SO-7004).
-				Assert.True(Ui.WaitUntil(() => HomePage.deliveriesValue.Text == "1" && home.cycleCountValue.Text == "0" && home.ordersReadyValue.Text == "1", Long),
+				// Warehouse 2 expects PO-5004 and the two transfer orders into it; it has no cycle
+				// count, and one order ready to pick (SO-7004).
+				Assert.True(Ui.WaitUntil(() => HomePage.deliveriesValue.Text == "3" && home.cycleCountValue.Text == "0" && home.ordersReadyValue.Text == "1", Long),
 					Ui.Run(() => HomePage.deliveriesValue.Text + " " + home.cycleCountValue.Text + " " + home.ordersReadyValue.Text));
-				Assert.True(Ui.WaitUntil(() => ReceivePage.PurchaseOrdersList.Table.ItemsSource.Cast<Classes.Receivable>().Single().AltId == "PO # PO-5004", Long));
+				Assert.True(Ui.WaitUntil(() => ReceivePage.PurchaseOrdersList.Table.ItemsSource.Cast<Classes.Receivable>().Count(r => r.AltId.StartsWith("PO # ")) == 1
+					&& ReceivePage.PurchaseOrdersList.Table.ItemsSource.Cast<Classes.Receivable>().Any(r => r.AltId == "PO # PO-5004"), Long));
 			}
 		}
 

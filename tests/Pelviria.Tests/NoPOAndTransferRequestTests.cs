@@ -162,9 +162,9 @@ namespace Pelviria.Tests
 				{
 					OpenMenu(home, "Request Warehouse Transfer");
 					var page = WaitFor<TransferOrderRequestPage>();
-					// Nothing is cached yet, so the list shows its empty view with the request button.
-					Assert.Empty(Requests(page));
-					Click(Ui.Run(() => (View)Find<CollectionView>(page).EmptyView), App.GetString("RequestTransfer"));
+					// The open transfer orders into this warehouse are listed.
+					Assert.True(Ui.WaitUntil(() => Requests(page).Select(r => r.TransferOrderId).OrderBy(i => i).SequenceEqual(new[] { "9001", "9002" }), Long));
+					Click(page, App.GetString("RequestTransfer"));
 					var popup = WaitForPopup();
 					Click(popup, App.GetString("Manually"));
 
