@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using Headless;
 using Pelviria.Elements;
 using Pelviria.Lang;
@@ -40,15 +39,15 @@ namespace Pelviria.Tests
 				Assert.Equal("40 25 0", string.Join(" ", rows.Select(r => r.Expected)));
 				Finalise(detail, null);
 				Assert.True(Ui.WaitUntil(() => server.Scalar<int>("select completed from cyclecountlocation where cyclecountlocationid = 1") == 1, Long));
-				Assert.Equal(38, Stock(server, 3, 101));
-				Assert.Equal(23, Stock(server, 3, 102));
-				Assert.Equal(4, Stock(server, 3, 105));
+				Assert.Equal(38, server.Stock(3, 101));
+				Assert.Equal(23, server.Stock(3, 102));
+				Assert.Equal(4, server.Stock(3, 105));
 				Assert.Equal(2, server.Scalar<int>("select damaged from cyclecountitem where cyclecountlocationid = 1 and imasterid = 102"));
 
 				// B-01 is removed; A-02, the last location, is finalised with the notify e-mail.
 				detail = OpenLocation(WaitFor<CycleCountPage>(), "B-01", true);
 				Ui.Run(() => ((IMenuItemController)detail.ToolbarItems.First(t => t.ClassId == "Menu")).Activate());
-				TapLabel(WaitPage("PopupElement"), App.GetString("RemoveLocation"));
+				Tap(Find<Label>(WaitPage("PopupElement"), l => l.Text == App.GetString("RemoveLocation")));
 				AnswerAlert(App.GetString("Yes"));
 				Assert.True(Ui.WaitUntil(() => server.Scalar<int>("select removed from cyclecountlocation where cyclecountlocationid = 3") == 1, Long));
 				detail = OpenLocation(WaitFor<CycleCountPage>(), "A-02", true);
@@ -57,7 +56,7 @@ namespace Pelviria.Tests
 				Finalise(detail, "boss@pelviria.example");
 				Assert.True(Ui.WaitUntil(() => server.Scalar<int>("select completed from cyclecount where cyclecountid = 8001") == 1, Long));
 				Assert.True(Ui.WaitUntil(() => server.Scalar<string>("select notifyemail from cyclecount where cyclecountid = 8001") == "boss@pelviria.example", Long));
-				Assert.Equal(19, Stock(server, 4, 103));
+				Assert.Equal(19, server.Stock(4, 103));
 				list = WaitFor<CycleCountPage>();
 				Assert.True(Ui.WaitUntil(() => CycleCountPage.CycleCountList.Table.ItemsSource is List<CycleCount> l && l.Count == 0
 					&& Descendants(list).OfType<Label>().Any(x => x.Text == string.Format(App.GetString("NoCycleCountsInProgress"), Lexicon.GetConcept("CYCLECOUNT", false))), Long));
@@ -103,10 +102,10 @@ namespace Pelviria.Tests
 					modal = WaitPage("CountModal");
 					if (scan == 0)
 					{
-						Press(modal, App.GetString("Submit"));
+						Click(modal, App.GetString("Submit"));
 						Assert.True(AnswerAlert(App.GetString("Ok")).Contains("Lot Number"));
 					}
-					Leave(Find<Entry>(modal, e => e.AutomationId == "lotOrSerialEntry"), "LOT-A1");
+					Type(modal, e => e.AutomationId == "lotOrSerialEntry", "LOT-A1");
 					Submit();
 				}
 				var rows = Rows(detail);
@@ -115,8 +114,8 @@ namespace Pelviria.Tests
 				Click(detail, App.GetString("SaveMyEdits"));
 				AnswerAlert(App.GetString("Ok"));
 				Assert.True(Ui.WaitUntil(() => server.Scalar<int>("select completed from cyclecountlocation where cyclecountlocationid = 1") == 1, Long));
-				Assert.Equal(0, Stock(server, 3, 101));
-				Assert.Equal(3, Stock(server, 3, 102));
+				Assert.Equal(0, server.Stock(3, 101));
+				Assert.Equal(3, server.Stock(3, 102));
 			}
 		}
 
@@ -128,9 +127,7 @@ namespace Pelviria.Tests
 		{
 			Start(server);
 			var home = Login("stocktaker", "stocktaker123");
-			var menu = Find<ListView>(home);
-			string name = Ui.Run(() => Lexicon.GetConcept("CYCLECOUNT"));
-			TapRow(menu, (NavigationMenuItem i) => i.Name == name);
+			OpenMenu(home, Ui.Run(() => Lexicon.GetConcept("CYCLECOUNT")));
 			var page = WaitFor<CycleCountPage>();
 			Assert.True(Ui.WaitUntil(() => CycleCountPage.CycleCountList.Table.ItemsSource is List<CycleCount> l && l.Count > 0, Long));
 			return page;
@@ -160,7 +157,7 @@ namespace Pelviria.Tests
 
 		static void Submit()
 		{
-			Press(WaitPage("CountModal"), App.GetString("Submit"));
+			Click(WaitPage("CountModal"), App.GetString("Submit"));
 			Assert.True(Ui.WaitUntil(() => Top?.GetType().Name != "CountModal", Long), "the count was not taken: " + string.Join(" | ", Dialogs.Log));
 		}
 
@@ -174,59 +171,19 @@ namespace Pelviria.Tests
 		static void Finalise(CycleCountDetailPage detail, string email)
 		{
 			Click(detail, App.GetString("SaveMyEdits"));
-			Assert.True(Ui.WaitUntil(() => Top?.GetType().Name == "ZenAlert", Long));
+			var alert = WaitPage("ZenAlert");
 			if (email != null)
-				Type(Ui.Run(() => Top), e => e.Keyboard == Keyboard.Email, email);
+				Type(alert, e => e.Keyboard == Keyboard.Email, email);
 			AnswerAlert("Finalize");
 		}
 
 		static List<ItemMaster> Rows(CycleCountDetailPage detail) =>
 			Ui.Run(() => ((IEnumerable)Find<ListView>(detail).ItemsSource).Cast<ItemMaster>().ToList());
 
-		static double Stock(Server server, int location, int item) =>
-			server.Scalar<double>("select coalesce(sum(quantity), 0) from stock where whid = 1 and invlocationid = ? and imasterid = ?", location, item);
-
-		static void TapRow<T>(ListView list, Func<T, bool> match)
-		{
-			int index = -1;
-			Assert.True(Ui.WaitUntil(() => (index = ((IEnumerable)list.ItemsSource).Cast<object>().ToList().FindIndex(o => o is T t && match(t))) >= 0, Long), "no such row");
-			Ui.Run(() => list.NotifyRowTapped(index, null));
-		}
-
 		static ViewCell CellOf<T>(ListView list, Func<T, bool> match)
 		{
 			int index = ((IEnumerable)list.ItemsSource).Cast<object>().ToList().FindIndex(o => o is T t && match(t));
 			return (ViewCell)((ITemplatedItemsView<Cell>)list).TemplatedItems[index];
-		}
-
-		static void Press(Element root, string text)
-		{
-			Button button = Find<Button>(root, b => b.Text == text);
-			Ui.Run(() => ((IButtonController)button).SendPressed());
-		}
-
-		/// <summary>Types into the entry and leaves it, as a tap elsewhere would.</summary>
-		static void Leave(Entry entry, string text)
-		{
-			var focused = (BindablePropertyKey)typeof(VisualElement).GetField("IsFocusedPropertyKey", BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public).GetValue(null);
-			Ui.Run(() =>
-			{
-				((IVisualElementController)entry).SetValueFromRenderer(focused, true);
-				entry.Text = text;
-				((IVisualElementController)entry).SetValueFromRenderer(focused, false);
-			});
-		}
-
-		static Page WaitPage(string typeName)
-		{
-			Assert.True(Ui.WaitUntil(() => Top?.GetType().Name == typeName, Long), $"waited for {typeName}, the screen shows {Ui.Run(() => Top?.GetType().Name)}; dialogs: {string.Join(" | ", Dialogs.Log)}");
-			return Ui.Run(() => Top);
-		}
-
-		static void TapLabel(Element root, string text)
-		{
-			Label label = Find<Label>(root, l => l.Text == text);
-			Ui.Run(() => ((TapGestureRecognizer)label.GestureRecognizers[0]).SendTapped(label));
 		}
 	}
 }

@@ -9,6 +9,7 @@ using System.Threading;
 using Headless;
 using Pelviria;
 using Pelviria.Data;
+using Pelviria.Elements;
 using SQLite;
 using Xamarin.Forms;
 using Xunit;
@@ -64,6 +65,17 @@ namespace Pelviria.Tests
 			using (var db = new SQLiteConnection(StatePath, SQLiteOpenFlags.ReadOnly))
 				return db.ExecuteScalar<T>(sql, args);
 		}
+
+		/// <summary>Changes the server's state as its back office would.</summary>
+		public void Execute(string sql, params object[] args)
+		{
+			using (var db = new SQLiteConnection(StatePath))
+				db.Execute(sql, args);
+		}
+
+		/// <summary>The quantity of the item in stock at the location.</summary>
+		public double Stock(int location, int item) =>
+			Scalar<double>("select coalesce(sum(quantity), 0) from stock where invlocationid = ? and imasterid = ?", location, item);
 
 		public void Dispose()
 		{
@@ -181,29 +193,130 @@ namespace Pelviria.Tests
 			return true;
 		}
 
+		/// <summary>Types into the entry as a touch would: it gains focus, takes the text, loses
+		/// focus, and Completed is sent.</summary>
 		public static void Type(Element root, Func<Entry, bool> match, string text)
 		{
 			Entry entry = Find(root, match);
 			Ui.Run(() =>
 			{
-				entry.Focus();
+				Touch(entry, true);
 				entry.Text = text;
-				entry.Unfocus();
+				Touch(entry, false);
 				((IEntryController)entry).SendCompleted();
 			});
 		}
 
+		/// <summary>The user touches the field (focus) or elsewhere (focus lost), as the renderer
+		/// reports it (Entry.Focus/Unfocus do nothing without a renderer).</summary>
+		public static void Touch(VisualElement element, bool focused) =>
+			Ui.Run(() => ((IVisualElementController)element).SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, focused));
+
+		/// <summary>Taps the button as a finger does: Pressed, Released, then Clicked.</summary>
 		public static void Click(Element root, string text)
 		{
 			Button button = Find<Button>(root, b => b.Text == text);
-			Ui.Run(() => ((IButtonController)button).SendClicked());
+			Ui.Run(() =>
+			{
+				((IButtonController)button).SendPressed();
+				((IButtonController)button).SendReleased();
+				((IButtonController)button).SendClicked();
+			});
+		}
+
+		/// <summary>Taps the view's tap gesture.</summary>
+		public static void Tap(View view) =>
+			Ui.Run(() => view.GestureRecognizers.OfType<TapGestureRecognizer>().First().SendTapped(view));
+
+		/// <summary>Taps the home page's tile that holds the view.</summary>
+		public static void TapTile(View view) => Tap((View)view.Parent);
+
+		/// <summary>Activates the page's toolbar item with this text.</summary>
+		public static void ToolbarItem(Page page, string text)
+		{
+			var item = Ui.Run(() => page.ToolbarItems.First(i => i.Text == text));
+			Ui.Run(() => ((IMenuItemController)item).Activate());
+		}
+
+		/// <summary>Taps the list's first row that matches, once it is listed.</summary>
+		public static void TapRow<T>(ListView list, Func<T, bool> match)
+		{
+			int index = -1;
+			Assert.True(Ui.WaitUntil(() => (index = list.ItemsSource.Cast<object>().ToList().FindIndex(o => o is T t && match(t))) >= 0, Long), "no such row");
+			Ui.Run(() => list.NotifyRowTapped(index, null));
+		}
+
+		/// <summary>Taps the side menu's entry with this name.</summary>
+		public static void OpenMenu(HomePage home, string name) =>
+			TapRow(Find<ListView>(home), (NavigationMenuItem i) => i.Name == name);
+
+		/// <summary>Waits until a page of this type is on top and returns it (for the app's internal
+		/// pages: PopupElement, CountModal, StockAdjustPage, ZenAlert).</summary>
+		public static Page WaitPage(string typeName)
+		{
+			Assert.True(Ui.WaitUntil(() => Top?.GetType().Name == typeName, Long), $"waited for {typeName}, the screen shows {Ui.Run(() => Top?.GetType().Name)}; dialogs: {string.Join(" | ", Dialogs.Log)}");
+			return Ui.Run(() => Top);
+		}
+
+		/// <summary>Holds the barcode before the camera and taps the page's scan icon.</summary>
+		public static void ScanInto(Page page, string barcode)
+		{
+			Phone.EnqueueBarcode(barcode);
+			Tap(Find<Image>(page, i => (i.Source as FileImageSource)?.File == "BarcodeScan.png"));
+		}
+
+		/// <summary>Taps the dialog's serial scan button (the one with this caption, else whichever
+		/// it has) and returns the serial panel it opens.</summary>
+		public static Page OpenSerials(Page dialog, string caption = null)
+		{
+			Click(dialog, caption ?? Ui.Run(() => Find<SerialScanButton>(dialog).Text));
+			Assert.True(Ui.WaitUntil(() => Top != dialog && Top.GetType().Name == "PopupElement", Long), "no serial panel");
+			return Ui.Run(() => Top);
+		}
+
+		/// <summary>Scans the serials in the dialog's serial panel and closes it.</summary>
+		public static void ScanSerials(Page dialog, params string[] serials)
+		{
+			var panel = OpenSerials(dialog);
+			foreach (string serial in serials)
+				Type(panel, e => true, serial);
+			Click(panel, App.GetString("Close"));
+			Assert.True(Ui.WaitUntil(() => Top == dialog, Long));
+		}
+
+		/// <summary>Synchronises from the Settings page and waits until it has ended there.</summary>
+		public static AdminPage Synchronise(HomePage home)
+		{
+			OpenMenu(home, App.GetString("Settings"));
+			var admin = WaitFor<AdminPage>();
+			Click(admin, "Synchronize Database");
+			Assert.True(Ui.WaitUntil(() => Descendants(admin).OfType<Label>().Any(l => l.Text == "All Done" || l.Text == "All Failed" || l.Text == "Upload Failed"), Long));
+			return admin;
+		}
+
+		/// <summary>Reads the app's own inventory database, as last downloaded.</summary>
+		public static List<T> Local<T>(string sql) where T : new()
+		{
+			string path = Path.Combine(Phone.AppDataDirectory, App.Settings.lastcompanyid.ToString(), "zen_inventory.sqlite");
+			using (var db = new SQLiteConnection(path, SQLiteOpenFlags.ReadOnly))
+				return db.Query<T>(sql);
+		}
+
+		/// <summary>A copy of the server's seed with one text replaced, for a server started with it.</summary>
+		public static string SeedWith(string oldText, string newText)
+		{
+			string seed = File.ReadAllText(Path.Combine(RepoRoot, "stubs", "server", "seed.sql"));
+			string changed = seed.Replace(oldText, newText);
+			Assert.NotEqual(seed, changed);
+			string path = Path.Combine(NewFolder("seed"), "seed.sql");
+			File.WriteAllText(path, changed);
+			return path;
 		}
 
 		/// <summary>Answers the app's own alert page (ZenAlert) with the button that has this text.</summary>
 		public static string AnswerAlert(string buttonText)
 		{
-			Assert.True(Ui.WaitUntil(() => Top?.GetType().Name == "ZenAlert", Long), "no alert was shown");
-			var alert = Ui.Run(() => Top);
+			var alert = WaitPage("ZenAlert");
 			string text = Ui.Run(() => string.Join(" ", Descendants(alert).OfType<Label>().Select(l => l.Text)));
 			Click(alert, buttonText);
 			Assert.True(Ui.WaitUntil(() => Top != alert, Long));

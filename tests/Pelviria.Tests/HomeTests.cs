@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using Headless;
 using Pelviria.Data;
-using SQLite;
 using Xamarin.Forms;
 using Xunit;
 using static Pelviria.Tests.Harness;
@@ -33,16 +32,16 @@ namespace Pelviria.Tests
 				var pages = new[] { typeof(TransferOrderRequestPage), typeof(InventoryList), typeof(CycleCountPage), typeof(PickingPage), typeof(ReceivePage), typeof(AdminPage) };
 				for (int i = 0; i < pages.Length; i++)
 				{
-					TapMenu(home, MenuNames(home)[i]);
+					OpenMenu(home, MenuNames(home)[i]);
 					Assert.True(Ui.WaitUntil(() => Top.GetType() == pages[i], Long), $"{pages[i].Name}: the screen shows {Ui.Run(() => Top.GetType().Name)}");
 					Ui.Await(() => home.Navigation.PopAsync());
 					WaitFor<HomePage>();
 				}
 
 				// The server's data changes: a new cycle count, and order SO-7005 is now fully allocated.
-				Exec(server, "insert into cyclecount (cyclecountid, whid, createdby, datestarted) values (8002, 1, 1, '2024-06-21 07:00:00')");
-				Exec(server, "insert into cyclecountlocation (cyclecountid, invlocationid) values (8002, 7)");
-				Exec(server, "update customerorderallocation set allocatedquantity = 10 where allocationid = 7");
+				server.Execute("insert into cyclecount (cyclecountid, whid, createdby, datestarted) values (8002, 1, 1, '2024-06-21 07:00:00')");
+				server.Execute("insert into cyclecountlocation (cyclecountid, invlocationid) values (8002, 7)");
+				server.Execute("update customerorderallocation set allocatedquantity = 10 where allocationid = 7");
 				TapTile(HomePage.cycleCountLabel);
 				TapTile(HomePage.ordersReadyLabel);
 				Assert.True(Ui.WaitUntil(() => home.cycleCountValue.Text == "2", Long), Ui.Run(() => home.cycleCountValue.Text));
@@ -66,7 +65,7 @@ namespace Pelviria.Tests
 				Start(server);
 				var home = Login("picker", "picker123");
 				Assert.Equal(new[] { App.GetString("ViewInventory"), App.GetString("Orders"), App.GetString("Settings"), App.GetString("Logout") }, MenuNames(home));
-				TapMenu(home, App.GetString("Logout"));
+				OpenMenu(home, App.GetString("Logout"));
 				WaitFor<LoginPage>();
 				Assert.Null(App.LoggedInUser);
 			}
@@ -80,10 +79,9 @@ namespace Pelviria.Tests
 				Start(server, dialogs: d => d.Kind == "ActionSheet" ? "North Warehouse" : d.Buttons.FirstOrDefault());
 				var home = Login("admin", "admin123");
 				Assert.True(Ui.WaitUntil(() => home.ordersReadyValue.Text == "4", Long));
-				TapMenu(home, App.GetString("Receiving"));
+				OpenMenu(home, App.GetString("Receiving"));
 				var receive = WaitFor<ReceivePage>();
-				var item = Ui.Run(() => receive.ToolbarItems.First(t => t.Text == "Change Warehouse"));
-				Ui.Run(() => ((IMenuItemController)item).Activate());
+				ToolbarItem(receive, "Change Warehouse");
 
 				Assert.True(Ui.WaitUntil(() => HomePage.warehouseName.Text == "North Warehouse", Long), string.Join(" | ", Dialogs.Log));
 				Assert.Equal(2, server.Scalar<int>("select whid from users where userid = 1"));
@@ -107,7 +105,7 @@ namespace Pelviria.Tests
 				Start(server);
 				string data = Phone.AppDataDirectory;
 				var home = Login("admin", "admin123");
-				TapMenu(home, App.GetString("Settings"));
+				OpenMenu(home, App.GetString("Settings"));
 				var admin = WaitFor<AdminPage>();
 				Assert.Equal(new[] { true, false, false }, Switches(admin));
 				Ui.Run(() => { foreach (var s in Descendants(admin).OfType<Switch>()) s.IsToggled = !s.IsToggled; });
@@ -122,7 +120,7 @@ namespace Pelviria.Tests
 
 				Start(server, data);
 				home = Login("admin", "admin123");
-				TapMenu(home, App.GetString("Settings"));
+				OpenMenu(home, App.GetString("Settings"));
 				Assert.Equal(new[] { false, true, true }, Switches(WaitFor<AdminPage>()));
 			}
 		}
@@ -135,12 +133,9 @@ namespace Pelviria.Tests
 				Start(server);
 				var home = Login("admin", "admin123");
 				Receive(5);
-				Assert.Equal(40.0, server.Scalar<double>(Stock));
-				TapMenu(home, App.GetString("Settings"));
-				var admin = WaitFor<AdminPage>();
-				Click(admin, "Synchronize Database");
-				WaitForLabels(admin, "Upload Done", "Reference Done", "Core Done", "Inventory Done", "All Done");
-				Assert.Equal(45.0, server.Scalar<double>(Stock));
+				Assert.Equal(40.0, server.Stock(3, 101));
+				WaitForLabels(Synchronise(home), "Upload Done", "Reference Done", "Core Done", "Inventory Done", "All Done");
+				Assert.Equal(45.0, server.Stock(3, 101));
 				Assert.Equal(5.0, server.Scalar<double>("select delivered from poline where polid = 1"));
 				// The next download holds the delivery.
 				Assert.Equal(5.0, PurchaseOrderDataAccess.GetPurchaseOrder(5001).Items.Single(l => l.polid == 1).delivered);
@@ -148,13 +143,12 @@ namespace Pelviria.Tests
 				// Two more are received, and the receiving page's toolbar synchronises: only they go up.
 				Receive(2);
 				Ui.Await(() => home.Navigation.PopAsync());
-				TapMenu(home, App.GetString("Receiving"));
+				OpenMenu(home, App.GetString("Receiving"));
 				var receive = WaitFor<ReceivePage>();
 				DateTime lastsync = App.Settings.lastsync;
-				var sync = Ui.Run(() => receive.ToolbarItems.First(t => t.Text == App.GetString("SyncDatabase")));
-				Ui.Run(() => ((IMenuItemController)sync).Activate());
+				ToolbarItem(receive, App.GetString("SyncDatabase"));
 				Assert.True(Ui.WaitUntil(() => DeviceSettingsDataAccess.GetDeviceSettings().lastsync > lastsync, Long));
-				Assert.Equal(47.0, server.Scalar<double>(Stock));
+				Assert.Equal(47.0, server.Stock(3, 101));
 				Assert.Equal(7.0, server.Scalar<double>("select delivered from poline where polid = 1"));
 				Assert.Equal(7.0, PurchaseOrderDataAccess.GetPurchaseOrder(5001).Items.Single(l => l.polid == 1).delivered);
 			}
@@ -167,7 +161,7 @@ namespace Pelviria.Tests
 			{
 				Start(server);
 				var home = Login("admin", "admin123");
-				TapMenu(home, App.GetString("Settings"));
+				OpenMenu(home, App.GetString("Settings"));
 				var admin = WaitFor<AdminPage>();
 				server.Dispose();
 				Click(admin, "Synchronize Database");
@@ -185,9 +179,7 @@ namespace Pelviria.Tests
 		[Fact]
 		public void ASingleSignOnSessionSynchronisesThroughRest()
 		{
-			string seed = Path.Combine(NewFolder("seed"), "seed.sql");
-			File.WriteAllText(seed, File.ReadAllText(Path.Combine(RepoRoot, "stubs", "server", "seed.sql")).Replace("('127', 0,", "('127', 1,"));
-			using (var server = new Server(seed))
+			using (var server = new Server(SeedWith("('127', 0,", "('127', 1,")))
 			{
 				Start(server, dialogs: d => d.Kind == "SignIn" ? "admin" : d.Buttons.FirstOrDefault());
 				var login = WaitFor<LoginPage>();
@@ -195,7 +187,7 @@ namespace Pelviria.Tests
 				Click(login, App.GetString("ContinueWithSSO"));
 				var home = WaitFor<HomePage>();
 				Receive(5);
-				TapMenu(home, App.GetString("Settings"));
+				OpenMenu(home, App.GetString("Settings"));
 				var admin = WaitFor<AdminPage>();
 
 				// The receipt goes up; the new inventory database cannot be saved on the phone.
@@ -204,13 +196,13 @@ namespace Pelviria.Tests
 				Directory.CreateDirectory(blocked);
 				Click(admin, "Synchronize Database");
 				WaitForLabels(admin, "Upload Done", "Reference Done", "Core Done", "Inventory Failed", "All Failed");
-				Assert.Equal(45.0, server.Scalar<double>(Stock));
+				Assert.Equal(45.0, server.Stock(3, 101));
 				Assert.Equal(0, InventoryDataAccess.GetChangesCount());
 
 				Directory.Delete(blocked);
 				Click(admin, "Synchronize Database");
 				WaitForLabels(admin, "Upload Done", "Reference Done", "Core Done", "Inventory Done", "All Done");
-				Assert.Equal(45.0, server.Scalar<double>(Stock));
+				Assert.Equal(45.0, server.Stock(3, 101));
 				Assert.Equal(5.0, server.Scalar<double>("select delivered from poline where polid = 1"));
 				Assert.Equal(5.0, PurchaseOrderDataAccess.GetPurchaseOrder(5001).Items.Single(l => l.polid == 1).delivered);
 
@@ -226,25 +218,6 @@ namespace Pelviria.Tests
 		}
 
 		// ---------------------------------------------------------------- helpers
-
-		static void Exec(Server server, string sql)
-		{
-			using (var db = new SQLiteConnection(server.StatePath))
-				db.Execute(sql);
-		}
-
-		static void TapMenu(HomePage home, string name)
-		{
-			var menu = Find<ListView>(home);
-			int index = MenuNames(home).IndexOf(name);
-			Ui.Run(() => menu.NotifyRowTapped(index, null));
-		}
-
-		/// <summary>Taps the tile that holds the view.</summary>
-		static void TapTile(View view) =>
-			Ui.Run(() => ((TapGestureRecognizer)((View)view.Parent).GestureRecognizers[0]).SendTapped((View)view.Parent));
-
-		const string Stock = "select sum(quantity) from stock where invlocationid = 3 and imasterid = 101";
 
 		/// <summary>Blue Widgets received on PO-5001 into A-01, saved as the receive page saves them.</summary>
 		static void Receive(double quantity)

@@ -36,12 +36,12 @@ namespace Pelviria.Tests
 				Assert.Equal(new[] { "Aisle A Qty: 10" }, Rows());
 
 				// Adjust the row: found 7, damaged 1 leaves 6 on hand, at the server and on reopening.
-				var adjust = OpenRow(0);
+				var adjust = OpenRow("Aisle A");
 				Type(adjust, e => e.AutomationId == "foundEntry", "7");
 				Type(adjust, e => e.AutomationId == "damagedEntry", "1");
 				Loaded(adjust);
-				Press(adjust, App.GetString("Submit"));
-				Assert.True(Ui.WaitUntil(() => Top.GetType().Name == "PopupElement", Long), "the adjustment page did not close");
+				Click(adjust, App.GetString("Submit"));
+				WaitPage("PopupElement");
 				Assert.Equal(6, server.Scalar<double>("select quantity from stock where imasterid = 207 and invlocationid = 2"));
 				Assert.Equal(new[] { "Aisle A Qty: 6" }, Rows());
 				Assert.Equal(6, Ui.Run(() => Shown(table)[0].InStock));
@@ -56,15 +56,14 @@ namespace Pelviria.Tests
 				Search(list, "RESIN-002");
 				Ui.Run(() => table.NotifyRowTapped(0, null));
 				Rows();
-				Press(Ui.Run(() => Top), "Add Unexpected Item");
-				Assert.True(Ui.WaitUntil(() => Top.GetType().Name == "StockAdjustPage", Long), "the adjustment page did not open");
-				var unexpected = Ui.Run(() => Top);
-				Enter(unexpected, "locationSearchBar", "Aisle B");
-				Enter(unexpected, "lotOrSerialEntry", "LOT-NEW");
+				Click(Ui.Run(() => Top), "Add Unexpected Item");
+				var unexpected = WaitPage("StockAdjustPage");
+				Type(unexpected, e => e.AutomationId == "locationSearchBar", "Aisle B");
+				Type(unexpected, e => e.AutomationId == "lotOrSerialEntry", "LOT-NEW");
 				Type(unexpected, e => e.AutomationId == "foundEntry", "4");
 				Loaded(unexpected);
-				Press(unexpected, App.GetString("Submit"));
-				Assert.True(Ui.WaitUntil(() => Top.GetType().Name == "PopupElement", Long), "the adjustment page did not close");
+				Click(unexpected, App.GetString("Submit"));
+				WaitPage("PopupElement");
 				Assert.Equal(4, server.Scalar<double>("select quantity from stock where imasterid = 102 and invlocationid = 5 and lotnumber = 'LOT-NEW'"));
 				Assert.True(Rows().Any(r => r == "Aisle B Qty: 4"));
 			}
@@ -83,10 +82,10 @@ namespace Pelviria.Tests
 				Search(list, "WIDGET-001");
 				Ui.Run(() => table.NotifyRowTapped(0, null));
 				Assert.Equal(new[] { "A-01 Qty: 40", "A-02 Qty: 10" }, Rows());
-				var adjust = OpenRow(0);
+				var adjust = OpenRow("A-01");
 				Type(adjust, e => e.AutomationId == "foundEntry", "7");
 				Loaded(adjust);
-				Press(adjust, App.GetString("Submit"));
+				Click(adjust, App.GetString("Submit"));
 				string alert = AnswerAlert(App.GetString("Ok"));
 				Assert.True(alert.Contains("The stock adjustment could not be saved.") && alert.Contains("This Location is in an active cycle count."), alert);
 				Assert.Equal("StockAdjustPage", Ui.Run(() => Top.GetType().Name));
@@ -114,10 +113,7 @@ namespace Pelviria.Tests
 
 		static InventoryList OpenInventory(HomePage home)
 		{
-			var menu = Find<ListView>(home);
-			int index = Ui.Run(() => menu.ItemsSource.Cast<NavigationMenuItem>().ToList().FindIndex(i => i.Name == App.GetString("ViewInventory")));
-			Assert.True(index >= 0, "no View Inventory menu");
-			Ui.Run(() => menu.NotifyRowTapped(index, null));
+			OpenMenu(home, App.GetString("ViewInventory"));
 			return WaitFor<InventoryList>();
 		}
 
@@ -135,31 +131,15 @@ namespace Pelviria.Tests
 		/// <summary>The rows of the item's location dialog once it shows, as "location quantity".</summary>
 		static string[] Rows()
 		{
-			Assert.True(Ui.WaitUntil(() => Top.GetType().Name == "PopupElement", Long), "the location dialog did not open");
-			var stockList = Find<ListView>(Ui.Run(() => Top));
+			var stockList = Find<ListView>(WaitPage("PopupElement"));
 			return Ui.Run(() => ((IEnumerable<StockAdjustItem>)stockList.ItemsSource).Select(r => r.Location + " " + r.Expected).ToArray());
 		}
 
-		/// <summary>Taps a row of the open location dialog and waits for the adjustment page.</summary>
-		static Page OpenRow(int index)
+		/// <summary>Taps the location's row in the open location dialog and waits for the adjustment page.</summary>
+		static Page OpenRow(string location)
 		{
-			var stockList = Find<ListView>(Ui.Run(() => Top));
-			Ui.Run(() => stockList.NotifyRowTapped(index, null));
-			Assert.True(Ui.WaitUntil(() => Top.GetType().Name == "StockAdjustPage", Long), "the adjustment page did not open");
-			return Ui.Run(() => Top);
-		}
-
-		/// <summary>Types into an entry between gaining and losing focus, as a touch and a tap
-		/// elsewhere would (Entry.Focus/Unfocus do nothing without a renderer).</summary>
-		static void Enter(Element root, string automationId, string text)
-		{
-			var entry = (IVisualElementController)Find<Entry>(root, e => e.AutomationId == automationId);
-			Ui.Run(() =>
-			{
-				entry.SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, true);
-				((Entry)entry).Text = text;
-				entry.SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, false);
-			});
+			TapRow(Find<ListView>(Ui.Run(() => Top)), (StockAdjustItem r) => r.Location == location);
+			return WaitPage("StockAdjustPage");
 		}
 
 		/// <summary>Waits until the adjustment page holds the item's stock and the cycle counts it
@@ -169,13 +149,6 @@ namespace Pelviria.Tests
 			var flags = BindingFlags.Instance | BindingFlags.NonPublic;
 			Assert.True(Ui.WaitUntil(() => page.GetType().GetField("splitLocations", flags).GetValue(page) != null
 				&& ((System.Collections.IList)page.GetType().GetField("cycleCounts", flags).GetValue(page)).Count > 0, Long));
-		}
-
-		/// <summary>Presses a button whose handler listens to Pressed.</summary>
-		static void Press(Element root, string text)
-		{
-			Button button = Find<Button>(root, b => b.Text == text);
-			Ui.Run(() => ((IButtonController)button).SendPressed());
 		}
 	}
 }

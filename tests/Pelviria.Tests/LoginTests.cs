@@ -56,9 +56,7 @@ namespace Pelviria.Tests
 
 				// Logout from the side menu returns to the login page, and the name is remembered at
 				// the next start.
-				var menu = Find<ListView>(home);
-				int logout = Ui.Run(() => menu.ItemsSource.Cast<NavigationMenuItem>().ToList().FindIndex(i => i.Name == App.GetString("Logout")));
-				Ui.Run(() => menu.NotifyRowTapped(logout, null));
+				OpenMenu(home, App.GetString("Logout"));
 				WaitFor<LoginPage>();
 				Start(null, Phone.AppDataDirectory);
 				login = WaitFor<LoginPage>();

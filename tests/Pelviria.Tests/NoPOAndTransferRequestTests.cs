@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using System.IO;
 using System.Linq;
 using Headless;
 using Pelviria.Data;
@@ -34,7 +33,7 @@ namespace Pelviria.Tests
 
 				// A plain item: an item count of 0 shows the page's message, then 3 units.
 				SearchItem(items, "WIDGET-001");
-				var dialog = WaitForPopup();
+				var dialog = WaitPage("PopupElement");
 				TypeQuantity(dialog, "0");
 				Click(dialog, App.GetString("Save"));
 				Assert.Equal("Item Count is empty or 0", AnswerAlert(App.GetString("Ok")).Trim());
@@ -44,11 +43,9 @@ namespace Pelviria.Tests
 
 				// A serialized item: 2 units with their serials.
 				SearchItem(items, "SCAN-004");
-				dialog = WaitForPopup();
+				dialog = WaitPage("PopupElement");
 				TypeQuantity(dialog, "2");
-				Click(dialog, string.Format(App.GetString("ScanSerial"), "Serial Number") + "s");
-				Assert.True(Ui.WaitUntil(() => Top != dialog && Top.GetType().Name == "PopupElement", Long));
-				var serials = Ui.Run(() => Top);
+				var serials = OpenSerials(dialog, string.Format(App.GetString("ScanSerial"), "Serial Number") + "s");
 				Type(serials, e => true, "sn-9001");
 				Type(serials, e => true, "sn-9002");
 				Click(serials, App.GetString("Close"));
@@ -64,10 +61,12 @@ namespace Pelviria.Tests
 				Click(Ui.Run(() => carousel.CurrentPage), App.GetString("AcceptDelivery"));
 				WaitFor<ReceivePage>();
 
-				double widgets = StockAt(server, 3, 101), scanners = StockAt(server, 6, 104);
-				Synchronise(home);
-				Assert.Equal(widgets + 3, StockAt(server, 3, 101));
-				Assert.Equal(scanners + 2, StockAt(server, 6, 104));
+				double widgets = server.Stock(3, 101), scanners = server.Stock(6, 104);
+				var admin = Synchronise(home);
+				string states = Ui.Run(() => string.Join(", ", Descendants(admin).OfType<Label>().Select(l => l.Text)));
+				Assert.True(states.Contains("Upload Done"), states);
+				Assert.Equal(widgets + 3, server.Stock(3, 101));
+				Assert.Equal(scanners + 2, server.Stock(6, 104));
 				Assert.Equal(new[] { "SN-9001", "SN-9002" }, server.Query<SerialRow>("select serialno from serials where imasterid = 104 and whid = 1 and invlocationid = 6 and serialno like 'SN-900%' order by serialno").Select(s => s.serialno));
 				Assert.Equal("RCPT-77", server.Scalar<string>("select ponumber from receipt where supplierid = 2"));
 			}
@@ -87,7 +86,7 @@ namespace Pelviria.Tests
 
 				// A lot-tracked item saved without its lot.
 				SearchItem(items, "RESIN-002");
-				var dialog = WaitForPopup();
+				var dialog = WaitPage("PopupElement");
 				TypeQuantity(dialog, "4");
 				Click(dialog, App.GetString("Save"));
 				Assert.True(Ui.WaitUntil(() => Top == carousel, Long));
@@ -103,7 +102,7 @@ namespace Pelviria.Tests
 				// The lot is filled in from the card, and Accept then writes one receipt.
 				var list = Find<ListView>(items, l => l.ItemsSource is List<ReceiveNoPOViewModel>);
 				Ui.Run(() => list.NotifyRowTapped(0, null));
-				dialog = WaitForPopup();
+				dialog = WaitPage("PopupElement");
 				Type(dialog, e => e.ClassId == "Lot Number Entry", "LOT-R9");
 				Click(dialog, App.GetString("Save"));
 				Assert.True(Ui.WaitUntil(() => Top == carousel, Long));
@@ -113,26 +112,21 @@ namespace Pelviria.Tests
 				WaitFor<ReceivePage>();
 				var receipt = Assert.Single(PurchaseOrderDataAccess.GetReceipts());
 				Assert.Equal(1, receipt.supplierid);
-				Assert.Equal(new[] { $"{receipt.receiptid} 4 LOT-R9" }, InventoryRows<ReceivedNoPoItem>("select * from receivednopoitem").Select(r => $"{r.receiptid} {r.deliveredquantity} {r.lotnumber}"));
+				Assert.Equal(new[] { $"{receipt.receiptid} 4 LOT-R9" }, Local<ReceivedNoPoItem>("select * from receivednopoitem").Select(r => $"{r.receiptid} {r.deliveredquantity} {r.lotnumber}"));
 			}
 		}
 
 		[Fact]
 		public void AUserWhoSpecifiesPutawayPutsItemsAwayInTheirWarehouse()
 		{
-			string seed = File.ReadAllText(Path.Combine(RepoRoot, "stubs", "server", "seed.sql"));
-			string putaway = seed.Replace("'RECEIVER-KEY-0002', 0,", "'RECEIVER-KEY-0002', 1,");
-			Assert.NotEqual(seed, putaway);
-			string seedPath = Path.Combine(NewFolder("seed"), "seed.sql");
-			File.WriteAllText(seedPath, putaway);
-			using (var server = new Server(seedPath))
+			using (var server = new Server(SeedWith("'RECEIVER-KEY-0002', 0,", "'RECEIVER-KEY-0002', 1,")))
 			{
 				Start(server);
 				var home = Login("receiver", "receiver123");
 				var carousel = OpenReceiveWithoutPO(home);
 				var items = ChooseSupplierAndGoOn(carousel, "RCPT-79", "Acme Supply");
 				SearchItem(items, "WIDGET-001");
-				var dialog = WaitForPopup();
+				var dialog = WaitPage("PopupElement");
 				var putawayPicker = Find<Picker>(dialog, p => p.Title == "Select Location");
 				// The picker offers the locations of the user's warehouse.
 				Assert.Equal(new[] { "A-01", "A-02", "Aisle A", "Aisle B", "B-01", "Receiving", "Shipping" }, Ui.Run(() => putawayPicker.Items.OrderBy(i => i, StringComparer.Ordinal).ToArray()));
@@ -144,7 +138,7 @@ namespace Pelviria.Tests
 				Assert.True(Ui.WaitUntil(() => carousel.CurrentPage is ReceiveWithoutPOConfirmPage, Long));
 				Click(Ui.Run(() => carousel.CurrentPage), App.GetString("AcceptDelivery"));
 				WaitFor<ReceivePage>();
-				Assert.Equal(new[] { "101 2 4" }, InventoryRows<ReceivedNoPoItem>("select * from receivednopoitem").Select(r => $"{r.imasterid} {r.deliveredquantity} {r.invlocationid}"));
+				Assert.Equal(new[] { "101 2 4" }, Local<ReceivedNoPoItem>("select * from receivednopoitem").Select(r => $"{r.imasterid} {r.deliveredquantity} {r.invlocationid}"));
 			}
 		}
 
@@ -165,7 +159,7 @@ namespace Pelviria.Tests
 					// The open transfer orders into this warehouse are listed.
 					Assert.True(Ui.WaitUntil(() => Requests(page).Select(r => r.TransferOrderId).OrderBy(i => i).SequenceEqual(new[] { "9001", "9002" }), Long));
 					Click(page, App.GetString("RequestTransfer"));
-					var popup = WaitForPopup();
+					var popup = WaitPage("PopupElement");
 					Click(popup, App.GetString("Manually"));
 
 					// Submit with no warehouse chosen does nothing.
@@ -196,7 +190,7 @@ namespace Pelviria.Tests
 
 					// Swipe the row and edit: 7 widgets.
 					SwipeAndInvoke(page, id, App.GetString("Edit").ToUpper());
-					popup = WaitForPopup();
+					popup = WaitPage("PopupElement");
 					Click(popup, App.GetString("Submit"));
 					detail = WaitFor<Views.TransferOrderRequestDetailPage>();
 					SetRequestCount(detail, "WIDGET-001", "7");
@@ -233,7 +227,7 @@ namespace Pelviria.Tests
 		{
 			var rows = Find<CollectionView>(detail);
 			Ui.Run(() => rows.SelectedItem = rows.ItemsSource.Cast<OfflineTransferOrderRequestItems>().Single(i => i.sku == sku));
-			var popup = WaitForPopup();
+			var popup = WaitPage("PopupElement");
 			TypeQuantity(popup, count);
 			Click(popup, App.GetString("Save"));
 			Assert.True(Ui.WaitUntil(() => Top == detail, Long));
@@ -251,13 +245,6 @@ namespace Pelviria.Tests
 				var item = row.LeftItems.OfType<SwipeItemView>().Single(v => Descendants(v).OfType<Label>().Any(l => l.Text == caption));
 				item.OnInvoked();
 			});
-		}
-
-		static List<T> InventoryRows<T>(string sql) where T : new()
-		{
-			string path = Path.Combine(Phone.AppDataDirectory, App.Settings.lastcompanyid.ToString(), "zen_inventory.sqlite");
-			using (var db = new SQLite.SQLiteConnection(path, SQLite.SQLiteOpenFlags.ReadOnly))
-				return db.Query<T>(sql);
 		}
 
 		static ReceiveWithoutPOPage OpenReceiveWithoutPO(HomePage home)
@@ -283,23 +270,12 @@ namespace Pelviria.Tests
 		static void PickSupplier(ReceiveWithoutPOPage carousel, string supplier)
 		{
 			var field = Find<Label>(Ui.Run(() => carousel.Children[0]), l => l.GestureRecognizers.Count > 0);
-			Ui.Run(() => field.GestureRecognizers.OfType<TapGestureRecognizer>().First().SendTapped(field));
-			var popup = WaitForPopup();
+			Tap(field);
+			var popup = WaitPage("PopupElement");
 			var suppliers = Find<ListView>(popup);
 			Ui.Run(() => suppliers.SelectedItem = suppliers.ItemsSource.Cast<SupplierListData>().First(s => s.SupplierName == supplier));
 			Click(popup, "OK");
 			Assert.True(Ui.WaitUntil(() => Top == carousel && field.Text == supplier, Long));
-		}
-
-		static double StockAt(Server server, int location, int item) =>
-			server.Scalar<double>("select coalesce(sum(quantity), 0) from stock where invlocationid = ? and imasterid = ?", location, item);
-
-		static void OpenMenu(HomePage home, string name)
-		{
-			var menu = Find<ListView>(home);
-			int row = Ui.Run(() => menu.ItemsSource.Cast<NavigationMenuItem>().ToList().FindIndex(i => i.Name == name));
-			Assert.True(row >= 0, "no menu entry " + name);
-			Ui.Run(() => menu.NotifyRowTapped(row, null));
 		}
 
 		/// <summary>Types into the item search bar and leaves it, as a typed SKU is entered.</summary>
@@ -309,22 +285,6 @@ namespace Pelviria.Tests
 			Ui.Run(() => bar.Text = text);
 		}
 
-		static Page WaitForPopup()
-		{
-			Assert.True(Ui.WaitUntil(() => Top.GetType().Name == "PopupElement", Long), "no popup; dialogs: " + string.Join(" | ", Dialogs.Log));
-			return Ui.Run(() => Top);
-		}
-
 		static void TypeQuantity(Page dialog, string quantity) => Type(dialog, e => e is PickerEntry, quantity);
-
-		static void Synchronise(HomePage home)
-		{
-			OpenMenu(home, App.GetString("Settings"));
-			var admin = WaitFor<AdminPage>();
-			Click(admin, "Synchronize Database");
-			Assert.True(Ui.WaitUntil(() => Descendants(admin).OfType<Label>().Any(l => l.Text == "All Done" || l.Text == "All Failed" || l.Text == "Upload Failed"), Long));
-			string states = Ui.Run(() => string.Join(", ", Descendants(admin).OfType<Label>().Select(l => l.Text)));
-			Assert.True(states.Contains("Upload Done"), states);
-		}
 	}
 }

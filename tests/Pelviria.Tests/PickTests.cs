@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
@@ -44,7 +43,7 @@ namespace Pelviria.Tests
 				// One of the three litres of milk, by its UPC; then both scanners with their serials.
 				ScanInto(page, "012345678929");
 				PickInDialog(page, "1");
-				TapLine<CustomerOrderItemAllocation>(page, i => i.Serialized);
+				TapRow(Find<ListView>(page), (CustomerOrderItemAllocation i) => i.Serialized);
 				PickAllWithSerials(page, "SN-1001", "sn-1002");
 				Click(page, App.GetString("ConfirmPick"));
 				WaitFor<PickingPage>();
@@ -60,8 +59,8 @@ namespace Pelviria.Tests
 				// The rest of the milk: 9 typed is held to the 2 still allocated, and confirmed.
 				page = OpenOrder<PickCOPage>(list, "SO-7002");
 				Assert.Equal(App.GetString("CurrentlyPicking"), Ui.Run(() => page.Title));
-				TapLine<CustomerOrderItemAllocation>(page, i => !i.Serialized);
-				var dialog = Showing<ContentPage>(p => p != page);
+				TapRow(Find<ListView>(page), (CustomerOrderItemAllocation i) => !i.Serialized);
+				var dialog = WaitPage("PopupElement");
 				Type(dialog, e => e is PickerEntry, "9");
 				Assert.Equal("2", Ui.Run(() => Find<PickerEntry>(dialog).Text));
 				Click(dialog, App.GetString("Pick"));
@@ -76,8 +75,7 @@ namespace Pelviria.Tests
 				// Home: the tile counts one order fewer after a tap; the list (cached for a minute) no longer has it.
 				Ui.Run(() => Application.Current.MainPage.SendBackButtonPressed());
 				WaitFor<HomePage>();
-				var tile = (View)HomePage.ordersReadyLabel.Parent;
-				Ui.Run(() => tile.GestureRecognizers.OfType<TapGestureRecognizer>().First().SendTapped(tile));
+				TapTile(HomePage.ordersReadyLabel);
 				Assert.True(Ui.WaitUntil(() => home.ordersReadyValue.Text == "3", Long));
 				RestManager.FlushCache();
 				list = OpenOrders(home);
@@ -105,7 +103,7 @@ namespace Pelviria.Tests
 				var search = Find<SearchBar>(page);
 				Ui.Run(() => search.Text = "WIDGET-001");
 				PickInDialog(page, "4");
-				TapLine<TransferOrderItemAllocation>(page, i => i.Serialized);
+				TapRow(Find<ListView>(page), (TransferOrderItemAllocation i) => i.Serialized);
 				PickAllWithSerials(page, "SN-1003");
 				Click(page, App.GetString("ConfirmPick"));
 				WaitFor<PickingPage>();
@@ -117,8 +115,8 @@ namespace Pelviria.Tests
 
 				// Second go: the other 2 widgets.
 				page = OpenOrder<PickTOPage>(list, "9001");
-				TapLine<TransferOrderItemAllocation>(page, i => !i.Serialized);
-				var dialog = Showing<ContentPage>(p => p != page);
+				TapRow(Find<ListView>(page), (TransferOrderItemAllocation i) => !i.Serialized);
+				var dialog = WaitPage("PopupElement");
 				Click(dialog, App.GetString("PickAll"));
 				Assert.True(Ui.WaitUntil(() => Top == page, Long));
 				Click(page, App.GetString("ConfirmPick"));
@@ -184,7 +182,7 @@ namespace Pelviria.Tests
 				var page = OpenOrder<PickCOPage>(list, "SO-7001");
 				Click(page, App.GetString("Claim"));
 				Assert.True(Ui.WaitUntil(() => page.Title == App.GetString("CurrentlyPicking"), Long));
-				TapLine<CustomerOrderItemAllocation>(page, i => i.LotNumber == "LOT-A1");
+				TapRow(Find<ListView>(page), (CustomerOrderItemAllocation i) => i.LotNumber == "LOT-A1");
 				PickInDialog(page, "2.5");
 				Click(page, App.GetString("ConfirmPick"));
 				WaitFor<PickingPage>();
@@ -196,7 +194,7 @@ namespace Pelviria.Tests
 
 		static void PickInDialog(Page page, string quantity)
 		{
-			var dialog = Showing<ContentPage>(p => p != page);
+			var dialog = WaitPage("PopupElement");
 			Type(dialog, e => e is PickerEntry, quantity);
 			Click(dialog, App.GetString("Pick"));
 			Assert.True(Ui.WaitUntil(() => Top == page, Long));
@@ -205,34 +203,15 @@ namespace Pelviria.Tests
 		/// <summary>In the open pick dialog: scans the serials, closes the serial panel and picks all.</summary>
 		static void PickAllWithSerials(Page page, params string[] serialNumbers)
 		{
-			var dialog = Showing<ContentPage>(p => p != page);
-			Click(dialog, Ui.Run(() => Descendants(dialog).OfType<Button>().First(b => b.Text.StartsWith("Scan")).Text));
-			var serials = Showing<ContentPage>(p => p != dialog);
-			foreach (string serial in serialNumbers)
-				Type(serials, e => true, serial);
-			Click(serials, App.GetString("Close"));
-			Assert.True(Ui.WaitUntil(() => Top == dialog, Long));
+			var dialog = WaitPage("PopupElement");
+			ScanSerials(dialog, serialNumbers);
 			Click(dialog, App.GetString("PickAll"));
 			Assert.True(Ui.WaitUntil(() => Top == page, Long));
 		}
 
-		static void TapLine<T>(Page page, Func<T, bool> match)
-		{
-			var items = Find<ListView>(page);
-			Ui.Run(() => items.NotifyRowTapped(items.ItemsSource.Cast<T>().ToList().FindIndex(i => match(i)), null));
-		}
-
-		static T Showing<T>(Func<T, bool> match) where T : Page
-		{
-			Assert.True(Ui.WaitUntil(() => Top is T t && match(t), Long), $"the screen shows {Ui.Run(() => Top?.GetType().Name)}; dialogs: {string.Join(" | ", Dialogs.Log)}");
-			return Ui.Run(() => (T)Top);
-		}
-
 		static ListView OpenOrders(HomePage home)
 		{
-			var menu = Find<ListView>(home);
-			int orders = Ui.Run(() => menu.ItemsSource.Cast<NavigationMenuItem>().ToList().FindIndex(i => i.Name == App.GetString("Orders")));
-			Ui.Run(() => menu.NotifyRowTapped(orders, null));
+			OpenMenu(home, App.GetString("Orders"));
 			var list = Find<ListView>(WaitFor<PickingPage>());
 			Assert.True(Ui.WaitUntil(() => list.ItemsSource is List<Order> l && l.Count > 0, Long), "no orders listed");
 			return list;
@@ -241,7 +220,7 @@ namespace Pelviria.Tests
 		static void TapOrder(ListView list, string number)
 		{
 			Ui.WaitIdle();
-			Ui.Run(() => list.NotifyRowTapped(list.ItemsSource.Cast<Order>().ToList().FindIndex(o => o.OrderNumber == number), null));
+			TapRow(list, (Order o) => o.OrderNumber == number);
 		}
 
 		static T OpenOrder<T>(ListView list, string number) where T : Page
@@ -251,14 +230,6 @@ namespace Pelviria.Tests
 			var items = Find<ListView>(page);
 			Assert.True(Ui.WaitUntil(() => items.ItemsSource is System.Collections.IList l && l.Count > 0, Long), "no lines listed");
 			return page;
-		}
-
-		/// <summary>Holds the barcode before the camera and taps the page's scan icon.</summary>
-		static void ScanInto(Page page, string barcode)
-		{
-			Phone.EnqueueBarcode(barcode);
-			var icon = Find<Image>(page, i => (i.Source as FileImageSource)?.File == "BarcodeScan.png");
-			Ui.Run(() => icon.GestureRecognizers.OfType<TapGestureRecognizer>().First().SendTapped(icon));
 		}
 
 		/// <summary>Scans a barcode that the page refuses: it stays in the search bar and no dialog opens.</summary>

@@ -1,14 +1,11 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using System.Reflection;
 using Headless;
 using Pelviria.Classes;
 using Pelviria.Data;
 using Pelviria.Elements;
-using SQLite;
 using Xamarin.Forms;
 using Xunit;
 using static Pelviria.Tests.Harness;
@@ -28,8 +25,7 @@ namespace Pelviria.Tests
 				OpenMenu(home, App.GetString("Receiving"));
 				var receive = WaitFor<ReceivePage>();
 				// A camera scan into the search bar filters the list to the order.
-				Phone.EnqueueBarcode("PO-5001");
-				TapImage(receive);
+				ScanInto(receive, "PO-5001");
 				Assert.True(Ui.WaitUntil(() => Orders().Count == 1, Long));
 				var page = OpenOrder("PO-5001");
 				Assert.Equal("Supplier: Acme Supply", Find<Label>(page).Text);
@@ -48,9 +44,7 @@ namespace Pelviria.Tests
 				Assert.Equal("5/20 10/10 12/12 2/3", Shown(page));
 				Ui.Run(() => page.Navigation.PopToRootAsync());
 				WaitFor<HomePage>();
-				OpenMenu(home, App.GetString("Settings"));
-				var admin = WaitFor<AdminPage>();
-				Click(admin, "Synchronize Database");
+				var admin = Synchronise(home);
 				Assert.True(Ui.WaitUntil(() => Descendants(admin).OfType<Label>().Any(l => l.Text == "All Done"), Long));
 
 				Assert.Equal("5 10 12 2", string.Join(" ", server.Query<Num>("select delivered as n from poline where pohid = 5001 order by polid").Select(r => r.n)));
@@ -95,9 +89,7 @@ namespace Pelviria.Tests
 
 				// A synchronise in between sends nothing again.
 				Ui.Run(() => receive.Navigation.PopToRootAsync());
-				OpenMenu(home, App.GetString("Settings"));
-				var admin = WaitFor<AdminPage>();
-				Click(admin, "Synchronize Database");
+				var admin = Synchronise(home);
 				Assert.True(Ui.WaitUntil(() => Descendants(admin).OfType<Label>().Any(l => l.Text == "All Done"), Long));
 				Ui.WaitIdle();
 				Ui.Run(() => admin.Navigation.PopToRootAsync());
@@ -124,7 +116,7 @@ namespace Pelviria.Tests
 			using (var server = new Server())
 			{
 				// The receiver must specify the putaway location.
-				Change(server, "update users set specifyputaway = 1 where userloginname = 'receiver'");
+				server.Execute("update users set specifyputaway = 1 where userloginname = 'receiver'");
 				Start(server);
 				var home = Login("receiver", "receiver123");
 				OpenMenu(home, App.GetString("Receiving"));
@@ -151,8 +143,7 @@ namespace Pelviria.Tests
 
 				// Serials: one scanned twice and one already on record are refused.
 				Ui.Run(() => Lines(page).NotifyRowTapped(3, null));
-				Assert.True(Ui.WaitUntil(() => Top?.GetType().Name == "PopupElement", Long));
-				var dialog = Ui.Run(() => Top);
+				var dialog = WaitPage("PopupElement");
 				Assert.Equal("Receiving", Ui.Run(() => Find<Picker>(dialog).SelectedItem));
 				Ui.Run(() => Find<PickerEntry>(dialog).Text = "2");
 				var panel = OpenSerials(dialog);
@@ -210,7 +201,7 @@ namespace Pelviria.Tests
 				// fails and the line keeps its count.
 				Receive(page, 0, "1");
 				Assert.Equal("3/4 0/2 0/1", Shown(page));
-				Change(server, "update transferorder set deleted = 1 where transferorderid = 9002");
+				server.Execute("update transferorder set deleted = 1 where transferorderid = 9002");
 				ScanItem("RESIN-002");
 				Assert.Equal("this WHTO may not be shipped yet", AnswerAlert(App.GetString("Ok")).Trim());
 				Assert.Equal("3/4 0/2 0/1", Shown(page));
@@ -225,38 +216,6 @@ namespace Pelviria.Tests
 		static string Delivered(Server server) =>
 			string.Join(" ", server.Query<Num>("select deliveredquantity as n from transferorderitems where transferorderid = 9002 order by transferorderitemid").Select(r => r.n));
 
-		static List<T> Local<T>(string sql) where T : new()
-		{
-			using (var db = new SQLiteConnection(Path.Combine(Phone.AppDataDirectory, "12", "zen_inventory.sqlite"), SQLiteOpenFlags.ReadOnly))
-				return db.Query<T>(sql);
-		}
-
-		/// <summary>Changes the server's state as its back office would.</summary>
-		static void Change(Server server, string sql)
-		{
-			using (var db = new SQLiteConnection(server.StatePath))
-				db.Execute(sql);
-		}
-
-		static void OpenMenu(HomePage home, string name)
-		{
-			var menu = Find<ListView>(home);
-			int index = Ui.Run(() => menu.ItemsSource.Cast<NavigationMenuItem>().ToList().FindIndex(i => i.Name == name));
-			Ui.Run(() => menu.NotifyRowTapped(index, null));
-		}
-
-		static void ToolbarItem(Page page, string text)
-		{
-			var item = Ui.Run(() => page.ToolbarItems.First(i => i.Text == text));
-			Ui.Run(() => ((IMenuItemController)item).Activate());
-		}
-
-		static void TapImage(Element root)
-		{
-			var image = Find<Image>(root, i => i.GestureRecognizers.Count > 0);
-			Ui.Run(() => ((TapGestureRecognizer)image.GestureRecognizers[0]).SendTapped(image));
-		}
-
 		/// <summary>The orders the receive list shows.</summary>
 		static List<string> Orders() =>
 			Ui.Run(() => ((IEnumerable)ReceivePage.PurchaseOrdersList.Table.ItemsSource).Cast<Receivable>().Select(r => r.AltId).ToList());
@@ -264,8 +223,7 @@ namespace Pelviria.Tests
 		static ReceivePOPage OpenOrder(string altIdEnd)
 		{
 			WaitFor<ReceivePage>();
-			int row = Orders().FindIndex(o => o.EndsWith(altIdEnd));
-			Ui.Run(() => ReceivePage.PurchaseOrdersList.Table.NotifyRowTapped(row, null));
+			TapRow(ReceivePage.PurchaseOrdersList.Table, (Receivable r) => r.AltId.EndsWith(altIdEnd));
 			return WaitFor<ReceivePOPage>();
 		}
 
@@ -284,8 +242,7 @@ namespace Pelviria.Tests
 			var lines = Lines(page);
 			Assert.True(Ui.Run(() => Enabled(lines)), "the item list is disabled");
 			Ui.Run(() => lines.NotifyRowTapped(row, null));
-			Assert.True(Ui.WaitUntil(() => Top?.GetType().Name == "PopupElement", Long), "no dialog: " + string.Join(" | ", Dialogs.Log));
-			var dialog = Ui.Run(() => Top);
+			var dialog = WaitPage("PopupElement");
 			Ui.Run(() => Find<PickerEntry>(dialog).Text = qty);
 			if (cost != null)
 				Type(dialog, e => e.ClassId == "InputEntry", cost);
@@ -294,22 +251,9 @@ namespace Pelviria.Tests
 			if (expiry != null)
 				Ui.Run(() => Find<DatePicker>(dialog).Date = expiry.Value);
 			if (serials != null)
-			{
-				var panel = OpenSerials(dialog);
-				foreach (string serial in serials)
-					Type(panel, e => true, serial);
-				Click(panel, App.GetString("Close"));
-				Assert.True(Ui.WaitUntil(() => Top == dialog, Long));
-			}
+				ScanSerials(dialog, serials);
 			Click(dialog, App.GetString("Save"));
 			Assert.True(Ui.WaitUntil(() => Top == page, Long), "the dialog stays: " + string.Join(" | ", Dialogs.Log));
-		}
-
-		static Page OpenSerials(Page dialog)
-		{
-			Click(dialog, Ui.Run(() => Find<SerialScanButton>(dialog).Text));
-			Assert.True(Ui.WaitUntil(() => Top != dialog, Long));
-			return Ui.Run(() => Top);
 		}
 
 		/// <summary>A hardware scanner fills the item search bar.</summary>
@@ -317,14 +261,6 @@ namespace Pelviria.Tests
 
 		static string SerialResult(Page panel) =>
 			Ui.Run(() => Descendants(panel).OfType<Label>().Select(l => l.Text).Last(t => !string.IsNullOrEmpty(t)));
-
-		/// <summary>The user touches the field (focus) or elsewhere (focus lost), as the renderer
-		/// reports it.</summary>
-		static void Touch(VisualElement e, bool focused)
-		{
-			var key = (BindablePropertyKey)typeof(VisualElement).GetField("IsFocusedPropertyKey", BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public).GetValue(null);
-			Ui.Run(() => ((IVisualElementController)e).SetValueFromRenderer(key, focused));
-		}
 
 		static bool Enabled(VisualElement e)
 		{

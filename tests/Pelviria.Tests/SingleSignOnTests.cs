@@ -1,4 +1,3 @@
-using System.IO;
 using System.Linq;
 using Headless;
 using Xamarin.Forms;
@@ -9,19 +8,10 @@ namespace Pelviria.Tests
 {
 	public class SingleSignOnTests
 	{
-		static string SeedWithSingleSignOn()
-		{
-			string seed = File.ReadAllText(Path.Combine(RepoRoot, "stubs", "server", "seed.sql"))
-				.Replace("('127', 0,", "('127', 1,");
-			string path = Path.Combine(NewFolder("seed"), "seed.sql");
-			File.WriteAllText(path, seed);
-			return path;
-		}
-
 		[Fact]
 		public void LogInThroughSingleSignOn()
 		{
-			using (var server = new Server(SeedWithSingleSignOn()))
+			using (var server = new Server(SeedWith("('127', 0,", "('127', 1,")))
 			{
 				string signIn = "nobody";
 				Start(server, dialogs: d => d.Kind == "SignIn" ? signIn : d.Buttons.FirstOrDefault());
