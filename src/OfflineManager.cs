@@ -295,7 +295,7 @@ namespace Pelviria
         {
 
             var offlineCycleCount = CycleCountLocationCountDataAccess.GetOfflineCycleCount(ccId, offCcId);
-            ClaimDataAccess.SaveClaimOffline(claimerId, 0, 0, ccId, 0);
+            ClaimDataAccess.SaveClaimOffline(claimerId, 0, 0, ccId, offCcId);
             //Update Local Claim
             offlineCycleCount.ClaimerUserId = claimerId;
             offlineCycleCount.Claimed = true;
@@ -593,6 +593,7 @@ namespace Pelviria
                         await RestManager.ClaimCustomerOrderByIdAsync(claim.customerorderid);
                     else
                         await RestManager.UnClaimCustomerOrderByIdAysnc(claim.customerorderid);
+                    ClaimDataAccess.DeleteOfflineClaim(claim);
                 }
                 //Claim to
                 var toClaims = ClaimDataAccess.GetOfflineTansferOrderClaims();
@@ -602,6 +603,7 @@ namespace Pelviria
                         await RestManager.ClaimTransferOrderByIdAsync(claim.transferorderid);
                     else
                         await RestManager.UnClaimTransferorderByIdAsync(claim.transferorderid);
+                    ClaimDataAccess.DeleteOfflineClaim(claim);
                 }
                 //Claim Cc
                 var ccClaims = ClaimDataAccess.GetOfflineCycleCountClaims();
@@ -611,6 +613,7 @@ namespace Pelviria
                         await RestManager.ClaimCycleCountAsync(claim.cyclecountid);
                     else
                         await RestManager.UnClaimCycleCountAsync(claim.cyclecountid);
+                    ClaimDataAccess.DeleteOfflineClaim(claim);
                 }
             }
             catch(Exception)

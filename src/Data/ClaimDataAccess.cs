@@ -87,6 +87,14 @@ namespace Pelviria.Data {
 				}
 			}
 			/// <summary>
+			/// Removes a claim once it has reached the server.
+			/// </summary>
+			public static void DeleteOfflineClaim(OfflineClaims claim) {
+				lock(locker) {
+					BaseConn.Delete(claim);
+				}
+			}
+			/// <summary>
 			/// Upserts a claim: an existing row for the same order or count only has its user
 			/// replaced, so one row per id and company is kept as long as all writes come through
 			/// here.

@@ -504,10 +504,10 @@ namespace Pelviria.Data
 
             lock (locker)
             {
-                // With no GROUP BY, sum() folds every row for the warehouse into a single result
-                // row; the other columns come from one arbitrary row of that set.
+                // One row per item, with its stock summed over the warehouse; the other columns
+                // come from one arbitrary row of the item.
                 string sql = "select ii.*, sum(ii.stockquantity) as stockquantity from invitems ii " +
-                    "where ii.whid = ?";
+                    "where ii.whid = ? group by ii.imasterid";
 
                 var res = InventoryConn.Query<InvItem>(sql, App.LoggedInUser.whid);
                 foreach (InvItem invItem in res)
@@ -592,9 +592,9 @@ namespace Pelviria.Data
                 // serials that are reserved, in limbo or damaged are excluded by the join
                 // condition.
                 string sql = "select distinct ii.* , sum(ii.stockquantity) as instock, ifnull(s.serialno,'') as serialno, ii.expirydate as expirydate from invitems ii " +
-                            "left join serials s on ii.imasterid = s.imasterid and s.reserved = 0 and s.limbo = 0 and s.damaged = 0  and ii.invlocationid = s.invlocationid " +
+                            "left join serials s on ii.imasterid = s.imasterid and s.reservefororderid = 0 and s.reservefortransferid = 0 and s.limbo = 0 and s.damaged = 0  and ii.invlocationid = s.invlocationid " +
                             $"where {whereimasterid} ii.whid = ? and ii.picked = 0 and ii.shipped = 0 and ii.limbo = 0 and ii.leaked = 0 " +
-                            "group by ii.imasterid, ii.lotnumber, expirydate, ii.invlocationid, serialno";
+                            "group by ii.imasterid, ii.lotnumber, ii.expirydate, ii.invlocationid, s.serialno";
 
                 var res = InventoryConn.Query<InvItem>(sql, args.ToArray());
                 foreach (InvItem invItem in res)

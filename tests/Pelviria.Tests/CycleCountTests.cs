@@ -133,7 +133,7 @@ namespace Pelviria.Tests
 			return page;
 		}
 
-		static CycleCountDetailPage OpenLocation(CycleCountPage page, string name, bool tapCount)
+		internal static CycleCountDetailPage OpenLocation(CycleCountPage page, string name, bool tapCount)
 		{
 			if (tapCount)
 				TapRow(CycleCountPage.CycleCountList.Table, (CycleCount c) => c.CycleCountId == 8001);
@@ -146,7 +146,7 @@ namespace Pelviria.Tests
 		}
 
 		/// <summary>Taps the item's row and types the found and damaged counts (null keeps the default).</summary>
-		static void Count(CycleCountDetailPage detail, string sku, string found, string damaged)
+		internal static void Count(CycleCountDetailPage detail, string sku, string found, string damaged)
 		{
 			TapRow(Find<ListView>(detail), (ItemMaster i) => i.SKU == sku);
 			var modal = WaitPage("CountModal");
@@ -168,7 +168,7 @@ namespace Pelviria.Tests
 			Ui.Run(() => bar.Text = text);
 		}
 
-		static void Finalise(CycleCountDetailPage detail, string email)
+		internal static void Finalise(CycleCountDetailPage detail, string email)
 		{
 			Click(detail, App.GetString("SaveMyEdits"));
 			var alert = WaitPage("ZenAlert");

@@ -28,14 +28,15 @@ namespace Pelviria.Tests
 		public readonly string StatePath;
 		readonly Process process;
 
-		public Server(string seedPath = null)
+		/// <summary>A new server, or with restartOf the same one started again (its address and state).</summary>
+		public Server(string seedPath = null, Server restartOf = null)
 		{
 			var listener = new TcpListener(IPAddress.Loopback, 0);
 			listener.Start();
 			int port = ((IPEndPoint)listener.LocalEndpoint).Port;
 			listener.Stop();
-			Url = "http://127.0.0.1:" + port;
-			StatePath = Path.Combine(Harness.NewFolder("server"), "state.sqlite");
+			Url = restartOf?.Url ?? "http://127.0.0.1:" + port;
+			StatePath = restartOf?.StatePath ?? Path.Combine(Harness.NewFolder("server"), "state.sqlite");
 
 			string dll = Path.Combine(Harness.RepoRoot, "stubs", "server", "bin", "Debug", "net10.0", "PelviriaServer.dll");
 			string args = $"\"{dll}\" --urls {Url} --state \"{StatePath}\"" + (seedPath == null ? "" : $" --seed \"{seedPath}\"");

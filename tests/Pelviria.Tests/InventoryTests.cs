@@ -111,16 +111,16 @@ namespace Pelviria.Tests
 
 		// ---- helpers
 
-		static InventoryList OpenInventory(HomePage home)
+		internal static InventoryList OpenInventory(HomePage home)
 		{
 			OpenMenu(home, App.GetString("ViewInventory"));
 			return WaitFor<InventoryList>();
 		}
 
-		static List<InventoryItem> Shown(ListView table) => (table.ItemsSource as IEnumerable<InventoryItem>)?.ToList() ?? new List<InventoryItem>();
+		internal static List<InventoryItem> Shown(ListView table) => (table.ItemsSource as IEnumerable<InventoryItem>)?.ToList() ?? new List<InventoryItem>();
 
 		/// <summary>Types the SKU into the search bar once the list has loaded; one item matches.</summary>
-		static void Search(InventoryList list, string sku)
+		internal static void Search(InventoryList list, string sku)
 		{
 			var table = InventoryList.InventoryListView.Table;
 			Assert.True(Ui.WaitUntil(() => Shown(table).Count > 0, Long), "the items did not load");
@@ -129,14 +129,14 @@ namespace Pelviria.Tests
 		}
 
 		/// <summary>The rows of the item's location dialog once it shows, as "location quantity".</summary>
-		static string[] Rows()
+		internal static string[] Rows()
 		{
 			var stockList = Find<ListView>(WaitPage("PopupElement"));
 			return Ui.Run(() => ((IEnumerable<StockAdjustItem>)stockList.ItemsSource).Select(r => r.Location + " " + r.Expected).ToArray());
 		}
 
 		/// <summary>Taps the location's row in the open location dialog and waits for the adjustment page.</summary>
-		static Page OpenRow(string location)
+		internal static Page OpenRow(string location)
 		{
 			TapRow(Find<ListView>(Ui.Run(() => Top)), (StockAdjustItem r) => r.Location == location);
 			return WaitPage("StockAdjustPage");
@@ -144,7 +144,7 @@ namespace Pelviria.Tests
 
 		/// <summary>Waits until the adjustment page holds the item's stock and the cycle counts it
 		/// asks for on opening (a user takes longer than that to fill it in).</summary>
-		static void Loaded(Page page)
+		internal static void Loaded(Page page)
 		{
 			var flags = BindingFlags.Instance | BindingFlags.NonPublic;
 			Assert.True(Ui.WaitUntil(() => page.GetType().GetField("splitLocations", flags).GetValue(page) != null

@@ -219,11 +219,11 @@ namespace Pelviria.Tests
 
 		public class LineRow { public int imasterid { get; set; } public double quantity { get; set; } }
 
-		static List<Rest.TransferOrderRequest> Requests(TransferOrderRequestPage page) =>
+		internal static List<Rest.TransferOrderRequest> Requests(TransferOrderRequestPage page) =>
 			(Find<CollectionView>(page).ItemsSource as IEnumerable<Rest.TransferOrderRequest>)?.ToList() ?? new List<Rest.TransferOrderRequest>();
 
 		/// <summary>Taps the row of this item, types the count into the quantity popup and saves.</summary>
-		static void SetRequestCount(Views.TransferOrderRequestDetailPage detail, string sku, string count)
+		internal static void SetRequestCount(Views.TransferOrderRequestDetailPage detail, string sku, string count)
 		{
 			var rows = Find<CollectionView>(detail);
 			Ui.Run(() => rows.SelectedItem = rows.ItemsSource.Cast<OfflineTransferOrderRequestItems>().Single(i => i.sku == sku));

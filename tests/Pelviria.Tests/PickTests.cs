@@ -192,7 +192,7 @@ namespace Pelviria.Tests
 			}
 		}
 
-		static void PickInDialog(Page page, string quantity)
+		internal static void PickInDialog(Page page, string quantity)
 		{
 			var dialog = WaitPage("PopupElement");
 			Type(dialog, e => e is PickerEntry, quantity);
@@ -209,7 +209,7 @@ namespace Pelviria.Tests
 			Assert.True(Ui.WaitUntil(() => Top == page, Long));
 		}
 
-		static ListView OpenOrders(HomePage home)
+		internal static ListView OpenOrders(HomePage home)
 		{
 			OpenMenu(home, App.GetString("Orders"));
 			var list = Find<ListView>(WaitFor<PickingPage>());
@@ -223,7 +223,7 @@ namespace Pelviria.Tests
 			TapRow(list, (Order o) => o.OrderNumber == number);
 		}
 
-		static T OpenOrder<T>(ListView list, string number) where T : Page
+		internal static T OpenOrder<T>(ListView list, string number) where T : Page
 		{
 			TapOrder(list, number);
 			var page = WaitFor<T>();

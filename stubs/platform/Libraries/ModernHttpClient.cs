@@ -1,8 +1,9 @@
 // Stands in for ModernHttpClient's NativeMessageHandler (Android's native HTTP stack): the
 // framework's HttpClientHandler does the work. Like the native stack, a server that can't be
-// reached fails with a WebException.
+// reached fails with the socket's or the web request's own exception.
 using System.Net;
 using System.Net.Http;
+using System.Net.Sockets;
 using System.Threading;
 using System.Threading.Tasks;
 
@@ -16,7 +17,7 @@ namespace ModernHttpClient
 			{
 				return await base.SendAsync(request, cancellationToken).ConfigureAwait(false);
 			}
-			catch (HttpRequestException e) when (e.InnerException is WebException)
+			catch (HttpRequestException e) when (e.InnerException is WebException || e.InnerException is SocketException)
 			{
 				throw e.InnerException;
 			}
