@@ -47,8 +47,10 @@ namespace Pelviria.Tests
 				Assert.True(Ui.WaitUntil(() => home.cycleCountValue.Text == "2", Long), Ui.Run(() => home.cycleCountValue.Text));
 				Assert.True(Ui.WaitUntil(() => home.ordersReadyValue.Text == "5", Long), Ui.Run(() => home.ordersReadyValue.Text));
 
-				// The server goes down: the count tiles show "-".
-				server.Dispose();
+				// The server fails its requests (a server that can't be reached at all is the
+				// offline case, where the tiles count what the phone holds): the count tiles show "-".
+				server.Execute("drop table cyclecount");
+				server.Execute("drop table customerorder");
 				TapTile(HomePage.cycleCountLabel);
 				TapTile(HomePage.ordersReadyLabel);
 				Assert.True(Ui.WaitUntil(() => home.cycleCountValue.Text == "-" && home.ordersReadyValue.Text == "-", Long));
