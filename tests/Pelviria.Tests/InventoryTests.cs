@@ -143,12 +143,14 @@ namespace Pelviria.Tests
 		}
 
 		/// <summary>Waits until the adjustment page holds the item's stock and the cycle counts it
-		/// asks for on opening (a user takes longer than that to fill it in).</summary>
+		/// asks for on opening, from the server or, offline, from the phone (a user takes longer
+		/// than that to fill it in).</summary>
 		internal static void Loaded(Page page)
 		{
 			var flags = BindingFlags.Instance | BindingFlags.NonPublic;
-			Assert.True(Ui.WaitUntil(() => page.GetType().GetField("splitLocations", flags).GetValue(page) != null
-				&& ((System.Collections.IList)page.GetType().GetField("cycleCounts", flags).GetValue(page)).Count > 0, Long));
+			object Field(string name) => page.GetType().GetField(name, flags).GetValue(page);
+			Assert.True(Ui.WaitUntil(() => Field("splitLocations") != null
+				&& (Field("cclList") != null || ((System.Collections.IList)Field("cycleCounts"))?.Count > 0), Long));
 		}
 	}
 }

@@ -31,6 +31,7 @@ namespace Pelviria.Tests
 				Ui.Run(() => InventoryList.InventoryListView.Table.NotifyRowTapped(0, null));
 				Assert.Equal(new[] { "Aisle A Qty: 10" }, InventoryTests.Rows());
 				var adjust = InventoryTests.OpenRow("Aisle A");
+				InventoryTests.Loaded(adjust);
 				Type(adjust, e => e.AutomationId == "foundEntry", "7");
 				Type(adjust, e => e.AutomationId == "damagedEntry", "1");
 				Click(adjust, App.GetString("Submit"));
