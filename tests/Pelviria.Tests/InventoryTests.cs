@@ -40,7 +40,7 @@ namespace Pelviria.Tests
 				Type(adjust, e => e.AutomationId == "foundEntry", "7");
 				Type(adjust, e => e.AutomationId == "damagedEntry", "1");
 				Loaded(adjust);
-				Click(adjust, App.GetString("Submit"));
+				SubmitAndSync(adjust);
 				WaitPage("PopupElement");
 				Assert.Equal(6, server.Scalar<double>("select quantity from stock where imasterid = 207 and invlocationid = 2"));
 				Assert.Equal(new[] { "Aisle A Qty: 6" }, Rows());
@@ -62,7 +62,7 @@ namespace Pelviria.Tests
 				Type(unexpected, e => e.AutomationId == "lotOrSerialEntry", "LOT-NEW");
 				Type(unexpected, e => e.AutomationId == "foundEntry", "4");
 				Loaded(unexpected);
-				Click(unexpected, App.GetString("Submit"));
+				SubmitAndSync(unexpected);
 				WaitPage("PopupElement");
 				Assert.Equal(4, server.Scalar<double>("select quantity from stock where imasterid = 102 and invlocationid = 5 and lotnumber = 'LOT-NEW'"));
 				Assert.True(Rows().Any(r => r == "Aisle B Qty: 4"));
@@ -133,6 +133,16 @@ namespace Pelviria.Tests
 		{
 			var stockList = Find<ListView>(WaitPage("PopupElement"));
 			return Ui.Run(() => ((IEnumerable<StockAdjustItem>)stockList.ItemsSource).Select(r => r.Location + " " + r.Expected).ToArray());
+		}
+
+		/// <summary>Submits the adjustment and waits for the download of the databases that a saved
+		/// adjustment starts in the background (a row tapped while it replaces them opens nothing).</summary>
+		static void SubmitAndSync(Page adjust)
+		{
+			var downloaded = new System.Threading.ManualResetEventSlim();
+			MessagingCenter.Subscribe<SyncMessager>(downloaded, SyncMessager.DownloadDatabasesSuccess, sender => downloaded.Set());
+			Click(adjust, App.GetString("Submit"));
+			Assert.True(downloaded.Wait(Long), "the databases were not downloaded after the adjustment");
 		}
 
 		/// <summary>Taps the location's row in the open location dialog and waits for the adjustment page.</summary>
