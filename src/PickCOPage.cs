@@ -1225,9 +1225,8 @@ namespace Pelviria
             };
             popupPage.Children.Add(boxView);
 
-            // The picker max is the remaining quantity rounded to an integer, so fractional
-            // remainders cannot be picked exactly in this dialog.
-            int maxPickQty = Convert.ToInt32(pickQty);
+            // The picker max is the remaining quantity, fractions included.
+            double maxPickQty = pickQty;
 
             pickerView = new ItemPicker(false);
             pickerView.PickerEntry.AutomationId = "PickCOItemPicker";

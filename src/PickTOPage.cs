@@ -1289,7 +1289,7 @@ namespace Pelviria
             popupStack.Children.Add(lineSeperator);
 
             //Pick Amount
-            int pickQtyInt = System.Convert.ToInt32(pickQty);
+            double pickQtyInt = pickQty;
             pickerView = new ItemPicker(false);
             pickerView.PickerEntry.AutomationId = ("PickTOItemPicker");
             pickerView.PickerEntry.SetAppThemeColor(Entry.TextColorProperty, Color.Black, Color.White);

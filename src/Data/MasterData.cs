@@ -412,11 +412,11 @@ namespace Pelviria.Data
             {
                 foreach (ItemMasterWh itm in itemMasterWhs)
                 {
-                    // The HAVING clause filters on the summed instock, so the row comes back only
+                    // The HAVING clause filters on the summed stock, so the row comes back only
                     // when total stock is below par; the non-grouped columns come from one
                     // arbitrary row of the group.
                     string sql = "select *, sum(stockquantity) as instock from invitems " +
-                        "where whid = ? and imasterid = ? group by imasterid having instock < ?";
+                        "where whid = ? and imasterid = ? group by imasterid having sum(stockquantity) < ?";
                     var res = InventoryConn.Query<InvItem>(sql, itm.warehouseid, itm.imasterid, itm.parlevel);
                     if (res.Count > 0)
                     {

@@ -10,7 +10,7 @@ namespace Pelviria.Elements
         /// ShowAlertForAmountPicked so the dialog asks to confirm the amount before saving; the
         /// dialogs clear the flag once they have asked.
         /// </summary>
-        public int Max { get; set; }
+        public double Max { get; set; }
         public bool ShowAlertForAmountPicked { get; set; }
 
         /// <summary>

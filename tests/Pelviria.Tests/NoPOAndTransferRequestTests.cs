@@ -204,6 +204,17 @@ namespace Pelviria.Tests
 					AnswerAlert(App.GetString("Yes"));
 					Assert.True(Ui.WaitUntil(() => !Requests(page).Any(r => r.TransferOrderId == id.ToString()), Long), "the cancelled request is still listed");
 					Assert.Equal(1, server.Scalar<int>("select cancelled from transferorder where transferorderid = ?", id));
+
+					// Auto asks for what each item lacks of its par level: 25 of 30 widgets, 20 cables.
+					Click(page, App.GetString("RequestTransfer"));
+					popup = WaitPage("PopupElement");
+					Click(popup, App.GetString("Auto"));
+					warehouses = Find<CollectionView>(popup);
+					Ui.Run(() => warehouses.SelectedItem = warehouses.ItemsSource.Cast<Warehouse>().Single(w => w.whname == "Main Warehouse"));
+					Click(popup, App.GetString("Submit"));
+					Click(WaitFor<Views.TransferOrderRequestDetailPage>(), App.GetString("Submit"));
+					WaitFor<TransferOrderRequestPage>();
+					Assert.Equal("101 25, 105 20", Lines(server, server.Scalar<int>("select max(transferorderid) from transferorder")));
 				}
 				finally
 				{

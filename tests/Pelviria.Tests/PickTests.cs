@@ -40,37 +40,37 @@ namespace Pelviria.Tests
 				// A widget is not on this order: the scan opens nothing.
 				ScanRefused(page, "WIDGET-001");
 
-				// One of the three litres of milk, by its UPC; then both scanners with their serials.
+				// 2.6 of the three litres of milk, by its UPC; then both scanners with their serials.
 				ScanInto(page, "012345678929");
-				PickInDialog(page, "1");
+				PickInDialog(page, "2.6");
 				TapRow(Find<ListView>(page), (CustomerOrderItemAllocation i) => i.Serialized);
 				PickAllWithSerials(page, "SN-1001", "sn-1002");
 				Click(page, App.GetString("ConfirmPick"));
 				WaitFor<PickingPage>();
 
 				Assert.True(Ui.WaitUntil(() => server.Scalar<double>("select allocatedquantity from customerorderallocation where allocationid = 3") == 0, Long));
-				Assert.Equal("0 2, 2 1", Rows(server, "select allocatedquantity as a, pickedquantity as b from customerorderallocation where allocationid in (3, 4) order by allocationid"));
-				Assert.Equal("2 0, 1 0", Rows(server, "select pickedquantity as a from customerorderitems where customerorderid = 7002 order by customerorderitemid"));
-				Assert.Equal(19, server.Scalar<double>("select quantity from stock where stockid = 5"));
+				Assert.Equal("0 2, 0.4 2.6", Rows(server, "select allocatedquantity as a, pickedquantity as b from customerorderallocation where allocationid in (3, 4) order by allocationid"));
+				Assert.Equal("2 0, 2.6 0", Rows(server, "select pickedquantity as a from customerorderitems where customerorderid = 7002 order by customerorderitemid"));
+				Assert.Equal(17.4, server.Scalar<double>("select quantity from stock where stockid = 5"), 6);
 				Assert.Equal(3, server.Scalar<double>("select quantity from stock where stockid = 6"));
 				Assert.Equal("0 0 SN-1001, 0 0 SN-1002", Rows(server, "select serialno as s from serials where picked = 1 and reservefororderid = 7002 order by serialno"));
-				Assert.True(Ui.WaitUntil(() => list.ItemsSource.Cast<Order>().Single(o => o.OrderNumber == "SO-7002").PickedCount == 3, Long));
+				Assert.True(Ui.WaitUntil(() => list.ItemsSource.Cast<Order>().Single(o => o.OrderNumber == "SO-7002").PickedCount == 4, Long));
 
-				// The rest of the milk: 9 typed is held to the 2 still allocated, and confirmed.
+				// The rest of the milk: 9 typed is held to the 0.4 still allocated, and confirmed.
 				page = OpenOrder<PickCOPage>(list, "SO-7002");
 				Assert.Equal(App.GetString("CurrentlyPicking"), Ui.Run(() => page.Title));
 				TapRow(Find<ListView>(page), (CustomerOrderItemAllocation i) => !i.Serialized);
 				var dialog = WaitPage("PopupElement");
 				Type(dialog, e => e is PickerEntry, "9");
-				Assert.Equal("2", Ui.Run(() => Find<PickerEntry>(dialog).Text));
+				Assert.Equal("0.4", Ui.Run(() => Find<PickerEntry>(dialog).Text));
 				Click(dialog, App.GetString("Pick"));
 				string confirmation = AnswerAlert(App.GetString("Yes"));
-				Assert.True(confirmation.Contains("2 out of 2?"), confirmation);
+				Assert.True(confirmation.Contains("0.4 out of 0.4?"), confirmation);
 				Assert.True(Ui.WaitUntil(() => Top == page, Long));
 				Click(page, App.GetString("ConfirmPick"));
 				WaitFor<PickingPage>();
 				Assert.True(Ui.WaitUntil(() => server.Scalar<string>("select status from customerorder where customerorderid = 7002") == "picked", Long));
-				Assert.Equal(17, server.Scalar<double>("select quantity from stock where stockid = 5"));
+				Assert.Equal(17, server.Scalar<double>("select quantity from stock where stockid = 5"), 6);
 
 				// Home: the tile counts one order fewer after a tap; the list (cached for a minute) no longer has it.
 				Ui.Run(() => Application.Current.MainPage.SendBackButtonPressed());
@@ -169,26 +169,6 @@ namespace Pelviria.Tests
 				claimed = AnswerAlert(App.GetString("Ok"));
 				Assert.True(claimed.Contains(App.GetString("AlreadyClaimed")), claimed);
 				Assert.False(Ui.Run(() => Find<Button>(transfer, b => b.Text == App.GetString("ConfirmPick")).IsEnabled));
-			}
-		}
-
-		[Fact]
-		public void APickQuantityMayBeDecimal()
-		{
-			using (var server = new Server())
-			{
-				Start(server);
-				var list = OpenOrders(Login("picker", "picker123"));
-				var page = OpenOrder<PickCOPage>(list, "SO-7001");
-				Click(page, App.GetString("Claim"));
-				Assert.True(Ui.WaitUntil(() => page.Title == App.GetString("CurrentlyPicking"), Long));
-				TapRow(Find<ListView>(page), (CustomerOrderItemAllocation i) => i.LotNumber == "LOT-A1");
-				PickInDialog(page, "2.5");
-				Click(page, App.GetString("ConfirmPick"));
-				WaitFor<PickingPage>();
-				Assert.True(Ui.WaitUntil(() => Rows(server, "select allocatedquantity as a, pickedquantity as b from customerorderallocation where allocationid = 2") == "2.5 2.5", Long));
-				Assert.Equal(22.5, server.Scalar<double>("select quantity from stock where stockid = 3"));
-				Assert.Empty(Ui.Errors);
 			}
 		}
 
