@@ -592,9 +592,9 @@ namespace Pelviria.Data
                 // serials that are reserved, in limbo or damaged are excluded by the join
                 // condition.
                 string sql = "select distinct ii.* , sum(ii.stockquantity) as instock, ifnull(s.serialno,'') as serialno, ii.expirydate as expirydate from invitems ii " +
-                            "left join serials s on ii.imasterid = s.imasterid and s.reservefororderid = 0 and s.reservefortransferid = 0 and s.limbo = 0 and s.damaged = 0  and ii.invlocationid = s.invlocationid " +
+                            "left join serials s on ii.imasterid = s.imasterid and s.reserved = 0 and s.limbo = 0 and s.damaged = 0  and ii.invlocationid = s.invlocationid " +
                             $"where {whereimasterid} ii.whid = ? and ii.picked = 0 and ii.shipped = 0 and ii.limbo = 0 and ii.leaked = 0 " +
-                            "group by ii.imasterid, ii.lotnumber, ii.expirydate, ii.invlocationid, s.serialno";
+                            "group by ii.imasterid, ii.lotnumber, expirydate, ii.invlocationid, s.serialno";
 
                 var res = InventoryConn.Query<InvItem>(sql, args.ToArray());
                 foreach (InvItem invItem in res)

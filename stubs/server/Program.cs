@@ -1581,7 +1581,7 @@ class Server
                 "select stockid, whid, imasterid, coalesce(receiptid, 0), quantity, coalesce(uom, ''), coalesce(datedelivered, '" + NoExpiry + "'), " +
                 "case when expirydate = '' then '" + NoExpiry + "' else expirydate || ' 00:00:00' end, 1, 1, quantity, invlocationid, invlocationid, " +
                 "0, 0, 0, 0, null, 0, 0, null, 0, 0, coalesce(purchasedprice, 0), lotnumber, 0, 0, 0, null, '', '', '' from main.stock where quantity > 0 order by stockid",
-            "insert into dl.serials select serialid, imasterid, whid, invlocationid, putaway, limbo, damaged, serialno, clientid, reservefororderid, reservefortransferid, 0 from main.serials where picked = 0",
+            "insert into dl.serials select serialid, imasterid, whid, invlocationid, putaway, limbo, damaged, serialno, clientid, reservefororderid, reservefortransferid, reservefororderid <> 0 or reservefortransferid <> 0 from main.serials where picked = 0",
             "insert into dl.poheader select h.pohid, h.pohaltid, h.whid, coalesce(h.pohrequiredby, '" + NoExpiry + "'), coalesce(h.pohshipmethod, ''), coalesce(h.pohterms, ''), h.pohpreparedby, " +
                 "coalesce(h.pohprepareddate, '" + NoExpiry + "'), h.pohsupplierid, h.clientid, coalesce(h.pohcreateddate, '" + NoExpiry + "'), 0, coalesce(h.notes, ''), coalesce(s.suppliername, ''), 0 " +
                 "from main.poheader h left join main.suppliers s on s.supplierid = h.pohsupplierid " +

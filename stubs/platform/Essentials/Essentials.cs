@@ -97,11 +97,10 @@ namespace Xamarin.Essentials
 
 	public readonly struct DisplayInfo
 	{
-		public DisplayInfo(double width, double height, double density, DisplayOrientation orientation)
+		public DisplayInfo(double width, double height, DisplayOrientation orientation)
 		{
 			Width = width;
 			Height = height;
-			Density = density;
 			Orientation = orientation;
 		}
 
@@ -111,15 +110,13 @@ namespace Xamarin.Essentials
 		/// <summary>In pixels.</summary>
 		public double Height { get; }
 
-		public double Density { get; }
-
 		public DisplayOrientation Orientation { get; }
 	}
 
 	public static class DeviceDisplay
 	{
 		public static DisplayInfo MainDisplayInfo { get; } = new DisplayInfo(
-			Headless.PhoneDeviceInfo.PixelWidth, Headless.PhoneDeviceInfo.PixelHeight, Headless.PhoneDeviceInfo.Density, DisplayOrientation.Portrait);
+			Headless.PhoneDeviceInfo.PixelWidth, Headless.PhoneDeviceInfo.PixelHeight, DisplayOrientation.Portrait);
 	}
 
 	public static class DeviceInfo

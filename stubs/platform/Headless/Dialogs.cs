@@ -1,5 +1,5 @@
-// Stands in for the user in front of the phone's dialogs: Xamarin.Forms alerts, action sheets and
-// prompts (the MessagingCenter messages the Android platform answers), Android AlertDialogs and the
+// Stands in for the user in front of the phone's dialogs: Xamarin.Forms alerts and action sheets
+// (the MessagingCenter messages the Android platform answers), Android AlertDialogs and the
 // sign-in page. Each dialog is printed and logged; its answer comes from Dialogs.Handler if set,
 // else from standard input (numbered choices; end of input answers cancel). The answer is worked
 // out off the main thread and handed back on it, so showing a dialog never blocks the main thread.
@@ -23,19 +23,16 @@ namespace Headless
 			Buttons = buttons;
 		}
 
-		/// <summary>"Alert", "ActionSheet", "Prompt", "AlertDialog" or "SignIn".</summary>
+		/// <summary>"Alert", "ActionSheet", "AlertDialog" or "SignIn".</summary>
 		public string Kind { get; }
 
 		public string Title { get; }
 
 		public string Message { get; }
 
-		/// <summary>Alert and Prompt: accept then cancel. ActionSheet: destruction, the choices,
-		/// cancel. AlertDialog: its first then second button. SignIn: none.</summary>
+		/// <summary>Alert: accept then cancel. ActionSheet: destruction, the choices, cancel.
+		/// AlertDialog: its first then second button. SignIn: none.</summary>
 		public string[] Buttons { get; }
-
-		/// <summary>The button text or typed text chosen; null for cancel. Set once answered.</summary>
-		public string Answer { get; internal set; }
 
 		public override string ToString() =>
 			$"{Kind}: {Title}{(Message == null ? "" : ": " + Message)} [{string.Join(", ", Buttons)}]";
@@ -48,8 +45,8 @@ namespace Headless
 		static readonly object stdinGate = new object();
 		static bool endOfInput;
 
-		/// <summary>Answers each dialog: returns the button text (Alert, ActionSheet, AlertDialog),
-		/// the typed text (Prompt), or the login name (SignIn); null cancels. Called on a background
+		/// <summary>Answers each dialog: returns the button text (Alert, ActionSheet, AlertDialog)
+		/// or the login name (SignIn); null cancels. Called on a background
 		/// thread. When null, dialogs are answered from standard input.</summary>
 		public static Func<Dialog, string> Handler { get; set; }
 
@@ -59,13 +56,12 @@ namespace Headless
 			get { lock (log) return log.ToArray(); }
 		}
 
-		/// <summary>Forms.Init: answer the alerts, action sheets and prompts that pages send (once,
-		/// however often Init runs).</summary>
+		/// <summary>Forms.Init: answer the alerts and action sheets that pages send (once, however
+		/// often Init runs).</summary>
 		internal static void Install()
 		{
 			MessagingCenter.Unsubscribe<Page, AlertArguments>(subscriber, Page.AlertSignalName);
 			MessagingCenter.Unsubscribe<Page, ActionSheetArguments>(subscriber, Page.ActionSheetSignalName);
-			MessagingCenter.Unsubscribe<Page, PromptArguments>(subscriber, Page.PromptSignalName);
 			MessagingCenter.Subscribe<Page, AlertArguments>(subscriber, Page.AlertSignalName, (page, args) =>
 			{
 				string[] buttons = new[] { args.Accept, args.Cancel }.Where(b => b != null).ToArray();
@@ -78,11 +74,6 @@ namespace Headless
 				buttons.AddRange(args.Buttons ?? Enumerable.Empty<string>());
 				if (args.Cancel != null) buttons.Add(args.Cancel);
 				Ask("ActionSheet", args.Title, null, buttons.ToArray(), answer => args.SetResult(answer ?? args.Cancel));
-			});
-			MessagingCenter.Subscribe<Page, PromptArguments>(subscriber, Page.PromptSignalName, (page, args) =>
-			{
-				string[] buttons = new[] { args.Accept, args.Cancel }.Where(b => b != null).ToArray();
-				Ask("Prompt", args.Title, args.Message, buttons, answer => args.SetResult(answer));
 			});
 		}
 
@@ -114,7 +105,6 @@ namespace Headless
 					Output.Error("[dialog] the answer handler failed, so the dialog is cancelled: " + e);
 					answer = null;
 				}
-				dialog.Answer = answer;
 				Output.Line("[answer] " + (answer ?? "(cancel)"));
 				MainLoop.Post(() =>
 				{
@@ -130,19 +120,18 @@ namespace Headless
 			{
 				case "Alert": return "alert";
 				case "ActionSheet": return "sheet";
-				case "Prompt": return "prompt";
 				case "AlertDialog": return "dialog";
 				default: return "sign-in";
 			}
 		}
 
 		/// <summary>A number picks a button, a button's text picks it, any other line is typed text
-		/// (Prompt, SignIn) or cancel; an empty line or the end of input cancels.</summary>
+		/// (SignIn) or cancel; an empty line or the end of input cancels.</summary>
 		static string ReadAnswer(Dialog dialog)
 		{
 			lock (stdinGate)
 			{
-				bool typed = dialog.Kind == "Prompt" || dialog.Kind == "SignIn";
+				bool typed = dialog.Kind == "SignIn";
 				string choices = string.Join("  ", dialog.Buttons.Select((b, i) => $"{i + 1}) {b}"));
 				Output.Line("  " + (typed ? "type the text, or " : "") + (choices.Length > 0 ? choices + "  " : "") + "(empty: cancel)");
 				string line = null;

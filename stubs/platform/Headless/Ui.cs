@@ -17,12 +17,6 @@ namespace Headless
 		/// <summary>Changes on each Reset; work queued for an earlier app is dropped.</summary>
 		internal static int Generation { get; private set; }
 
-		/// <summary>The activity on top of the back stack, or null once every activity has finished.</summary>
-		public static Android.App.Activity CurrentActivity => Activities.Current;
-
-		/// <summary>The page shown: the innermost current page of the main page or of the top modal page.</summary>
-		public static Page CurrentPage => Screen.CurrentPage;
-
 		/// <summary>False once every activity has finished (back out of the app, or Application.Quit).</summary>
 		public static bool IsRunning => Activities.Alive;
 

@@ -5,14 +5,12 @@ namespace Pelviria.Droid.com.pelviria.app {
     // Request and response types of the pelviria web service, beside the proxy in pelviria.cs.
     
     /// <remarks/>
-    [System.CodeDom.Compiler.GeneratedCodeAttribute("XamarinStudio", "4.0.0.0")]
     [System.SerializableAttribute()]
     [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://www.eldelia.com/pelviria/services/")]
     public class Request {
     }
     
     /// <remarks/>
-    [System.CodeDom.Compiler.GeneratedCodeAttribute("XamarinStudio", "4.0.0.0")]
     [System.SerializableAttribute()]
     [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://www.eldelia.com/pelviria/services/")]
     public class Response {
@@ -27,7 +25,6 @@ namespace Pelviria.Droid.com.pelviria.app {
     }
     
     /// <remarks/>
-    [System.CodeDom.Compiler.GeneratedCodeAttribute("XamarinStudio", "4.0.0.0")]
     [System.SerializableAttribute()]
     [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://www.eldelia.com/pelviria/services/")]
     public class Session {
@@ -42,7 +39,6 @@ namespace Pelviria.Droid.com.pelviria.app {
     }
     
     /// <remarks/>
-    [System.CodeDom.Compiler.GeneratedCodeAttribute("XamarinStudio", "4.0.0.0")]
     [System.SerializableAttribute()]
     [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://www.eldelia.com/pelviria/services/")]
     public class Role {
