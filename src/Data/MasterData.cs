@@ -642,16 +642,16 @@ namespace Pelviria.Data
             {
                 try
                 {
-                    // Fifteen columns match fifteen placeholders and arguments; adding a column
+                    // Sixteen columns match sixteen placeholders and arguments; adding a column
                     // means changing all three together.
-                    string sql = "insert into invitems (whid, imasterid, deliveredquantity, datedelivered, expirydate, putaway, accepted, stockquantity, invlocationid, targetlocationid, purchasedprice, lotnumber, picked, pickedbyuserid, datelost) values(" +
+                    string sql = "insert into invitems (whid, imasterid, deliveredquantity, datedelivered, expirydate, putaway, accepted, stockquantity, invlocationid, targetlocationid, purchasedprice, lotnumber, picked, pickedbyuserid, datelost, invitemid) values(" +
                             "?, ?, ?, ?, ?, ?, " +
-                            "?, ?, ?, ?, ?, ?, ?, ?, ?" +
+                            "?, ?, ?, ?, ?, ?, ?, ?, ?, ?" +
                             ")";
 
                     InventoryConn.Query<InvItem>(sql,
                         item.whid, item.imasterid, item.deliveredquantity, item.datedelivered.ToString(), item.expirydate.ToString(), item.putaway,
-                        item.accepted, item.stockquantity, item.invlocationid, item.targetlocationid, item.purchasedprice, item.lotnumber ?? "", item.picked, item.pickedbyuserid, DateTime.MinValue.ToString());
+                        item.accepted, item.stockquantity, item.invlocationid, item.targetlocationid, item.purchasedprice, item.lotnumber ?? "", item.picked, item.pickedbyuserid, DateTime.MinValue.ToString(), item.invitemid);
                     // The new key is found as the row with the highest rowid, which holds only
                     // while the lock keeps other inserts on this connection out between the two
                     // statements.

@@ -66,6 +66,19 @@ namespace Pelviria.Tests
 				WaitPage("PopupElement");
 				Assert.Equal(4, server.Scalar<double>("select quantity from stock where imasterid = 102 and invlocationid = 5 and lotnumber = 'LOT-NEW'"));
 				Assert.True(Rows().Any(r => r == "Aisle B Qty: 4"));
+
+				// Stock the server gained after the phone's download is held once on the phone, however
+				// often the item's locations are opened.
+				server.Execute("insert into stock (whid, invlocationid, imasterid, quantity) values (1, 5, 245, 6)");
+				for (int i = 0; i < 2; i++)
+				{
+					Click(Ui.Run(() => Top), "Close");
+					WaitFor<InventoryList>();
+					Search(list, "BULK-045");
+					Ui.Run(() => table.NotifyRowTapped(0, null));
+					Assert.Equal(new[] { "Aisle A Qty: 10", "Aisle B Qty: 6" }, Rows());
+				}
+				Assert.Equal(16, Local<Data.InvItem>("select * from invitems where imasterid = 245").Sum(i => i.stockquantity));
 			}
 		}
 
