@@ -276,6 +276,8 @@ namespace Pelviria {
 					} else {
 						zenSoap = new pelviria(WebServiceURL);
 						zenSoap.Timeout = 50000;
+						// After an offline login there is no session yet: one is opened for the upload.
+						if (oldSession == null) { SyncManager.GetSession(zenSoap, LoggedInUser.userloginname, userPassForReconnectingSession); }
 					}
 
 					// Connections are reset before offline REST work and the inventory sync, so

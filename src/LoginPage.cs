@@ -110,7 +110,8 @@ namespace Pelviria
 			};
 
 			MessagingCenter.Subscribe<App, bool>(this, "updateSSOAvailable", (sender, available) => { SSOAvailable = available; });
-			MessagingCenter.Subscribe<WebServerPage, bool>(this, "updateSSOAvailable", (sender, available) => { SSOAvailable = available; });
+			// A saved server's SSO status is the app's too, so the login page after a logout shows it.
+			MessagingCenter.Subscribe<WebServerPage, bool>(this, "updateSSOAvailable", (sender, available) => { SSOAvailable = App.subdomainSSOEnabled = available; });
 			MessagingCenter.Subscribe<WebServerPage>(this, "ServerChanged", (sender) => { ErrorLabel.Text = ""; });
 		}
 
@@ -225,15 +226,17 @@ namespace Pelviria
 		}
 
 		/// <summary>
-		/// Downloads the company's three databases into the folder of lastcompanyid and creates
-		/// what each needs.
+		/// Uploads what the phone holds (over SOAP, or REST without zenSoap); once it is sent, downloads
+		/// the company's three databases into the folder of lastcompanyid. Then creates what each needs.
 		/// </summary>
 		static void DownloadDatabases(ZenDatabases dbs, pelviria zenSoap)
 		{
 			CoreDataAccess.ResetConnection();
 			InventoryDataAccess.ResetConnection();
 			ReferenceDataAccess.ResetConnection();
-			SyncManager.DownloadDatabases(dbs, zenSoap);
+			// A fresh phone's empty database gets its tables first, so that it has nothing to send.
+			InventoryDataAccess.CreateTables();
+			if (SyncManager.ProcessInventoryData(zenSoap) == "") { SyncManager.DownloadDatabases(dbs, zenSoap); }
 			CoreDataAccess.CreateTables();
 			InventoryDataAccess.CreateTables();
 			ReferenceDataAccess.CreateTables();
@@ -250,8 +253,9 @@ namespace Pelviria
 		{
 			if (Connectivity.NetworkAccess == NetworkAccess.Internet)
 			{
-				// As after every download, the orders, claimed counts and transfer orders are kept
-				// for offline work.
+				// The work saved on the phone is replayed now that the user is known. As after every
+				// download, the orders, claimed counts and transfer orders are kept for offline work.
+				RestRecoveryManager.ProcessSavedRequests();
 				await OfflineManager.SaveOfflineTableData();
 			}
 			Lexicon.Build();

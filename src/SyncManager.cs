@@ -164,14 +164,16 @@ namespace Pelviria
                     Messager.SendMessage(SyncMessager.DownloadDatabasesFailure, returnError);
                 }
 
-                // Saved requests are replayed whether or not the downloads succeeded.
-                RestRecoveryManager.ProcessSavedRequests();
+                // Saved requests are replayed whether or not the downloads succeeded, once a user
+                // is known; a login replays them when its user is set.
+                if (App.LoggedInUser != null) { RestRecoveryManager.ProcessSavedRequests(); }
                 return returnError;
             }
             else
             {
-                // In this path saved requests are replayed before any database file is replaced.
-                RestRecoveryManager.ProcessSavedRequests();
+                // In this path saved requests are replayed before any database file is replaced,
+                // once a user is known; a login replays them when its user is set.
+                if (App.LoggedInUser != null) { RestRecoveryManager.ProcessSavedRequests(); }
 
                 string returnError = "";
 

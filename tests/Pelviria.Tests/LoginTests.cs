@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Linq;
 using Headless;
@@ -30,7 +31,7 @@ namespace Pelviria.Tests
 		[Fact]
 		public void PointTheAppAtTheServerAndLogInWithAPassword()
 		{
-			using (var server = new Server())
+			using (var server = new Server(SeedWith("('127', 0,", "('127', 1,")))
 			{
 				Start(null);
 				var login = WaitFor<LoginPage>();
@@ -49,15 +50,22 @@ namespace Pelviria.Tests
 				Assert.True(Ui.WaitUntil(() => Descendants(login).OfType<Label>().Any(l => (l.Text ?? "").Contains("Invalid username or password")), Long));
 				Assert.IsType<LoginPage>(Ui.Run(() => Top));
 
+				// The login reports no warning (the Insights stand-in writes to standard error).
+				var errors = new StringWriter();
+				var standardError = Console.Error;
+				Console.SetError(errors);
 				var home = Login("receiver", "receiver123");
+				Console.SetError(standardError);
+				Assert.False(errors.ToString().Contains("[insights]"), errors.ToString());
 				Assert.Equal("Main Warehouse", Ui.Run(() => HomePage.warehouseName.Text));
 				Assert.Equal(12, App.Settings.lastcompanyid);
 				Assert.True(File.Exists(Path.Combine(Phone.AppDataDirectory, "12", "zen_core.sqlite")));
 
-				// Logout from the side menu returns to the login page, and the name is remembered at
-				// the next start.
+				// Logout from the side menu returns to the login page, with the saved server's single
+				// sign-on, and the name is remembered at the next start.
 				OpenMenu(home, App.GetString("Logout"));
-				WaitFor<LoginPage>();
+				login = WaitFor<LoginPage>();
+				Assert.True(Ui.Run(() => login.SSOAvailable));
 				Start(null, Phone.AppDataDirectory);
 				login = WaitFor<LoginPage>();
 				Assert.Equal("receiver", Find<Entry>(login, e => !e.IsPassword).Text);

@@ -104,11 +104,39 @@ namespace Pelviria.Tests
 				Assert.Equal(6, server.Stock(2, 207));
 				Assert.Equal(37, server.Stock(3, 101));
 				Assert.Equal(1, server.Scalar<int>("select count(*) from transferorder where originwhid = 2 and destinationwhid = 1"));
+
+				// Logged in offline, a delivery received on the phone reaches the server when the network
+				// comes back; one received after that and kept through a logout reaches it at the next login.
+				Phone.NetworkAccess = NetworkAccess.None;
+				OpenMenu(home, App.GetString("Logout"));
+				home = Login("admin", "admin123");
+				ReceiveCables(home, "20");
+				Phone.NetworkAccess = NetworkAccess.Internet;
+				Assert.True(Ui.WaitUntil(() => server.Stock(6, 105) == 23, Long), "stock " + server.Stock(6, 105));
+				Phone.NetworkAccess = NetworkAccess.None;
+				ReceiveCables(home, "5");
+				OpenMenu(home, App.GetString("Logout"));
+				WaitFor<LoginPage>();
+				Phone.NetworkAccess = NetworkAccess.Internet;
+				Login("admin", "admin123");
+				Assert.Equal(28, server.Stock(6, 105));
 			}
 			finally
 			{
 				server.Dispose();
 			}
+		}
+
+		/// <summary>Receives cables on PO-5002 and returns to the home page.</summary>
+		static void ReceiveCables(HomePage home, string qty)
+		{
+			OpenMenu(home, App.GetString("Receiving"));
+			var page = ReceiveTests.OpenOrder("PO-5002");
+			ReceiveTests.Receive(page, 0, qty);
+			Click(page, "Accept Delivery");
+			WaitFor<ReceivePage>();
+			Ui.Run(() => Application.Current.MainPage.SendBackButtonPressed());
+			WaitFor<HomePage>();
 		}
 
 		/// <summary>The rows left in the phone's upload queues.</summary>

@@ -220,7 +220,7 @@ namespace Pelviria.Tests
 		static List<string> Orders() =>
 			Ui.Run(() => ((IEnumerable)ReceivePage.PurchaseOrdersList.Table.ItemsSource).Cast<Receivable>().Select(r => r.AltId).ToList());
 
-		static ReceivePOPage OpenOrder(string altIdEnd)
+		internal static ReceivePOPage OpenOrder(string altIdEnd)
 		{
 			WaitFor<ReceivePage>();
 			TapRow(ReceivePage.PurchaseOrdersList.Table, (Receivable r) => r.AltId.EndsWith(altIdEnd));
@@ -237,7 +237,7 @@ namespace Pelviria.Tests
 		static string Shown(ReceivePOPage page) => string.Join(" ", Cards(page).Select(c => c.PercentageComplete));
 
 		/// <summary>Taps a card and fills and saves its dialog.</summary>
-		static void Receive(ReceivePOPage page, int row, string qty, string lot = null, DateTime? expiry = null, string[] serials = null, string cost = null)
+		internal static void Receive(ReceivePOPage page, int row, string qty, string lot = null, DateTime? expiry = null, string[] serials = null, string cost = null)
 		{
 			var lines = Lines(page);
 			Assert.True(Ui.Run(() => Enabled(lines)), "the item list is disabled");
