@@ -4,6 +4,7 @@ using System.Linq;
 using Headless;
 using Pelviria.Lang;
 using Pelviria.Rest;
+using Pelviria.Views.Elements.DataLists.Cells;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xunit;
@@ -19,6 +20,8 @@ namespace Pelviria.Tests
 			var server = new Server();
 			try
 			{
+				// SN-1001 is reserved for an order at the office.
+				server.Execute("update serials set reservefororderid = 7002 where serialno = 'SN-1001'");
 				Start(server);
 				var home = Login("admin", "admin123");
 
@@ -36,6 +39,13 @@ namespace Pelviria.Tests
 				Type(adjust, e => e.AutomationId == "damagedEntry", "1");
 				Click(adjust, App.GetString("Submit"));
 				WaitPage("PopupElement");
+				Click(Ui.Run(() => Top), "Close");
+				WaitFor<InventoryList>();
+				// The phone offers the scanner's serials in stock, not the reserved one.
+				InventoryTests.Search(inventory, "SCAN-004");
+				Ui.Run(() => InventoryList.InventoryListView.Table.NotifyRowTapped(0, null));
+				var serials = Find<ListView>(WaitPage("PopupElement"));
+				Assert.Equal("S/N:SN-1002 S/N:SN-1003 S/N:SN-1004 S/N:SN-1005", Ui.Run(() => string.Join(" ", ((IEnumerable<StockAdjustItem>)serials.ItemsSource).Select(r => r.SerialNo))));
 				Click(Ui.Run(() => Top), "Close");
 				Ui.Run(() => Application.Current.MainPage.SendBackButtonPressed());
 				WaitFor<HomePage>();
