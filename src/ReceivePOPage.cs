@@ -488,7 +488,7 @@ namespace Pelviria
 						RowText = LocationDataAccess.GetInvLocation((assignedLocationId > 0) ? assignedLocationId : ReceiveLocationId).ilname,
 						Id = ((assignedLocationId > 0) ? assignedLocationId : ReceiveLocationId)
 					};
-					ItemsModelList.Add(new ReceivePOViewModel(item, locationFromId.RowText));
+					ItemsModelList.Add(new ReceivePOViewModel(item, locationFromId));
 				}
 			}
 			else
@@ -507,7 +507,7 @@ namespace Pelviria
 					// colorIndex carries the line's position, most likely for alternate row
 					// colouring.
 					item.colorIndex = index;
-					ItemsModelList.Add(new ReceivePOViewModel(item, locationFromId.RowText));
+					ItemsModelList.Add(new ReceivePOViewModel(item, locationFromId));
 					index++;
 				}
 			}
@@ -947,7 +947,7 @@ namespace Pelviria
 		{
 		}
 
-		if (item.delivered < item.polqty && itemSku == code)
+		if (item.Received < item.polqty && itemSku == code)
 		{
 			if (!itemSearchBar.SearchBar.IsFocused)
 			{
@@ -956,7 +956,7 @@ namespace Pelviria
 				ItemsList.Table.SelectedItem = item;
 			}
 		}
-		else if (item.delivered >= item.polqty && nextItemCode == code)
+		else if (item.Received >= item.polqty && nextItemCode == code)
 		{
 			index++;
 			ExecuteItemReceivingByCode(index, items, checker, code);
@@ -999,7 +999,7 @@ namespace Pelviria
 		{
 		}
 
-		if (item.delivered < item.polqty && itemId == id)
+		if (item.Received < item.polqty && itemId == id)
 		{
 			if (!itemSearchBar.SearchBar.IsFocused)
 			{
@@ -1008,7 +1008,7 @@ namespace Pelviria
 				ItemsList.Table.SelectedItem = item;
 			}
 		}
-		else if (item.delivered >= item.polqty && nextItemId == id)
+		else if (item.Received >= item.polqty && nextItemId == id)
 		{
 			index++;
 			ExecuteItemReceivingById(index, items, id);
@@ -1129,7 +1129,7 @@ namespace Pelviria
 		}
 
         // Over-receiving is allowed only after the user confirms it.
-        if (quantity > (itemModel.polqty - itemModel.delivered))
+        if (quantity > (itemModel.polqty - itemModel.Received))
         {
             requiredInfoModalResult = new ZenAlert("", mOverDeliverError, mOk, mCancel, true);
             await requiredInfoModalResult.DisplayZenAlert();

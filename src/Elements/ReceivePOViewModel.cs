@@ -92,7 +92,7 @@ namespace Pelviria.Elements
             set { _originalDelivered = value; OnQuantityChanged(nameof(OriginalDelivered)); }
         }
 
-        private double Received
+        public double Received
         {
             get { return TransferOrderItemId > 0 ? OriginalDelivered + delivered : delivered; }
         }
@@ -123,7 +123,7 @@ namespace Pelviria.Elements
             get { return Completed ? 0.25 : 1; }
         }
 
-        public ReceivePOViewModel(PurchaseOrderLine line, string location)
+        public ReceivePOViewModel(PurchaseOrderLine line, ComboBoxListData location)
         {
             polid = line.polid;
             imasterid = line.polimasterid;
@@ -134,7 +134,8 @@ namespace Pelviria.Elements
             OriginalDelivered = line.delivered;
             unitcost = line.polunitcost;
             colorIndex = line.colorIndex;
-            polocation = location;
+            polocation = location.RowText;
+            LocationId = location.Id;
             Userfield1 = line.userfield1 ?? "";
             Userfield2 = line.userfield2 ?? "";
             Userfield3 = line.userfield3 ?? "";
@@ -146,15 +147,16 @@ namespace Pelviria.Elements
         /// polqty is the quantity shipped (picked) from the origin warehouse, OriginalDelivered what
         /// was received before, and delivered starts at 0.
         /// </summary>
-        public ReceivePOViewModel(TransferOrderItemReceiveExtra item, string location)
+        public ReceivePOViewModel(TransferOrderItemReceiveExtra item, ComboBoxListData location)
         {
-            TransferOrderItemId = item.TransferOrderItemId;
+            TransferOrderItemId = item.OfflineTransferOrderItemId;
             imasterid = item.ItemId;
             polvitemno = item.Sku;
             poldesc = item.Description;
             polqty = item.PickedQuantity;
             OriginalDelivered = item.DeliveredQuantity;
-            polocation = location;
+            polocation = location.RowText;
+            LocationId = location.Id;
         }
 
         /// <summary>

@@ -31,7 +31,9 @@ namespace Pelviria.Tests
 				Assert.Equal("Supplier: Acme Supply", Find<Label>(page).Text);
 				Assert.Equal("0/20 0/10 0/12 0/3", Shown(page));
 
-				Receive(page, 0, "5");
+				// Quick Receive takes the rest of the plain line, at the location its card shows.
+				ToolbarItem(page, "Quick Receive");
+				AnswerAlert(App.GetString("Ok"));
 				Receive(page, 1, "10", lot: "LOT-Z9");
 				// The invoice price differs from the order's for the perishable line.
 				Receive(page, 2, "12", expiry: new DateTime(2031, 1, 31), cost: "1.10");
@@ -41,15 +43,15 @@ namespace Pelviria.Tests
 				Assert.Equal("SN-9001 SN-9002", string.Join(" ", Local<ReceivedSerial>("select * from receivedserial order by serialno").Select(r => r.serialno)));
 
 				page = OpenOrder("PO-5001");
-				Assert.Equal("5/20 10/10 12/12 2/3", Shown(page));
+				Assert.Equal("20/20 10/10 12/12 2/3", Shown(page));
 				Ui.Run(() => page.Navigation.PopToRootAsync());
 				WaitFor<HomePage>();
 				var admin = Synchronise(home);
 				Assert.True(Ui.WaitUntil(() => Descendants(admin).OfType<Label>().Any(l => l.Text == "All Done"), Long));
 
-				Assert.Equal("5 10 12 2", string.Join(" ", server.Query<Num>("select delivered as n from poline where pohid = 5001 order by polid").Select(r => r.n)));
-				Assert.Equal(stockBefore + 29, server.Scalar<double>("select sum(quantity) from stock where whid = 1"));
-				Assert.Equal(45, server.Scalar<double>("select quantity from stock where invlocationid = 3 and imasterid = 101"));
+				Assert.Equal("20 10 12 2", string.Join(" ", server.Query<Num>("select delivered as n from poline where pohid = 5001 order by polid").Select(r => r.n)));
+				Assert.Equal(stockBefore + 44, server.Scalar<double>("select sum(quantity) from stock where whid = 1"));
+				Assert.Equal(60, server.Scalar<double>("select quantity from stock where invlocationid = 3 and imasterid = 101"));
 				Assert.Equal(10, server.Scalar<double>("select quantity from stock where invlocationid = 3 and imasterid = 102 and lotnumber = 'LOT-Z9' and purchasedprice = 19.99"));
 				Assert.Equal(12, server.Scalar<double>("select quantity from stock where invlocationid = 4 and imasterid = 103 and expirydate = '2031-01-31' and purchasedprice = 1.1"));
 				Assert.Equal(7, server.Scalar<double>("select quantity from stock where invlocationid = 6 and imasterid = 104"));
@@ -177,6 +179,8 @@ namespace Pelviria.Tests
 		{
 			using (var server = new Server())
 			{
+				// Without 9001 the phone's row ids of 9002 (1-3) differ from the server's (3-5).
+				server.Execute("update transferorder set deleted = 1 where transferorderid = 9001");
 				Start(server);
 				var home = Login("transfer", "transfer123");
 				OpenMenu(home, App.GetString("Receiving"));
@@ -186,26 +190,29 @@ namespace Pelviria.Tests
 				var page = OpenOrder("TO# 9002");
 				ToolbarItem(page, App.GetString("EnableOneToOneScanning"));
 
-				// Each scan is received on the server at once, and only once.
+				// Each scan is received on the server at once, and only once, until the line is full.
+				for (int n = 1; n <= 4; n++)
+				{
+					ScanItem("RESIN-002");
+					Assert.True(Ui.WaitUntil(() => Shown(page) == n + "/4 0/2 0/1", Long), Shown(page));
+					Assert.Equal(n + " 0 0", Delivered(server));
+				}
 				ScanItem("RESIN-002");
-				Assert.True(Ui.WaitUntil(() => Shown(page) == "1/4 0/2 0/1", Long), Shown(page));
-				Assert.Equal("1 0 0", Delivered(server));
-				ScanItem("RESIN-002");
-				Assert.True(Ui.WaitUntil(() => Shown(page) == "2/4 0/2 0/1", Long), Shown(page));
-				Assert.Equal("2 0 0", Delivered(server));
+				Assert.Equal(App.GetString("FullyReceived"), AnswerAlert(App.GetString("Ok")).Trim());
+				Assert.Equal("4/4 0/2 0/1", Shown(page));
 				Click(page, "Accept Delivery");
 				Assert.Equal("0 items have been received", AnswerAlert(App.GetString("Ok")).Trim());
-				Assert.Equal("2 0 0", Delivered(server));
+				Assert.Equal("4 0 0", Delivered(server));
 
 				// One more saved in the dialog, then the order is deleted at the office: the scan
 				// fails and the line keeps its count.
-				Receive(page, 0, "1");
-				Assert.Equal("3/4 0/2 0/1", Shown(page));
+				Receive(page, 1, "1");
+				Assert.Equal("4/4 1/2 0/1", Shown(page));
 				server.Execute("update transferorder set deleted = 1 where transferorderid = 9002");
-				ScanItem("RESIN-002");
+				ScanItem("CABLE-005");
 				Assert.Equal("this WHTO may not be shipped yet", AnswerAlert(App.GetString("Ok")).Trim());
-				Assert.Equal("3/4 0/2 0/1", Shown(page));
-				Assert.Equal("2 0 0", Delivered(server));
+				Assert.Equal("4/4 1/2 0/1", Shown(page));
+				Assert.Equal("4 0 0", Delivered(server));
 			}
 		}
 
