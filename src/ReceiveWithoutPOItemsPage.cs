@@ -506,13 +506,12 @@ namespace Pelviria
                 popupContent.Children.Add(PutawayLocationRow);
             }
 
-            // PutawayLocations is reloaded here for the user's warehouse. The picker handler above
-            // indexes into this list, so the picker and the list come from different queries
-            // whenever the general page warehouse differs from the user's.
-            PutawayLocations = LocationDataAccess.GetLocationsForWarehouse(App.LoggedInUser.whid);
+            // The item-level locations come from the user's warehouse; PutawayLocations stays the
+            // list the putaway picker was filled from, which its handler above indexes.
+            List<InvLocation> userWarehouseLocations = LocationDataAccess.GetLocationsForWarehouse(App.LoggedInUser.whid);
 
             this.comboBoxData = new List<Views.Elements.DataLists.Cells.ComboBoxListData>();
-            foreach (var loc in PutawayLocations)
+            foreach (var loc in userWarehouseLocations)
             {
                 this.comboBoxData.Add(new Views.Elements.DataLists.Cells.ComboBoxListData()
                 {

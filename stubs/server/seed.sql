@@ -51,7 +51,7 @@ insert into roles values (9, 'Transfer', 'TRANSFER', 17, 18);
 
 create table users (userid integer primary key, whid integer, userloginname text, username text, userpassword text,
   usertype text, securekey text, specifyputaway integer, mobiletoken text, email text);
-insert into users values (1, 1, 'admin', 'Ada Admin', 'f865b53623b121fd34ee5426c792e5c33af8c227', 'admin', 'ADMIN-KEY-0001', 0, 'ADMIN-TOKEN-0001', 'admin@pelviria.example');
+insert into users values (1, 1, 'admin', 'Ada Admin', 'f865b53623b121fd34ee5426c792e5c33af8c227', 'Administrator', 'ADMIN-KEY-0001', 0, 'ADMIN-TOKEN-0001', 'admin@pelviria.example');
 insert into users values (2, 1, 'receiver', 'Rita Receiver', '02a14b79032661c386b7f8478aa1e97396afc353', 'user', 'RECEIVER-KEY-0002', 0, 'RECEIVER-TOKEN-0002', 'receiver@pelviria.example');
 insert into users values (3, 1, 'picker', 'Pete Picker', '856b1fa14dd68366ea94de416caf42ce21bb0701', 'user', 'PICKER-KEY-0003', 0, 'PICKER-TOKEN-0003', 'picker@pelviria.example');
 insert into users values (4, 1, 'stocktaker', 'Stan Taker', '21e45744e6762e8e6d63da3c6683d4a1204a9053', 'user', 'STOCKTAKER-KEY-0004', 0, 'STOCKTAKER-TOKEN-0004', 'stocktaker@pelviria.example');

@@ -117,20 +117,23 @@ namespace Pelviria.Tests
 		}
 
 		[Fact]
-		public void AUserWhoSpecifiesPutawayPutsItemsAwayInTheirWarehouse()
+		public void AnAdministratorWhoSpecifiesPutawayPutsItemsAwayInTheWarehouseTheyChoose()
 		{
-			using (var server = new Server(SeedWith("'RECEIVER-KEY-0002', 0,", "'RECEIVER-KEY-0002', 1,")))
+			using (var server = new Server(SeedWith("'ADMIN-KEY-0001', 0,", "'ADMIN-KEY-0001', 1,")))
 			{
 				Start(server);
-				var home = Login("receiver", "receiver123");
+				var home = Login("admin", "admin123");
 				var carousel = OpenReceiveWithoutPO(home);
+				// An administrator chooses the warehouse.
+				var warehouse = Find<Picker>(Ui.Run(() => carousel.Children[0]), p => p.Items.Contains("North Warehouse"));
+				Ui.Run(() => warehouse.SelectedIndex = warehouse.Items.IndexOf("North Warehouse"));
 				var items = ChooseSupplierAndGoOn(carousel, "RCPT-79", "Acme Supply");
 				SearchItem(items, "WIDGET-001");
 				var dialog = WaitPage("PopupElement");
 				var putawayPicker = Find<Picker>(dialog, p => p.Title == "Select Location");
-				// The picker offers the locations of the user's warehouse.
-				Assert.Equal(new[] { "A-01", "A-02", "Aisle A", "Aisle B", "B-01", "Receiving", "Shipping" }, Ui.Run(() => putawayPicker.Items.OrderBy(i => i, StringComparer.Ordinal).ToArray()));
-				Ui.Run(() => putawayPicker.SelectedIndex = putawayPicker.Items.IndexOf("A-02"));
+				// The picker offers the locations of the chosen warehouse.
+				Assert.Equal(new[] { "N-1-01", "N-Aisle 1", "N-Receiving", "N-Shipping" }, Ui.Run(() => putawayPicker.Items.OrderBy(i => i, StringComparer.Ordinal).ToArray()));
+				Ui.Run(() => putawayPicker.SelectedIndex = putawayPicker.Items.IndexOf("N-1-01"));
 				TypeQuantity(dialog, "2");
 				Click(dialog, App.GetString("Save"));
 				Assert.True(Ui.WaitUntil(() => Top == carousel, Long));
@@ -138,7 +141,10 @@ namespace Pelviria.Tests
 				Assert.True(Ui.WaitUntil(() => carousel.CurrentPage is ReceiveWithoutPOConfirmPage, Long));
 				Click(Ui.Run(() => carousel.CurrentPage), App.GetString("AcceptDelivery"));
 				WaitFor<ReceivePage>();
-				Assert.Equal(new[] { "101 2 4" }, Local<ReceivedNoPoItem>("select * from receivednopoitem").Select(r => $"{r.imasterid} {r.deliveredquantity} {r.invlocationid}"));
+				Assert.Equal(new[] { "101 2 13" }, Local<ReceivedNoPoItem>("select * from receivednopoitem").Select(r => $"{r.imasterid} {r.deliveredquantity} {r.invlocationid}"));
+				double widgets = server.Scalar<double>("select coalesce(sum(quantity), 0) from stock where whid = 2 and invlocationid = 13 and imasterid = 101");
+				Synchronise(home);
+				Assert.Equal(widgets + 2, server.Scalar<double>("select coalesce(sum(quantity), 0) from stock where whid = 2 and invlocationid = 13 and imasterid = 101"));
 			}
 		}
 
