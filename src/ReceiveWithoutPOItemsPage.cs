@@ -1169,7 +1169,7 @@ namespace Pelviria
                             string withLocationSet = LocationDataAccess.GetInvLocation(locID).ilname;
                             rcv.polocation = withLocationSet;
 
-                            rcv.poserials = ReceiveWithoutPOGeneralPage.receivedSerials;
+                            rcv.poserials = ReceiveWithoutPOGeneralPage.receivedSerials.FindAll(serial => serial.imasterid == itemMaster.imasterid);
                         }
 
                     }
@@ -1195,7 +1195,7 @@ namespace Pelviria
                             string withLocationSet = LocationDataAccess.GetInvLocation(locID).ilname;
                             rcv.polocation = withLocationSet;
 
-                            rcv.poserials = ReceiveWithoutPOGeneralPage.receivedSerials;
+                            rcv.poserials = ReceiveWithoutPOGeneralPage.receivedSerials.FindAll(serial => serial.imasterid == itemMaster.imasterid);
                         }
 
                     }
@@ -1398,7 +1398,7 @@ namespace Pelviria
                             rcv.polqty = Convert.ToDouble(quantity);
                             var savePrefLoc = (ComboBoxListData)this.itemLevelLocationComboBox.DropDown.SelectedItem;
                             rcv.polocation = savePrefLoc.RowText;
-                            rcv.poserials = ReceiveWithoutPOGeneralPage.receivedSerials;
+                            rcv.poserials = ReceiveWithoutPOGeneralPage.receivedSerials.FindAll(serial => serial.imasterid == itemMaster.imasterid);
                         }
 
                     }
@@ -1414,7 +1414,7 @@ namespace Pelviria
                             rcv.polqty = Convert.ToDouble(quantity);
                             var savePrefLoc = (ComboBoxListData)this.itemLevelLocationComboBox.DropDown.SelectedItem;
                             rcv.polocation = savePrefLoc.RowText;
-                            rcv.poserials = ReceiveWithoutPOGeneralPage.receivedSerials;
+                            rcv.poserials = ReceiveWithoutPOGeneralPage.receivedSerials.FindAll(serial => serial.imasterid == itemMaster.imasterid);
                         }
 
                     }

@@ -15,9 +15,10 @@ namespace Pelviria.Tests
 	public class NoPOAndTransferRequestTests
 	{
 		[Fact]
-		public void ReceiveTwoItemsWithoutAPurchaseOrderAndSynchronise()
+		public void ReceiveThreeItemsWithoutAPurchaseOrderAndSynchronise()
 		{
-			using (var server = new Server())
+			// CABLE-005 is serialized in this seed.
+			using (var server = new Server(SeedWith("'cable.png', 0, 0, 1, 0, 0, 0, 0,", "'cable.png', 0, 0, 1, 0, 0, 0, 1,")))
 			{
 				Start(server);
 				var home = Login("receiver", "receiver123");
@@ -56,9 +57,28 @@ namespace Pelviria.Tests
 				var cards = Ui.Run(() => Find<ListView>(items, l => l.ItemsSource is List<ReceiveNoPOViewModel>).ItemsSource.Cast<ReceiveNoPOViewModel>().ToList());
 				Assert.Equal(new[] { "WIDGET-001 3 A-01", "SCAN-004 2 B-01" }, cards.Select(c => $"{c.polvitemno} {c.polqty} {c.polocation}"));
 
+				// Another serialized item saved without its serial: the scanner's serials do not
+				// count for it, and Accept stops.
+				SearchItem(items, "CABLE-005");
+				dialog = WaitPage("PopupElement");
+				TypeQuantity(dialog, "1");
+				Click(dialog, App.GetString("Save"));
+				Assert.True(Ui.WaitUntil(() => Top == carousel, Long));
 				Click(items, App.GetString("Next"));
 				Assert.True(Ui.WaitUntil(() => carousel.CurrentPage is ReceiveWithoutPOConfirmPage, Long));
-				Click(Ui.Run(() => carousel.CurrentPage), App.GetString("AcceptDelivery"));
+				var confirm = Ui.Run(() => carousel.CurrentPage);
+				Click(confirm, App.GetString("AcceptDelivery"));
+				alert = AnswerAlert(App.GetString("Ok"));
+				Assert.True(alert.Contains("Item Incomplete") && alert.Contains("CABLE-005"), alert);
+				Assert.True(Ui.WaitUntil(() => carousel.CurrentPage == items, Long));
+				Ui.Run(() => Find<ListView>(items, l => l.ItemsSource is List<ReceiveNoPOViewModel>).NotifyRowTapped(2, null));
+				dialog = WaitPage("PopupElement");
+				ScanSerials(dialog, "SN-7001");
+				Click(dialog, App.GetString("Save"));
+				Assert.True(Ui.WaitUntil(() => Top == carousel, Long));
+				Click(items, App.GetString("Next"));
+				Assert.True(Ui.WaitUntil(() => carousel.CurrentPage == confirm, Long));
+				Click(confirm, App.GetString("AcceptDelivery"));
 				WaitFor<ReceivePage>();
 
 				double widgets = server.Stock(3, 101), scanners = server.Stock(6, 104);
@@ -67,6 +87,7 @@ namespace Pelviria.Tests
 				Assert.True(states.Contains("Upload Done"), states);
 				Assert.Equal(widgets + 3, server.Stock(3, 101));
 				Assert.Equal(scanners + 2, server.Stock(6, 104));
+				Assert.Equal(1, server.Scalar<int>("select count(*) from serials where imasterid = 105 and serialno = 'SN-7001' and invlocationid = 6"));
 				Assert.Equal(new[] { "SN-9001", "SN-9002" }, server.Query<SerialRow>("select serialno from serials where imasterid = 104 and whid = 1 and invlocationid = 6 and serialno like 'SN-900%' order by serialno").Select(s => s.serialno));
 				Assert.Equal("RCPT-77", server.Scalar<string>("select ponumber from receipt where supplierid = 2"));
 			}
