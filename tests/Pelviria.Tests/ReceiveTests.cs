@@ -154,6 +154,12 @@ namespace Pelviria.Tests
 				Assert.Equal("Serial Number already scanned.", SerialResult(panel));
 				Type(panel, e => true, "SN-1001");
 				Assert.Equal("Serial Number already scanned.", SerialResult(panel));
+				// Saved one short, the dialog asks for the rest.
+				Click(panel, App.GetString("Close"));
+				Assert.True(Ui.WaitUntil(() => Top == dialog, Long));
+				Click(dialog, App.GetString("Save"));
+				Assert.Equal("Scan 1 Serial Number(s)", AnswerAlert(App.GetString("Ok")).Trim());
+				panel = OpenSerials(dialog);
 				Type(panel, e => true, "SN-9002");
 				Assert.Equal("Serial Number: 2 of 2 Limit reached", SerialResult(panel));
 				Click(panel, App.GetString("Close"));
