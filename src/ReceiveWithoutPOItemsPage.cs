@@ -506,13 +506,12 @@ namespace Pelviria
                 popupContent.Children.Add(PutawayLocationRow);
             }
 
-            // PutawayLocations is reloaded here for the user's warehouse. The picker handler above
-            // indexes into this list, so the picker and the list come from different queries
-            // whenever the general page warehouse differs from the user's.
-            PutawayLocations = LocationDataAccess.GetLocationsForWarehouse(App.LoggedInUser.whid);
+            // The item-level locations come from the user's warehouse; PutawayLocations stays the
+            // list the putaway picker was filled from, which its handler above indexes.
+            List<InvLocation> userWarehouseLocations = LocationDataAccess.GetLocationsForWarehouse(App.LoggedInUser.whid);
 
             this.comboBoxData = new List<Views.Elements.DataLists.Cells.ComboBoxListData>();
-            foreach (var loc in PutawayLocations)
+            foreach (var loc in userWarehouseLocations)
             {
                 this.comboBoxData.Add(new Views.Elements.DataLists.Cells.ComboBoxListData()
                 {
@@ -1170,7 +1169,7 @@ namespace Pelviria
                             string withLocationSet = LocationDataAccess.GetInvLocation(locID).ilname;
                             rcv.polocation = withLocationSet;
 
-                            rcv.poserials = ReceiveWithoutPOGeneralPage.receivedSerials;
+                            rcv.poserials = ReceiveWithoutPOGeneralPage.receivedSerials.FindAll(serial => serial.imasterid == itemMaster.imasterid);
                         }
 
                     }
@@ -1196,7 +1195,7 @@ namespace Pelviria
                             string withLocationSet = LocationDataAccess.GetInvLocation(locID).ilname;
                             rcv.polocation = withLocationSet;
 
-                            rcv.poserials = ReceiveWithoutPOGeneralPage.receivedSerials;
+                            rcv.poserials = ReceiveWithoutPOGeneralPage.receivedSerials.FindAll(serial => serial.imasterid == itemMaster.imasterid);
                         }
 
                     }
@@ -1399,7 +1398,7 @@ namespace Pelviria
                             rcv.polqty = Convert.ToDouble(quantity);
                             var savePrefLoc = (ComboBoxListData)this.itemLevelLocationComboBox.DropDown.SelectedItem;
                             rcv.polocation = savePrefLoc.RowText;
-                            rcv.poserials = ReceiveWithoutPOGeneralPage.receivedSerials;
+                            rcv.poserials = ReceiveWithoutPOGeneralPage.receivedSerials.FindAll(serial => serial.imasterid == itemMaster.imasterid);
                         }
 
                     }
@@ -1415,7 +1414,7 @@ namespace Pelviria
                             rcv.polqty = Convert.ToDouble(quantity);
                             var savePrefLoc = (ComboBoxListData)this.itemLevelLocationComboBox.DropDown.SelectedItem;
                             rcv.polocation = savePrefLoc.RowText;
-                            rcv.poserials = ReceiveWithoutPOGeneralPage.receivedSerials;
+                            rcv.poserials = ReceiveWithoutPOGeneralPage.receivedSerials.FindAll(serial => serial.imasterid == itemMaster.imasterid);
                         }
 
                     }
