@@ -37,8 +37,8 @@ class ApiException : Exception
     {
         get { return code; }
         // The setter stores the readable message, not the code itself, so Code returns the mapped
-        // text. An unknown or null code throws from the dictionary lookup.
-        set { code = codes[value]; }
+        // text. An unknown code is kept as given, and a null code becomes empty.
+        set { string text; code = value != null && codes.TryGetValue(value, out text) ? text : (value ?? ""); }
     }
 
     public string Parameter { get; set; }
@@ -56,8 +56,8 @@ class ApiException : Exception
     }
 
     /// <summary>
-    /// Code is assigned here, so a server code missing from the table fails while the exception is
-    /// being built.
+    /// Code is assigned here; a server code missing from the table is kept as given while the
+    /// exception is being built.
     /// </summary>
     public ApiException(string message, string code, string parameter) : this(message)
     {
