@@ -123,7 +123,10 @@ namespace Pelviria {
 				return false;
 			}
 		    // This blocks the validating thread on an async REST call. That call makes HTTPS
-		    // requests of its own, so each one can come back into this callback.
+		    // requests of its own; while it runs, they are accepted on the platform checks alone.
+			if (GainAccessToRest != null) {
+				return true;
+			}
 		    return CheckCertValidationAsync(sender, certificate, chain, sslPolicyErrors).Result;
         }
 
