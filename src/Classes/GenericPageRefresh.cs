@@ -248,9 +248,8 @@ namespace Pelviria.Classes
                             defaultIndexLocation++;
                         }
                     }
-                    // The picker is set from a thread-pool thread, and the UI thread blocks until
-                    // that finishes.
-                    Task.Run(() => ReceiveWithoutPOGeneralPage.LocationRow.RowPicker.SelectedIndex = defaultIndexLocation).Wait();
+                    // The picker is set directly, as this block already runs on the UI thread.
+                    ReceiveWithoutPOGeneralPage.LocationRow.RowPicker.SelectedIndex = defaultIndexLocation;
                     // The name and id are read back through the picker's index, so they follow
                     // whatever index the picker ended up with.
                     ReceiveWithoutPOGeneralPage.locationName = locations[ReceiveWithoutPOGeneralPage.LocationRow.RowPicker.SelectedIndex].ilname;
@@ -278,7 +277,7 @@ namespace Pelviria.Classes
             Task<int> orders = RestManager.GetOrdersCountAsync(App.Settings.enablepartialorders != 1 ? "pick" : "open");
             HomePage.ordersReadyLabel.ReLoadLabel(App.Settings.enablepartialorders == 1 ? PartialOrderManagement.GetNumberOfAllocatedOrders() : orders);
             Warehouse w = null;
-            if (App.LoggedInUser.whid > 0)
+            if (App.LoggedInUser != null && App.LoggedInUser.whid > 0)
             {
                 w = WarehouseDataAccess.GetWarehouse(App.LoggedInUser.whid);
             }
@@ -289,7 +288,7 @@ namespace Pelviria.Classes
                 string whInitials = "";
                 // The initials are the first character of each space-separated word, so "North
                 // Dock" gives "ND".
-                foreach (string s in w.whname.Split(' ').ToList())
+                foreach (string s in w.whname.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).ToList())
                 {
                     whInitials = whInitials + s[0];
                 }
