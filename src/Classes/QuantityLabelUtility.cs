@@ -43,7 +43,7 @@ namespace Pelviria.Classes
                     }
 
                 }
-                else if (higherNumber != -1 && higherNumber > 2 && (divider < 1000 && divider >= 1))
+                else if (higherNumber != -1 && x == 3 && (divider < 1000 && divider >= 1))
                 {
                     QtyLabel.Margin = new Thickness(10, 0, 0, 0);
 
