@@ -1107,6 +1107,7 @@ namespace Pelviria {
                 detailContent.Children.Add(damagedStepper, 1, 8);
             }
 
+            editorContent.Children.Clear();
             editorContent.Children.Add(cancelBtn, 0, 2);
             editorContent.Children.Add(saveBtn, 1, 2);
             // A new capsule is built every time, and the ScrollView content is replaced with it.
