@@ -376,8 +376,8 @@ namespace Pelviria
                 })
             });
 
-            // Same as Remove, except the offline path does not queue a removal; it only deletes
-            // the locally claimed copy and saves the email.
+            // Same as Remove: the offline path queues the removal, deletes the locally claimed
+            // copy and saves the email.
             RedX.GestureRecognizers.Add(new TapGestureRecognizer
             {
                 NumberOfTapsRequired = 1,
@@ -416,6 +416,8 @@ namespace Pelviria
                             }
                             catch (OfflineException)
                             {
+                                CycleCountLocationCountDataAccess.AddRemoveCycleCountLocation(CycleCountLocation.CycleCountId, CycleCountLocation.CycleCountLocationId, CycleCountLocation.OfflineCycleCountId, CycleCountLocation.OfflineCycleCountLocationId);
+
                                 if (CycleCountLocationCountDataAccess.IsCycleCountLocationSavedOffline(CycleCountLocation.CycleCountLocationId, CycleCountLocation.OfflineCycleCountLocationId))
                                 {
                                     CycleCountLocationCountDataAccess.DeleteClaimedCycleCountLocationOfflineById(CycleCountLocation.CycleCountId, CycleCountLocation.CycleCountLocationId, CycleCountLocation.OfflineCycleCountId, CycleCountLocation.OfflineCycleCountLocationId);
@@ -1143,6 +1145,7 @@ namespace Pelviria
             if (!continueSave)
             {
                 savePressed = false;
+                notifyEmailAdded = false;
                 return;
             }
 

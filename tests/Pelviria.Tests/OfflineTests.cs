@@ -75,6 +75,11 @@ namespace Pelviria.Tests
 				CycleCountTests.Count(detail, "WIDGET-001", "9", null);
 				CycleCountTests.Count(detail, "MILK-003", "20", null);
 				CycleCountTests.Finalise(detail, null);
+				// B-01 is removed with the menu's red cross.
+				detail = CycleCountTests.OpenLocation(WaitFor<CycleCountPage>(), "B-01", true);
+				Ui.Run(() => ((IMenuItemController)detail.ToolbarItems.First(t => t.ClassId == "Menu")).Activate());
+				Tap(Find<Image>(WaitPage("PopupElement"), i => i.Source is FileImageSource f && f.File == "RedX.png"));
+				AnswerAlert(App.GetString("Yes"));
 				WaitFor<CycleCountPage>();
 				Ui.Run(() => Application.Current.MainPage.SendBackButtonPressed());
 				WaitFor<HomePage>();
@@ -102,6 +107,7 @@ namespace Pelviria.Tests
 				Phone.NetworkAccess = NetworkAccess.Internet;
 				Assert.True(Ui.WaitUntil(() => server.Stock(2, 207) == 6 && server.Stock(3, 101) == 37
 					&& server.Scalar<int>("select completed from cyclecountlocation where cyclecountid = 8001 and invlocationid = 4") == 1
+					&& server.Scalar<int>("select removed from cyclecountlocation where cyclecountlocationid = 3") == 1
 					&& server.Scalar<int>("select count(*) from transferorder where originwhid = 2 and destinationwhid = 1") == 1, Long),
 					$"{server.Stock(2, 207)} {server.Stock(3, 101)}");
 				Assert.Equal(1, server.Scalar<int>("select pickclaimerid from customerorder where customerorderid = 7001"));
