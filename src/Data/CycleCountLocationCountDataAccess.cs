@@ -154,7 +154,7 @@ namespace Pelviria.Data
                         cycleCountLocation.CycleCountLocationId, 
                         cycleCountLocation.CycleCountId,
                         savedLocation.OfflineCycleCountId,
-                        savedLocation.offlinecyclecountlocationid);
+                        cycleCountLocation.CycleCountLocationId != 0 ? 0 : savedLocation.offlinecyclecountlocationid);
 
                     foreach (var itemMaster in cycleCountLocation.Items)
                     {
@@ -377,10 +377,14 @@ namespace Pelviria.Data
                     // while the count still exists for this company.
                     var cycleCount = GetOfflineCycleCount(cycleCountId, offlineCycleCountId);
 
-                    // Uses only the offline id, so when a server count is addressed by
-                    // cycleCountId with a zero offline id, this looks up completed rows for
-                    // offline id 0.
+                    // Completed rows carry the offline id the location was saved with; when none
+                    // match it, the stored count's own offline id is tried, so a server count
+                    // addressed by cycleCountId alone still finds its completed rows.
                     var offlineCountLocs = GetCompletedLocationsByOfflineCycleCountId(offlineCycleCountId);
+                    if (offlineCountLocs.Count == 0)
+                    {
+                        offlineCountLocs = GetCompletedLocationsByOfflineCycleCountId(cycleCount.offlinecyclecountid);
+                    }
                     // With no locations left, a count with no completed location rows is deleted
                     // whether or not it was made offline; a server count with completed rows is
                     // kept and marked Completed so its results can still be sent.
@@ -436,8 +440,8 @@ namespace Pelviria.Data
             }
         }
         /// <summary>
-        /// Clears every offline count table for all users and companies; completed counts and stock
-        /// adjustments are not touched.
+        /// Clears the offline count tables for all users and companies; completed counts and stock
+        /// adjustments, including their inventory lines, are not touched.
         /// </summary>
         public static void DeleteAllOfflineCycleCounts()
         {
@@ -445,7 +449,7 @@ namespace Pelviria.Data
             {
                 BaseConn.DeleteAll<OfflineCycleCount>();
                 BaseConn.DeleteAll<OfflineCycleCountLocation>();
-                BaseConn.DeleteAll<OfflineCycleCountItemCount>();
+                BaseConn.Execute("delete from offlinecyclecountitemcount where OfflineStockAdjustementId = 0");
                 BaseConn.DeleteAll<OfflineItemMaster>();
             }
         }
@@ -687,9 +691,9 @@ namespace Pelviria.Data
                 {
                     foreach (var i in items)
                     {
-                        // The offline count id is not passed, so the new item masters store
-                        // offline count id 0.
-                        var oi = ConvertItemMasterToOffline(i, ccl.CycleCountId, ccl.CycleCountLocationId, ccl.offlinecyclecountlocationid);
+                        // The offline count id is passed so later deletes by offline count id
+                        // match these item masters.
+                        var oi = ConvertItemMasterToOffline(i, ccl.CycleCountId, ccl.CycleCountLocationId, ccl.offlinecyclecountlocationid, ccl.OfflineCycleCountId);
                         BaseConn.Insert(oi);
                     }
                 }
