@@ -16,7 +16,7 @@ namespace Pelviria.Droid.test.pelviria.com {
     public class pelviria : System.Web.Services.Protocols.SoapHttpClientProtocol {
         
         public pelviria() {
-            this.Url = "http://www.eldelia.example/pelviria/services/pelviria.php";
+            this.Url = "https://www.eldelia.example/pelviria/services/pelviria.php";
         }
         
         public pelviria(string url) {
