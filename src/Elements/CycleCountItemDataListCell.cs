@@ -113,6 +113,8 @@ namespace Pelviria.Elements
                 }
             });
 
+            if (item == null) return;
+
             _AsyncAction = RestManager.GetCycleCountLocationsByIdAsync(item.CycleCountId);
 
             Task.Run(async () =>
@@ -145,6 +147,12 @@ namespace Pelviria.Elements
             catch (OfflineException)
             {
                 _CycleCountLocations = OfflineManager.GetCycleCountLocationsById(ccId, 0);
+                List<CycleCountLocation> offlineLocations = _CycleCountLocations;
+
+                Device.BeginInvokeOnMainThread(() =>
+                {
+                   colThree.Text = string.Join(", ", offlineLocations.ConvertAll(location => location.Location.Name));
+                });
             }
             catch (Exception ex)
             {
