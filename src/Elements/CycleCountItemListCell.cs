@@ -430,6 +430,15 @@ namespace Pelviria.Elements
 				   {
 					   // Expiry shows as month/day/year; a null date formats as an empty string.
 					   colThree.Text = string.Format("{0:MM/dd/yyyy}", ccli.ExpirationDate);
+					   for (int i = 0; i < 4; i++)
+					   {
+						   grid.ColumnDefinitions[i].Width = new GridLength(1, GridUnitType.Star);
+					   }
+					   colOne.IsVisible = true;
+					   cv.IsVisible = true;
+					   colTwo.IsVisible = true;
+					   colThree.IsVisible = true;
+					   colFour.IsVisible = false;
 					   // Serial takes precedence over every other field: a serialized item shows
 					   // only the serial column, and a zero star width collapses each other column
 					   // to nothing.
