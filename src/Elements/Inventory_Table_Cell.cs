@@ -240,9 +240,10 @@ namespace Pelviria.Elements
 
                 //We will Download these items that are coming soon.
                 List<InventoryItem> newItems = null;
+                bool offline = false;
 
                 //Because the amount of items we download is less than perpage then we will add this to our collection.
-                while (newItems == null || newItems.Count == perPage)
+                while (!offline && (newItems == null || newItems.Count == perPage))
                 {
                     _AsyncAction = RestManager.GetItemsAsync(currentPage, perPage);
 
@@ -254,8 +255,9 @@ namespace Pelviria.Elements
                     catch (OfflineException)
                     {
                         // Offline data replaces the current page and is appended like a server
-                        // page; if it returns exactly 50 items the loop asks again.
+                        // page; paging then stops, as the offline store holds every item.
                         newItems = OfflineManager.GetInvetoryItems();
+                        offline = true;
                     }
                     catch (Exception ex)
                     {
@@ -581,10 +583,10 @@ namespace Pelviria.Elements
                 {
                     PressedOnce = true;
                     currentElements.End = (currentElements.End - maxPartialListAmount);
-                    // Start sits at the end of the current page, so going back 100 lands on the
-                    // start of the previous page. Example: Start 150, End 150 becomes Start 50,
+                    // The new End marks the end of the previous page, so Start goes 50 before
+                    // it. Example: Start 150, End 150 becomes Start 50,
                     // End 100.
-                    currentElements.Start = (currentElements.Start - 100);
+                    currentElements.Start = (currentElements.End - maxPartialListAmount);
                     if (currentElements.Start <= 0)
                     {
                         currentElements.Start = 0;
@@ -650,6 +652,7 @@ namespace Pelviria.Elements
                 }
                 currentElements.Start = 0;
                 currentElements.End = maxPartialListAmount;
+                partialInvItems = new List<InventoryItem>();
                 ShowInvList(_InventoryItems);
                 _Modified = false;
                 // Empty rather than null, so the next load does not refresh suggestions until a

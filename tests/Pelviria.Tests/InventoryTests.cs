@@ -29,6 +29,12 @@ namespace Pelviria.Tests
 				Assert.Equal(new[] { "BULK-051", "BULK-052", "BULK-053", "BULK-054", "BULK-055", "CABLE-005", "MILK-003", "RESIN-002", "SCAN-004", "WIDGET-001" },
 					Ui.Run(() => Shown(table).Select(i => i.SKU).ToArray()));
 
+				// A search for 55 shows their first 50; emptied, the list's first 50 show again.
+				Ui.Run(() => Find<SearchBar>(list).Text = "bulk");
+				Assert.True(Ui.WaitUntil(() => Shown(table).Count == 50, Long));
+				Ui.Run(() => Find<SearchBar>(list).Text = "");
+				Assert.True(Ui.WaitUntil(() => Shown(table).Count == 50, Long), "shown: " + Shown(table).Count);
+
 				// Search one by SKU and open its stock per location, as the server holds it.
 				Search(list, "BULK-007");
 				Assert.Equal(10, Ui.Run(() => Shown(table)[0].InStock));
