@@ -96,15 +96,13 @@ namespace Pelviria.Elements
 		}
 
 		/// <summary>
-		/// Left-pads only to three characters, e.g. 7 becomes "007". Wider pickers are not padded.
+		/// Left-pads to the number of digits, e.g. 7 becomes "007" on a three-digit picker.
 		/// </summary>
 		void SetValue(int value)
 		{
 			string valueString = value.ToString();
-			if(valueString.Length == 1) {
-				valueString = "00" + valueString;
-			} else if(valueString.Length == 2) {
-				valueString = "0" + valueString;
+			if(valueString.Length < Children.Count) {
+				valueString = valueString.PadLeft(Children.Count, '0');
 			}
 
 			for(int i = 0; i < Children.Count; i++) {
