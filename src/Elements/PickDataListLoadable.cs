@@ -312,6 +312,11 @@ namespace Pelviria.Elements
 						this._Table.ItemsSource = Orders;
 						this._Modified = true;
 					}
+					else if (this._Modified)
+					{
+						this.ClearSearch();
+						this._PreviousSearch = searchTerm;
+					}
 				}
 			}
 		}
