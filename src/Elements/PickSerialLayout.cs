@@ -36,10 +36,10 @@ namespace Pelviria.Elements
 
         protected override void AddSerial()
         {
-            // Trimming is skipped for null, but ToUpper on the next line would then throw.
+            // Trimming is skipped for null, and a null scan is treated as empty.
             if (!String.IsNullOrEmpty(SerialScan.Text)) SerialScan.Text = SerialScan.Text.Trim();
 
-            string serialNo = SerialScan.Text.ToUpper();
+            string serialNo = (SerialScan.Text ?? "").ToUpper();
 
             //Clear Serial Scan textbox.
             SerialScan.Text = "";
