@@ -71,14 +71,21 @@ namespace Pelviria.Elements
             {
                 // Items are shown offline even when the offline serial lookup below fails;
                 // AvailableSerials is then null and callers must allow for that.
-                _Items = Pelviria.Data.CustomerOrderPickDataAccess.GetOfflineTransferOrderItems(_TransferOrderId);
-
-                for (int i = 0; i < _Items.Count; i++) _Items[i].ColorIndex = i;
-
-                Device.BeginInvokeOnMainThread(() =>
+                try
                 {
-                    _Table.ItemsSource = _Items;
-                });
+                    _Items = Pelviria.Data.CustomerOrderPickDataAccess.GetOfflineTransferOrderItems(_TransferOrderId);
+
+                    for (int i = 0; i < _Items.Count; i++) _Items[i].ColorIndex = i;
+
+                    Device.BeginInvokeOnMainThread(() =>
+                    {
+                        _Table.ItemsSource = _Items;
+                    });
+                }
+                catch (Exception e)
+                {
+                    App.ReportException(e);
+                }
 
                 try
                 {
