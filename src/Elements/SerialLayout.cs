@@ -181,7 +181,7 @@ namespace Pelviria.Elements
             }
             // The input is trimmed and upper-cased before it is compared, so " ab12" and "AB12"
             // count as the same serial both here and in the lookups on record.
-            string SerialNo = SerialScan.Text.ToUpper();
+            string SerialNo = (SerialScan.Text ?? "").ToUpper();
             // The entry is cleared before any checks run, so a refused or empty input still leaves
             // the field empty for the next scan.
             SerialScan.Text = "";
@@ -304,7 +304,7 @@ namespace Pelviria.Elements
             {
                 SerialScan.Text = SerialScan.Text.Trim();
             }
-            string SerialNo = SerialScan.Text.ToUpper();
+            string SerialNo = (SerialScan.Text ?? "").ToUpper();
             SerialScan.Text = "";
             if (String.IsNullOrEmpty(SerialNo)) return;
             if (Serials.Count == DeliveredQuantity) return;
@@ -532,9 +532,8 @@ namespace Pelviria.Elements
         {
             Device.BeginInvokeOnMainThread(() =>
             {
-                // Dispatching to the main thread and then starting Task.Run sends the load back
-                // onto a background thread.
-                Task.Run(() => LoadDataListAsync());
+                // The load starts on the main thread, so the list view is only changed there.
+                LoadDataListAsync();
             });
         }
 
