@@ -275,7 +275,7 @@ namespace Pelviria
                     Description = itemMaster.imasterdesc,
                     ItemImageSource = string.Format("{0}/customer/{1}/images/items/{2}", App.Settings.webserviceurl, App.Settings.lastcompanyid, itemMaster.imasterimage),
                     SerialNo = string.IsNullOrEmpty(item.SerialNo) ? "" : mSerialNo + item.SerialNo,
-                    BasicItem = string.IsNullOrEmpty(item.LotNumber) && date[0] == "0000-00-00" && string.IsNullOrEmpty(item.SerialNo) ? true : false,
+                    BasicItem = string.IsNullOrEmpty(item.LotNumber) && (itemMaster.perishable == 0 || date[0] == "0000-00-00") && string.IsNullOrEmpty(item.SerialNo) ? true : false,
                     GridNeedsEditing = itemMaster.serialized == 0 && itemMaster.perishable == 0 && itemMaster.tracklot == 0 ? false : true,
                     Serialized = item.Serialized,
                     TrackLot = itemMaster.tracklot != 0,
