@@ -12,6 +12,12 @@ namespace Pelviria
 			MessagingCenter.Send(this, "LockLandscapeMode");
 		}
 
+		protected override void OnAppearing ()
+		{
+			base.OnAppearing ();
+			MessagingCenter.Send(this, "LockLandscapeMode");
+		}
+
 		protected override void OnDisappearing ()
 		{
 			base.OnDisappearing ();
