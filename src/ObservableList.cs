@@ -27,8 +27,9 @@ namespace Pelviria
         new public void Insert(int index, T value)
         {
             base.Insert(index, value);
-            // The event carries no index, so listeners see an insert as an added item.
-            this.OnNotifyAdd(value);
+            // The event carries the index, so listeners place the item where it was inserted.
+            this.OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, value, index));
+            this.OnPropertyChanged(value.ToString());
         }
 
         new public void Clear()
