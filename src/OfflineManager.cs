@@ -472,6 +472,7 @@ namespace Pelviria
             }
             catch (Exception)
             {
+                return false;
             }
 
             var companyId = App.Settings.lastcompanyid;
