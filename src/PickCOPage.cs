@@ -186,7 +186,7 @@ namespace Pelviria
             Task.Run(async () =>
             {
                 await CustomerOrderItemList.LoadDataListAsync();
-                CustomerOrderItemList.Table.EndRefresh();
+                Device.BeginInvokeOnMainThread(() => CustomerOrderItemList.Table.EndRefresh());
             });
 
             CustomerOrderItemList.Table.ItemTapped += ShowPickItemDialog;
@@ -971,6 +971,7 @@ namespace Pelviria
                 }
                 else
                 {
+                    ConfirmPickBtn.IsEnabled = true;
                     if (!connectionError)
                     {
                         await new ZenAlert("", mUnClaimFailed, mOk).DisplayZenAlert();
