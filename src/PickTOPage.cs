@@ -151,7 +151,7 @@ namespace Pelviria
 
             // Loading runs off the UI thread, so the list can be empty for a short time after the
             // page opens.
-            Task.Run(async () => { await TransferOrderItemList.LoadDataListAsync(); TransferOrderItemList.Table.EndRefresh(); });
+            Task.Run(async () => { await TransferOrderItemList.LoadDataListAsync(); Device.BeginInvokeOnMainThread(() => TransferOrderItemList.Table.EndRefresh()); });
 
             TransferOrderItemList.Table.ItemTapped += ShowPickItemDialog;
 
@@ -1093,10 +1093,14 @@ namespace Pelviria
                     ClaimBtn.Text = mClaim;
                     Title = mTitle;
                 }
-                else if (!connectionError)
+                else
                 {
-                    // The server failed to remove the claim
-                    await new ZenAlert("", mUnClaimFailed, mOk, "", true).DisplayZenAlert();
+                    ConfirmPickBtn.IsEnabled = true;
+                    if (!connectionError)
+                    {
+                        // The server failed to remove the claim
+                        await new ZenAlert("", mUnClaimFailed, mOk, "", true).DisplayZenAlert();
+                    }
                 }
 
                 ClaimBtn.IsEnabled = true;
