@@ -330,8 +330,9 @@ namespace Pelviria
 						}
 						else
 						{
-							// Only clears the selection; itemClicked stays true.
+							// Clears the selection and allows the next row selection.
 							CustomerOrderList.Table.SelectedItem = null;
+							itemClicked = false;
 						}
 					}
 				};
