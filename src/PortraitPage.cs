@@ -3,7 +3,7 @@ using Xamarin.Forms;
 namespace Pelviria
 {
 	/// <summary>
-	/// Base page that asks for portrait lock as soon as it is constructed, not when it appears.
+	/// Base page that asks for portrait lock as soon as it is constructed, and again each time it appears.
 	/// </summary>
 	public class PortraitPage : ContentPage
 	{
@@ -12,6 +12,12 @@ namespace Pelviria
 			MessagingCenter.Send(this, "LockPortraitMode");
 			// The green background covers any page that does not set its own colour.
 			BackgroundColor = Color.Green;
+		}
+		
+		protected override void OnAppearing ()
+		{
+			base.OnAppearing ();
+			MessagingCenter.Send(this, "LockPortraitMode");
 		}
 		
 		protected override void OnDisappearing ()
