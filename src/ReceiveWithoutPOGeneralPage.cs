@@ -159,8 +159,8 @@ namespace Pelviria
 				// capture toplocation name
 				string topLocation = string.Empty;
 				// A location id without a drop-down selection, such as one set by the scan branch,
-				// leaves SelectedItem null and this cast throws.
-				topLocation = ((ComboBoxListData)locationComboBox.DropDown.SelectedItem).RowText;
+				// leaves SelectedItem null and the name stays empty.
+				topLocation = ((ComboBoxListData)locationComboBox.DropDown.SelectedItem)?.RowText ?? string.Empty;
   	
                 // The item page reads the top location name from this message to fill its rows.
                 MessagingCenter.Send(this, "updateLocationsInList",  topLocation);
