@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Globalization;
 using Newtonsoft.Json;
 using System;
 
@@ -165,8 +166,8 @@ namespace Pelviria.Rest
         [JsonProperty("lotnumber")]
         public string LotNumber { get; set; }
         /// <summary>
-        /// Setting this parses ExpiryDate at once, using the current culture. Text containing
-        /// "0000-00-00" gives DateTime.MinValue, null throws at Contains, and unparseable text
+        /// Setting this parses ExpiryDate at once, using the invariant culture. Null, empty text or
+        /// text containing "0000-00-00" gives DateTime.MinValue, and unparseable text
         /// throws FormatException.
         /// </summary>
         [JsonProperty("expirydate")]
@@ -179,7 +180,7 @@ namespace Pelviria.Rest
             set
             {
                 dateTimeStr = value;
-                ExpiryDate = dateTimeStr.Contains("0000-00-00") ? DateTime.MinValue : DateTime.Parse(dateTimeStr);
+                ExpiryDate = string.IsNullOrEmpty(dateTimeStr) || dateTimeStr.Contains("0000-00-00") ? DateTime.MinValue : DateTime.Parse(dateTimeStr, CultureInfo.InvariantCulture);
             }
         }
         /// <summary>
