@@ -76,6 +76,7 @@ namespace Pelviria
 
         protected void OnPropertyChanged(string propertyName)
         {
+            base.OnPropertyChanged(propertyName);
             if (PropertyChanged != null)
             {
                 PropertyChanged(this,new PropertyChangedEventArgs(propertyName));
@@ -1210,7 +1211,7 @@ namespace Pelviria
                 // splitLocations is filled asynchronously by the constructor. It stays null if
                 // both the REST call and the offline lookup fail, or if Save is pressed before it
                 // arrives.
-                foreach (InventoryStockAdjustItem ssai in splitLocations)
+                foreach (InventoryStockAdjustItem ssai in splitLocations ?? new List<InventoryStockAdjustItem>())
                 {
                     // The first space-separated token of the stored expiry's string form is
                     // compared with the date part of sai.Date, so both sides must use the same
@@ -1264,7 +1265,10 @@ namespace Pelviria
                                 {
                                     alreadyExists = (sai.LotNo.Split(" ")[2].Equals(ssai.LotNumber));
                                 }
-                                break;
+                                if (alreadyExists)
+                                {
+                                    break;
+                                }
                             }
                         }
                         else
@@ -1348,6 +1352,12 @@ namespace Pelviria
             catch (Exception ex)
             {
                 App.ReportException(ex);
+                Device.BeginInvokeOnMainThread(async () =>
+                {
+                    await new ZenAlert(mStockAdjustmentError, ex.Message, mOk).DisplayZenAlert();
+                });
+                savePressed = false;
+                return;
             }
 
             // Only items already in stock have cards to refresh. The offline id is still 0 when

@@ -64,6 +64,9 @@ namespace Pelviria.Tests
 				Rows();
 				Click(Ui.Run(() => Top), "Add Unexpected Item");
 				var unexpected = WaitPage("StockAdjustPage");
+				// Part of a name lists the locations that hold it.
+				Type(unexpected, e => e.AutomationId == "locationSearchBar", "aisle");
+				Assert.Equal("Aisle A Aisle B", Ui.Run(() => string.Join(" ", (Find<ListView>(unexpected, l => l.ItemsSource is IEnumerable<Data.InvLocation>).ItemsSource as IEnumerable<Data.InvLocation>).Select(l => l.ilname))));
 				Type(unexpected, e => e.AutomationId == "locationSearchBar", "Aisle B");
 				Type(unexpected, e => e.AutomationId == "lotOrSerialEntry", "LOT-NEW");
 				Type(unexpected, e => e.AutomationId == "foundEntry", "4");
@@ -72,6 +75,27 @@ namespace Pelviria.Tests
 				WaitPage("PopupElement");
 				Assert.Equal(4, server.Scalar<double>("select quantity from stock where imasterid = 102 and invlocationid = 5 and lotnumber = 'LOT-NEW'"));
 				Assert.True(Rows().Any(r => r == "Aisle B Qty: 4"));
+				// A second lot there is added once; adding it again is refused.
+				for (int i = 0; i < 2; i++)
+				{
+					Click(Ui.Run(() => Top), "Add Unexpected Item");
+					unexpected = WaitPage("StockAdjustPage");
+					Type(unexpected, e => e.AutomationId == "locationSearchBar", "Aisle B");
+					Type(unexpected, e => e.AutomationId == "lotOrSerialEntry", "LOT-TWO");
+					Type(unexpected, e => e.AutomationId == "foundEntry", "2");
+					Loaded(unexpected);
+					if (i == 0)
+					{
+						SubmitAndSync(unexpected);
+						WaitPage("PopupElement");
+						continue;
+					}
+					Click(unexpected, App.GetString("Submit"));
+					Assert.True(AnswerAlert("Ok").Contains("The item already exists."));
+					Click(unexpected, App.GetString("Cancel"));
+					WaitPage("PopupElement");
+				}
+				Assert.Equal(2, server.Scalar<double>("select sum(quantity) from stock where imasterid = 102 and invlocationid = 5 and lotnumber = 'LOT-TWO'"));
 
 				// Stock the server gained after the phone's download is held once on the phone, however
 				// often the item's locations are opened.
