@@ -18,6 +18,7 @@ namespace Pelviria
     public  class SyncPage : ContentPage
     {
         EnhancedButton SyncButton;
+        bool isSyncing;
 
         Label Process;
         Label Ref;
@@ -111,6 +112,7 @@ namespace Pelviria
                 Device.BeginInvokeOnMainThread(() =>
                 {
                     Process.Text = "Upload Failed";
+                    isSyncing = false;
                 });
             });
 
@@ -149,6 +151,9 @@ namespace Pelviria
 
         async void StartSync(object sender, EventArgs e)
         { 
+            if (isSyncing)
+                return;
+
             // The sync starts only with full internet access. Constrained or local-only networks
             // are refused too.
             if (Connectivity.NetworkAccess != NetworkAccess.Internet)
@@ -157,6 +162,7 @@ namespace Pelviria
                 return;
             }
 
+            isSyncing = true;
             Process.Text = "Upload Waiting";
 
             Ref.Text = "Reference Waiting";
@@ -188,15 +194,22 @@ namespace Pelviria
         /// </summary>
         async void Download()
         {
-            ZenDatabases dbs = null;
-
-            if (App.restfulSession != null)
+            try
             {
-                ZenDatabases res = await RestManager.GetZenDatabases();
-                dbs = res;
+                ZenDatabases dbs = null;
+
+                if (App.restfulSession != null)
+                {
+                    ZenDatabases res = await RestManager.GetZenDatabases();
+                    dbs = res;
+                }
+                await Task.Run(() => { SyncManager.DownloadDatabases(dbs, zenSoap); });
+                await OfflineManager.SaveOfflineTableData(false);
             }
-            await Task.Run(() => { SyncManager.DownloadDatabases(dbs, zenSoap); });
-            await OfflineManager.SaveOfflineTableData(false);
+            finally
+            {
+                isSyncing = false;
+            }
         }
 
         protected override void OnDisappearing()
