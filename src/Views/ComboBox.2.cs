@@ -174,6 +174,10 @@ namespace Pelviria.Views
                 // Scanned codes arrive as "LOC+" followed by a number. For "LOC+42", Substring(4)
                 // yields "42", and that id is looked up.
                 string locString = bar.Text.Substring(4, bar.Text.Length - 4);
+                // While focused the code may still be arriving, so the id is looked up only once
+                // the entry loses focus and this handler runs again from Unfocused.
+                if (bar.IsFocused)
+                    return;
                 // A non-numeric suffix makes Convert.ToInt32 throw, and so does an id with no
                 // matching location if the lookup throws or returns null. Both land in the catch.
                 try {
