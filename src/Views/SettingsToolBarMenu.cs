@@ -267,7 +267,7 @@ namespace Pelviria.Views
 						if (location.ilid == defaultLocation) locationFound = true;
 						if (!locationFound) defaultIndexLocation++;
 					}
-					Task.Run(() => ReceiveWithoutPOGeneralPage.LocationRow.RowPicker.SelectedIndex = defaultIndexLocation).Wait();
+					ReceiveWithoutPOGeneralPage.LocationRow.RowPicker.SelectedIndex = defaultIndexLocation;
                     ReceiveWithoutPOGeneralPage.locationName = invLocations[ReceiveWithoutPOGeneralPage.LocationRow.RowPicker.SelectedIndex].ilname;
 					ReceiveWithoutPOGeneralPage.ReceiveLocationId = invLocations[ReceiveWithoutPOGeneralPage.LocationRow.RowPicker.SelectedIndex].ilid;
 				}
