@@ -449,6 +449,9 @@ namespace Pelviria.Views
                     }
                     catch (Exception)
                     {
+                        await new ZenAlert(mTransferOrderRequestErrorHeader, mTransferOrderRequestErrorBody, mOk).DisplayZenAlert();
+                        pageButtonTapped = false;
+                        return;
                     }
                 }
             }
