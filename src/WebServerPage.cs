@@ -162,7 +162,7 @@ namespace Pelviria
                             // A saved URL that exactly matches the plain-http address for the
                             // current mode is rewritten to its https form; any other text is
                             // stored as typed.
-                            if (WebServerURL.Text.Equals(devURL))
+                            if (devURL.Equals(WebServerURL.Text))
                             {
                                 settings.webserviceurl = newURL;
 
@@ -170,7 +170,7 @@ namespace Pelviria
                             }
                             else
                             {
-                                settings.webserviceurl = WebServerURL.Text;
+                                settings.webserviceurl = WebServerURL.Text ?? "";
 
                             }
                             DeviceSettingsDataAccess.UpdateSettings(settings);
@@ -182,7 +182,8 @@ namespace Pelviria
                             Pelviria.Rest.RestManager.FlushCache();
                             App.Settings = settings;
 
-                            App.subDomain = settings.webserviceurl.Split('.')[0].Split('/')[2];
+                            string[] hostParts = settings.webserviceurl.Split('.')[0].Split('/');
+                            App.subDomain = hostParts[hostParts.Length - 1];
                             App.status = null;
                             try
                             {
