@@ -29,6 +29,12 @@ namespace Pelviria.Tests
 				Assert.Equal(new[] { "BULK-051", "BULK-052", "BULK-053", "BULK-054", "BULK-055", "CABLE-005", "MILK-003", "RESIN-002", "SCAN-004", "WIDGET-001" },
 					Ui.Run(() => Shown(table).Select(i => i.SKU).ToArray()));
 
+				// A search for 55 shows their first 50; emptied, the list's first 50 show again.
+				Ui.Run(() => Find<SearchBar>(list).Text = "bulk");
+				Assert.True(Ui.WaitUntil(() => Shown(table).Count == 50, Long));
+				Ui.Run(() => Find<SearchBar>(list).Text = "");
+				Assert.True(Ui.WaitUntil(() => Shown(table).Count == 50, Long), "shown: " + Shown(table).Count);
+
 				// Search one by SKU and open its stock per location, as the server holds it.
 				Search(list, "BULK-007");
 				Assert.Equal(10, Ui.Run(() => Shown(table)[0].InStock));
@@ -58,6 +64,9 @@ namespace Pelviria.Tests
 				Rows();
 				Click(Ui.Run(() => Top), "Add Unexpected Item");
 				var unexpected = WaitPage("StockAdjustPage");
+				// Part of a name lists the locations that hold it.
+				Type(unexpected, e => e.AutomationId == "locationSearchBar", "aisle");
+				Assert.Equal("Aisle A Aisle B", Ui.Run(() => string.Join(" ", (Find<ListView>(unexpected, l => l.ItemsSource is IEnumerable<Data.InvLocation>).ItemsSource as IEnumerable<Data.InvLocation>).Select(l => l.ilname))));
 				Type(unexpected, e => e.AutomationId == "locationSearchBar", "Aisle B");
 				Type(unexpected, e => e.AutomationId == "lotOrSerialEntry", "LOT-NEW");
 				Type(unexpected, e => e.AutomationId == "foundEntry", "4");
@@ -66,6 +75,27 @@ namespace Pelviria.Tests
 				WaitPage("PopupElement");
 				Assert.Equal(4, server.Scalar<double>("select quantity from stock where imasterid = 102 and invlocationid = 5 and lotnumber = 'LOT-NEW'"));
 				Assert.True(Rows().Any(r => r == "Aisle B Qty: 4"));
+				// A second lot there is added once; adding it again is refused.
+				for (int i = 0; i < 2; i++)
+				{
+					Click(Ui.Run(() => Top), "Add Unexpected Item");
+					unexpected = WaitPage("StockAdjustPage");
+					Type(unexpected, e => e.AutomationId == "locationSearchBar", "Aisle B");
+					Type(unexpected, e => e.AutomationId == "lotOrSerialEntry", "LOT-TWO");
+					Type(unexpected, e => e.AutomationId == "foundEntry", "2");
+					Loaded(unexpected);
+					if (i == 0)
+					{
+						SubmitAndSync(unexpected);
+						WaitPage("PopupElement");
+						continue;
+					}
+					Click(unexpected, App.GetString("Submit"));
+					Assert.True(AnswerAlert("Ok").Contains("The item already exists."));
+					Click(unexpected, App.GetString("Cancel"));
+					WaitPage("PopupElement");
+				}
+				Assert.Equal(2, server.Scalar<double>("select sum(quantity) from stock where imasterid = 102 and invlocationid = 5 and lotnumber = 'LOT-TWO'"));
 
 				// Stock the server gained after the phone's download is held once on the phone, however
 				// often the item's locations are opened.
