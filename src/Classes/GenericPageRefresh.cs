@@ -74,7 +74,7 @@ namespace Pelviria.Classes
                     {
                         if (Connectivity.NetworkAccess != NetworkAccess.Internet)
                         {
-                            NavigateToHomePageFromCurrentPage(currentPage as Page, offlineToRootTitle, offlineToRootMessage, offlineToRootAccept);
+                            NavigateToHomePageFromCurrentPage(currentPage, offlineToRootTitle, offlineToRootMessage, offlineToRootAccept);
                         }         
                         else {
                             InventoryList.InventoryListView.ReloadDataList();
@@ -108,7 +108,7 @@ namespace Pelviria.Classes
                         {
                             if (Connectivity.NetworkAccess != NetworkAccess.Internet)
                             {
-                                NavigateToHomePageFromCurrentPage(currentPage as Page, offlineToRootTitle, offlineToRootMessage, offlineToRootAccept);
+                                NavigateToHomePageFromCurrentPage(currentPage, offlineToRootTitle, offlineToRootMessage, offlineToRootAccept);
                             }
                             else {
                                 page.ReloadList();
@@ -131,7 +131,7 @@ namespace Pelviria.Classes
                     if( customerOrderPages.Count > 0 || transferOrderPages.Count > 0 ) { 
                         if (Connectivity.NetworkAccess != NetworkAccess.Internet)
                         {
-                            NavigateToHomePageFromCurrentPage(currentPage as Page, offlineToRootTitle, offlineToRootMessage, offlineToRootAccept);
+                            NavigateToHomePageFromCurrentPage(currentPage, offlineToRootTitle, offlineToRootMessage, offlineToRootAccept);
                         }     
                     }
                 }
@@ -179,7 +179,7 @@ namespace Pelviria.Classes
                         // The new list has no subscribers, so the selection handler must be
                         // attached again.
                         ReceivePage.PurchaseOrdersList = new ReceiveDataList(receivables);
-                        ReceivePage.PurchaseOrdersList.Table.ItemSelected += (sender3, e3) => ReceivePage.ItemClickEvent(sender3, e3, receivePage as ReceivePage);
+                        ReceivePage.PurchaseOrdersList.Table.ItemSelected += (sender3, e3) => ReceivePage.ItemClickEvent(sender3, e3, receivePage);
 
                         // When the barcode setting is 1, searchStack is shown. Any other value
                         // shows the plain search bar.

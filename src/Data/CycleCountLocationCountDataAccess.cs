@@ -197,8 +197,8 @@ namespace Pelviria.Data
             {
                 locationId = offlineCCItem.LocationId,
                 locationName = offlineCCItem.LocationName,
-                found = (int)offlineCCItem.Found,
-                damaged = (int)offlineCCItem.Damaged,
+                found = offlineCCItem.Found,
+                damaged = offlineCCItem.Damaged,
                 serialNumber = offlineCCItem.Serial,
                 lotNumber = offlineCCItem.LotNumber,
                 expirationDate = offlineCCItem.ExpirationDate

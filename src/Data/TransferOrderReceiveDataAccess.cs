@@ -268,7 +268,7 @@ namespace Pelviria.Data
                 {
                     // The cast relies on TransferOrderItemReceiveExtra deriving from
                     // TransferOrderItemReceive.
-                    items.Add((TransferOrderItemReceive)ConvertOfflineTransferOrderItemReceiveToRest(item));
+                    items.Add(ConvertOfflineTransferOrderItemReceiveToRest(item));
                 }
 
                 return items;

@@ -232,17 +232,17 @@ namespace Pelviria.Elements
 				{
 					// Shown as "picked/required", e.g. "3/5".
 					QtyLabel.Text = $"{QuantityLabelUtility.QtyLabelAdjustment(QtyLabel, (double)item.PickedQuantity)}/";
-					QtyLabel.Text += QuantityLabelUtility.QtyLabelAdjustment(QtyLabel, (double)itemQTY);
+					QtyLabel.Text += QuantityLabelUtility.QtyLabelAdjustment(QtyLabel, itemQTY);
 
-					CheckPickedItemsLessThanQty((double)item.PickedQuantity, (double)itemQTY);
+					CheckPickedItemsLessThanQty(item.PickedQuantity, itemQTY);
 				}
 			});
 
 			QtyLabel.Text = $"{QuantityLabelUtility.QtyLabelAdjustment(QtyLabel, (double)item.PickedQuantity)}/";
-			QtyLabel.Text += QuantityLabelUtility.QtyLabelAdjustment(QtyLabel, (double)itemQTY);
+			QtyLabel.Text += QuantityLabelUtility.QtyLabelAdjustment(QtyLabel, itemQTY);
 
 			QuantityLabelUtility.AdjustQtyLabelAfterPicking(QtyLabel, (double)item.PickedQuantity, itemQTY);
-			CheckPickedItemsLessThanQty((double)item.PickedQuantity, (double)itemQTY);
+			CheckPickedItemsLessThanQty(item.PickedQuantity, itemQTY);
 			QtyLabel.FontAttributes = FontAttributes.Bold;
 			QtyLabel.SetAppThemeColor(VisualElement.BackgroundColorProperty, ZenColor.ListCellBackgroundEven, ZenColor.ListCellBackgroundEvenDark);
 

@@ -63,7 +63,7 @@ namespace Pelviria.Elements
             //Serial was already added. No need to continue.
             if (!addSerial)
             {
-                ((VisualElement)SerialScan).Focus();
+                SerialScan.Focus();
                 return;
             }
 
@@ -73,7 +73,7 @@ namespace Pelviria.Elements
             if (availableSerial == null)
             {
                 ResultLabel.Text = mSerialNotFound;
-                ((VisualElement)SerialScan).Focus();
+                SerialScan.Focus();
                 return;
             }
 
@@ -82,14 +82,14 @@ namespace Pelviria.Elements
             if (CustomerOrderPickDataAccess.IsSerialScanned(serialNo))
             {
                 ResultLabel.Text = mAlreadyScanned;
-                ((VisualElement)SerialScan).Focus();
+                SerialScan.Focus();
                 return;
             }
 
             if (TransferOrderPickDataAccess.IsSerialScanned(serialNo))
             {
                 ResultLabel.Text = mAlreadyScanned;
-                ((VisualElement)SerialScan).Focus();
+                SerialScan.Focus();
                 return;
             }
 
@@ -99,7 +99,7 @@ namespace Pelviria.Elements
 
             UpdateCount();
 
-            ((VisualElement)SerialScan).Focus();
+            SerialScan.Focus();
         }
 
         protected override void RemoveSerial(string serialNo)

@@ -106,7 +106,7 @@ namespace Pelviria.Views
                 {
                     try
                     {
-                        await RestManager.ChangeWarehouse((int)App.LoggedInUser.userid, item.whid);
+                        await RestManager.ChangeWarehouse(App.LoggedInUser.userid, item.whid);
                         App.LoggedInUser.whid = item.whid;
                     }
                     catch (OfflineException)
