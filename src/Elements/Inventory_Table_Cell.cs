@@ -27,7 +27,7 @@ namespace Pelviria.Elements
             } 
         }
 
-        private int end = 50;
+        private int end = InventoryDataListLoadable.maxPartialListAmount;
         public int End
         {
             get => end;
@@ -70,7 +70,7 @@ namespace Pelviria.Elements
         /// Static fields are shared by every instance of this list, so a reset or a press on one
         /// affects all of them.
         /// </summary>
-        public static int endList = 50;
+        public static int endList = maxPartialListAmount;
         public static int startList = 0;
         public static bool ExecutedInit = false;
 
