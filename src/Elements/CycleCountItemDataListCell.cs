@@ -147,11 +147,10 @@ namespace Pelviria.Elements
             catch (OfflineException)
             {
                 _CycleCountLocations = OfflineManager.GetCycleCountLocationsById(ccId, 0);
-                List<CycleCountLocation> offlineLocations = _CycleCountLocations;
 
                 Device.BeginInvokeOnMainThread(() =>
                 {
-                   colThree.Text = string.Join(", ", offlineLocations.ConvertAll(location => location.Location.Name));
+                   colThree.Text = string.Join(", ", _CycleCountLocations.ConvertAll(location => location.Location.Name));
                 });
             }
             catch (Exception ex)
