@@ -397,19 +397,19 @@ namespace Pelviria
 			header.SetAppThemeColor(VisualElement.BackgroundColorProperty, Color.White, ZenColor.PageBackgroundDark);
 
 			//Location Picker
-			int selectedLocIndex = 0;
+			int defaultLocationId = 0;
 			ReceiveInLocations = LocationDataAccess.GetLocationsForWarehouse(App.LoggedInUser.whid);
 
 			try
 			{
 				DefaultLocation = LocationDataAccess.GetDefaultLocation(App.LoggedInUser.whid);
-				selectedLocIndex = DefaultLocation.ilid;
+				defaultLocationId = DefaultLocation.ilid;
 			}
 			catch (Exception ex)
 			{
 				// With no default location the first location in the warehouse is used; an empty
 				// list would throw here.
-				selectedLocIndex = ReceiveInLocations[0].ilid;
+				defaultLocationId = ReceiveInLocations[0].ilid;
 			}
 
 
@@ -424,7 +424,7 @@ namespace Pelviria
 			foreach (var loc in ReceiveInLocations)
 			{
 				locationPicker.Items.Add(loc.ilname);
-				if (loc.ilid == selectedLocIndex)
+				if (loc.ilid == defaultLocationId)
 				{
 					found = true;
 				}

@@ -159,7 +159,7 @@ namespace Pelviria
 
             // Next and Previous step through the parent carousel's children, so this page must be
             // hosted in a CarouselPage. Stepping past either end throws.
-            Command addPOCommand = new Command<Type>((Type pageType) =>
+            Command nextCommand = new Command<Type>((Type pageType) =>
             {
                 var multiPages = (CarouselPage)Parent;
                 var currentPageIndex = multiPages.Children.IndexOf(multiPages.CurrentPage);
@@ -196,7 +196,7 @@ namespace Pelviria
                 HorizontalOptions = LayoutOptions.End
             };
 
-            nextButton.Command = addPOCommand;
+            nextButton.Command = nextCommand;
 
             SupplierLabel = new DialogInputLabel(mSupplier + ":");
             SupplierLabel.SetAppThemeColor(BackgroundColorProperty, ZenColor.PageBackground, ZenColor.PageBackgroundDark);
@@ -894,14 +894,14 @@ namespace Pelviria
             }
         }
 
-        private void SetDefaultLocationForComboBox(ComboBoxListData lastSelectedlocation, string itemID, ReceiveNoPOViewModel itemModel = null)
+        private void SetDefaultLocationForComboBox(ComboBoxListData lastSelectedlocation, string itemSku, ReceiveNoPOViewModel itemModel = null)
         {
             foreach (var locationItem in itemLevelLocationComboBox.ListItems)
             {
 
                 // This takes the first item master with this SKU. An empty result throws here,
                 // before any location is selected.
-                int imasterid = ItemMasterDataAccess.GetItemMasterBySKU(itemID).First().imasterid;
+                int imasterid = ItemMasterDataAccess.GetItemMasterBySKU(itemSku).First().imasterid;
 
                 int whID = App.LoggedInUser.whid;
 
@@ -994,12 +994,12 @@ namespace Pelviria
                     }
                     if (ItemMasterDataAccess.GetItemMasterById(imasterid).serialized == 1)
                     {
-                        List<Data.ReceivedNoPoSerial> removeSerialsList = new List<Data.ReceivedNoPoSerial>();
+                        List<Data.ReceivedNoPoSerial> updatedSerials = new List<Data.ReceivedNoPoSerial>();
                         foreach (Data.ReceivedNoPoSerial serial in ReceiveWithoutPOGeneralPage.receivedSerials)
                         {
                             if (serial.imasterid != imasterid)
                             {
-                                removeSerialsList.Add(serial);
+                                updatedSerials.Add(serial);
                             }
                         }
                         foreach (SerialViewModelContainer serViewCont in Serials)
@@ -1021,9 +1021,9 @@ namespace Pelviria
                             newSerial.ponumber = ReceiveWithoutPOGeneralPage.Receipt.Text;
                             newSerial.receiptid = 0;
                             newSerial.serialno = serViewCont.SN;
-                            removeSerialsList.Add(newSerial);
+                            updatedSerials.Add(newSerial);
                         }
-                        ReceiveWithoutPOGeneralPage.receivedSerials = removeSerialsList;
+                        ReceiveWithoutPOGeneralPage.receivedSerials = updatedSerials;
                     }
                 }
             }
@@ -1282,12 +1282,12 @@ namespace Pelviria
                         // The serial list is rebuilt rather than edited. The new list keeps every
                         // other item's serials and replaces this item's with the dialog's current
                         // Serials, so removed serials disappear and duplicates are not appended.
-                        List<Data.ReceivedNoPoSerial> removeSerialsList = new List<Data.ReceivedNoPoSerial>();
+                        List<Data.ReceivedNoPoSerial> updatedSerials = new List<Data.ReceivedNoPoSerial>();
                         foreach (Data.ReceivedNoPoSerial serial in ReceiveWithoutPOGeneralPage.receivedSerials)
                         {
                             if (serial.imasterid != imasterid)
                             {
-                                removeSerialsList.Add(serial);
+                                updatedSerials.Add(serial);
                             }
                         }
                         foreach (SerialViewModelContainer serViewCont in Serials)
@@ -1309,10 +1309,10 @@ namespace Pelviria
                             newSerial.ponumber = ReceiveWithoutPOGeneralPage.Receipt.Text;
                             newSerial.receiptid = 0;
                             newSerial.serialno = serViewCont.SN;
-                            removeSerialsList.Add(newSerial);
+                            updatedSerials.Add(newSerial);
 
                         }
-                        ReceiveWithoutPOGeneralPage.receivedSerials = removeSerialsList;
+                        ReceiveWithoutPOGeneralPage.receivedSerials = updatedSerials;
                     }
                     // Listeners subscribe per SKU, so the message name embeds the SKU. For
                     // example, SKU "ABC1" sends "updateLocationsInListABC1".
@@ -1887,7 +1887,7 @@ namespace Pelviria
             var itemMasterList = ItemMasterDataAccess.GetAllSkusAndUpcsToLower();
             ItemMaster found = null;
             // Check to see if SKU exists
-            ItemMaster headerMISConfig = null;
+            ItemMaster originalItem = null;
             int clientid = ((SupplierListData)ReceiveWithoutPOGeneralPage.Supplier.SelectedItem).ClientId;
             try
             {
@@ -1910,9 +1910,9 @@ namespace Pelviria
             // Get Raw Version
             try
             {
-                // The lower-cased copy is used for matching, while headerMISConfig keeps the
+                // The lower-cased copy is used for matching, while originalItem keeps the
                 // stored casing for the SKU and description shown on the new card.
-                headerMISConfig = itemMasterList.Find(im => im.Original.imasterid == found.imasterid &&
+                originalItem = itemMasterList.Find(im => im.Original.imasterid == found.imasterid &&
                                                                     im.Original.clientid == clientid).Original;
             }
             catch (Exception Ex) { }
@@ -1955,7 +1955,7 @@ namespace Pelviria
                 }
                 if (!foundQuantityIncreased)
                 {
-                    founditem = headerMISConfig;
+                    founditem = originalItem;
                     // add item to card
                     PurchaseOrderLine poline = new PurchaseOrderLine();
                     poline.delivered = 0;
@@ -2030,7 +2030,7 @@ namespace Pelviria
                                         poline.locationid = rcv.LocationId;
                                         poline.location = rcv.polocation;
                                         poline.polqty = rcv.polqty;
-                                        poline.polvitemno = headerMISConfig.imastersku;
+                                        poline.polvitemno = originalItem.imastersku;
                                         poline.polimasterid = founditem.imasterid;
                                         poline.poldesc = founditem.imasterdesc;
                                         poline.poluom = founditem.imasteruom;
