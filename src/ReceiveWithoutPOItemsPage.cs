@@ -1166,8 +1166,7 @@ namespace Pelviria
 
                             int defaultloc = LocationDataAccess.GetDefaultLocation(App.LoggedInUser.whid).ilid;
                             int locID = whlkupreferedloc > 0 ? whlkupreferedloc : ReceiveWithoutPOGeneralPage.ReceiveLocationId;
-                            string withLocationSet = LocationDataAccess.GetInvLocation(locID).ilname;
-                            rcv.polocation = withLocationSet;
+                            rcv.polocation = LocationDataAccess.GetInvLocation(locID).ilname;
 
                             rcv.poserials = ReceiveWithoutPOGeneralPage.receivedSerials.FindAll(serial => serial.imasterid == itemMaster.imasterid);
                         }
@@ -1192,8 +1191,7 @@ namespace Pelviria
 
                             int defaultloc = LocationDataAccess.GetDefaultLocation(App.LoggedInUser.whid).ilid;
                             int locID = whlkupreferedloc > 0 ? whlkupreferedloc : ReceiveWithoutPOGeneralPage.ReceiveLocationId;
-                            string withLocationSet = LocationDataAccess.GetInvLocation(locID).ilname;
-                            rcv.polocation = withLocationSet;
+                            rcv.polocation = LocationDataAccess.GetInvLocation(locID).ilname;
 
                             rcv.poserials = ReceiveWithoutPOGeneralPage.receivedSerials.FindAll(serial => serial.imasterid == itemMaster.imasterid);
                         }
