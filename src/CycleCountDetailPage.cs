@@ -869,9 +869,9 @@ namespace Pelviria
                     var currentItemGroup = CycleCountItemList.GroupedItems;
 
                     var masterList = new List<Data.ItemMaster>();
-                    foreach (var loginItem in currentItemGroup)
+                    foreach (var groupItem in currentItemGroup)
                     {
-                        masterList.Add(ItemMasterDataAccess.GetItemMasterById(loginItem.IMasterId));
+                        masterList.Add(ItemMasterDataAccess.GetItemMasterById(groupItem.IMasterId));
                     }
 
                     // After focus leaves, only an exact case-insensitive match on those fields is
@@ -921,8 +921,8 @@ namespace Pelviria
         {
             comboBoxPressed = false;
             CycleCountItemList.IsEnabled = false;
-            var text = (ComboBoxEntry)sender;
-            if (String.IsNullOrEmpty(text.Text) || String.IsNullOrWhiteSpace(text.Text))
+            var entry = (ComboBoxEntry)sender;
+            if (String.IsNullOrEmpty(entry.Text) || String.IsNullOrWhiteSpace(entry.Text))
             {
                 Device.BeginInvokeOnMainThread(async () =>
                 {
@@ -1215,8 +1215,8 @@ namespace Pelviria
                 Device.BeginInvokeOnMainThread(async () =>
                 {
                     CloseDialog();
-                    var recieveTask = RestManager.GetCycleCountsCountAsync();
-                    HomePage.cycleCountLabel.ReLoadLabel(recieveTask);
+                    var cycleCountTask = RestManager.GetCycleCountsCountAsync();
+                    HomePage.cycleCountLabel.ReLoadLabel(cycleCountTask);
 
                     await Navigation.PopAsync();
                     MessagingCenter.Send<CycleCountDetailPage>(this, "CycleDataListReload");
