@@ -876,8 +876,7 @@ namespace Pelviria
             UserMini user = null;
             try
             {
-                var userMini = await RestManager.ClaimCustomerOrderByIdAsync(_CustomerOrderId);
-                user = userMini;
+                user = await RestManager.ClaimCustomerOrderByIdAsync(_CustomerOrderId);
             }
             catch (OfflineException)
             {
@@ -945,8 +944,7 @@ namespace Pelviria
             bool connectionError = false;
             try
             {
-                var userMini = await RestManager.UnClaimCustomerOrderByIdAysnc(_CustomerOrderId);
-                user = userMini;
+                user = await RestManager.UnClaimCustomerOrderByIdAysnc(_CustomerOrderId);
 
                 if (CustomerOrderPickDataAccess.IsCustomerOrderSavedOffline(RestOrder.CustomerOrderId))
                 {
@@ -1226,15 +1224,13 @@ namespace Pelviria
             };
             popupPage.Children.Add(boxView);
 
-            // The picker max is the remaining quantity, fractions included.
-            double maxPickQty = pickQty;
-
             pickerView = new ItemPicker(false);
             pickerView.PickerEntry.AutomationId = "PickCOItemPicker";
             pickerView.PickerEntry.SetAppThemeColor(Entry.TextColorProperty, Color.Black, Color.White);
             pickerView.IncrementButton.AutomationId = "PickCOIncrement";
             pickerView.DecrementButton.AutomationId = "PickCODecrement";
-            pickerView.PickerEntry.Max = maxPickQty;
+            // The picker max is the remaining quantity, fractions included.
+            pickerView.PickerEntry.Max = pickQty;
             popupContent.Children.Add(pickerView);
 
             if (item.Serialized)

@@ -478,11 +478,11 @@ namespace Pelviria
                 // plays the not-found path only once the entry has lost focus.
                 if (orderSender.Text.StartsWith("IM+"))
                 {
-                    var test = orderSender.Text.Substring(3, orderSender.Text.Length - 3);
+                    var searchText = orderSender.Text.Substring(3, orderSender.Text.Length - 3);
 
                     try
                     {
-                        ItemMasterDataAccess.GetItemMasterById(Convert.ToInt32(test));
+                        ItemMasterDataAccess.GetItemMasterById(Convert.ToInt32(searchText));
                     }
                     catch (Exception)
                     {
@@ -509,9 +509,9 @@ namespace Pelviria
 
                         List<ComboBoxListData> additionalData = new List<ComboBoxListData>();
 
-                        foreach (var testimOrder in wip)
+                        foreach (var im in wip)
                         {
-                            additionalData.Add(new ComboBoxListData { RowText = testimOrder.imastersku, Id = testimOrder.imasterid });
+                            additionalData.Add(new ComboBoxListData { RowText = im.imastersku, Id = im.imasterid });
                         }
 
                         orderSearchBar.DropDown.ItemsSource = additionalData;
@@ -988,8 +988,7 @@ namespace Pelviria
             try
             {
                 var ClaimOrderTask = RestManager.ClaimTransferOrderByIdAsync(_TransferOrderId);
-                var result = await (ClaimOrderTask);
-                user = result;
+                user = await ClaimOrderTask;
                 OfflineManager.UpdateClaimOnOfflineOrder(RestOrder, App.LoggedInUser.userid);
             }
             catch (OfflineException)
@@ -1061,8 +1060,7 @@ namespace Pelviria
             try
             {
                 var UnclaimOrderTask = RestManager.UnClaimTransferorderByIdAsync(_TransferOrderId);
-                var result = await (UnclaimOrderTask);
-                user = result;
+                user = await UnclaimOrderTask;
 
                 //Clear the claim on the offline order
                 if (CustomerOrderPickDataAccess.IsTransferOrderSavedOffline(RestOrder.TransferOrderId))
@@ -1293,13 +1291,12 @@ namespace Pelviria
             popupStack.Children.Add(lineSeperator);
 
             //Pick Amount
-            double pickQtyInt = pickQty;
             pickerView = new ItemPicker(false);
             pickerView.PickerEntry.AutomationId = ("PickTOItemPicker");
             pickerView.PickerEntry.SetAppThemeColor(Entry.TextColorProperty, Color.Black, Color.White);
             pickerView.IncrementButton.AutomationId = ("PickTOIncrement");
             pickerView.DecrementButton.AutomationId = ("PickTODecrement");
-            pickerView.PickerEntry.Max = pickQtyInt;
+            pickerView.PickerEntry.Max = pickQty;
             layout.Children.Add(pickerView);
 
             if (item.Serialized)
