@@ -280,8 +280,8 @@ namespace Pelviria
 			searchWidthSet = false;
 			searchWidthReset = false;
 
-			CostEntry = new InputEntry(EntryLayout: "InputEntry");
-			LotNumberEntry = new InputEntry(EntryLayout: "InputEntry") {ClassId = "Lot Number Entry" };
+			CostEntry = new InputEntry(classId: "InputEntry");
+			LotNumberEntry = new InputEntry(classId: "InputEntry") {ClassId = "Lot Number Entry" };
 			LotNumberEntry.SetAppThemeColor(VisualElement.BackgroundColorProperty, ZenColor.PageBackground, ZenColor.EntryBackgroundDark);
 			ExpiryEntry = new InputDatePicker {ClassId = "Expiry Entry" };
 			ExpiryEntry.SetAppThemeColor(VisualElement.BackgroundColorProperty, ZenColor.PageBackground, ZenColor.EntryBackgroundDark);

@@ -373,8 +373,8 @@ namespace Pelviria.Elements
 			colFour.IsVisible = false;
 
 
-			var linterID = new DataListCellLabel();
-			linterID.SetBinding(Label.TextProperty, "IMasterId");
+			var itemIdLabel = new DataListCellLabel();
+			itemIdLabel.SetBinding(Label.TextProperty, "IMasterId");
 			colOne.SetBinding(Label.TextProperty, "Serial");
 			colTwo.SetBinding(Label.TextProperty, "LotNumber");
 			colThree.SetBinding(Label.TextProperty, "ExpirationDate");

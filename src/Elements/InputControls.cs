@@ -113,12 +113,12 @@ namespace Pelviria.Elements
     public class InputEntry : Entry
     {
         /// <summary>
-        /// EntryLayout becomes the ClassId (the id UI tests find the entry by, as with the other
+        /// classId becomes the ClassId (the id UI tests find the entry by, as with the other
         /// inputs); a ClassId given in an object initializer replaces it.
         /// </summary>
-        public InputEntry(string EntryLayout)
+        public InputEntry(string classId)
         {
-            ClassId = EntryLayout;
+            ClassId = classId;
             this.SetAppThemeColor(BackgroundColorProperty, ZenColor.EntryBackground, ZenColor.EntryBackgroundDark);
         }
     }

@@ -26,7 +26,7 @@ namespace Pelviria.Elements
         private string imgsrc;
         private string itemImg;
         private int itemID;
-        private int userID;
+        private int companyId;
 
         private bool deviceIsLowRes;
 
@@ -35,7 +35,7 @@ namespace Pelviria.Elements
         {
             // The company id is read once per cell instance and goes into the image URL path, so a
             // change of company only shows in newly created cells.
-            userID = App.Settings.lastcompanyid;
+            companyId = App.Settings.lastcompanyid;
 
             ImageStack = new StackLayout();
             ImageView = new ContentView();
@@ -101,7 +101,7 @@ namespace Pelviria.Elements
 
             // The URL is webserviceurl + "/customer/" + company id + "/images/items/" + file name,
             // e.g. with id 12 and "a.png" it ends in "/customer/12/images/items/a.png".
-            imgsrc = App.Settings.webserviceurl + "/customer/" + userID.ToString() + "/images/items/" + itemImg;
+            imgsrc = App.Settings.webserviceurl + "/customer/" + companyId.ToString() + "/images/items/" + itemImg;
 
             ItemImage.Source = imgsrc;
 

@@ -83,13 +83,12 @@ namespace Pelviria.Elements
             var prioritystack = new StackLayout { Orientation = StackOrientation.Horizontal, HorizontalOptions = LayoutOptions.Start, VerticalOptions = LayoutOptions.Center };
             prioritystack.Children.Add(colOne);
             prioritystack.Children.Add(colSeven);
-            var cvContent = prioritystack;
             cv = new ContentView();
             // The icon is placed in the row only when partial orders are enabled. Otherwise the
             // cell holds just the order number.
             if (App.Settings.enablepartialorders == 1)
             {
-                cv.Content = cvContent;
+                cv.Content = prioritystack;
             }
             else
             {
@@ -171,22 +170,22 @@ namespace Pelviria.Elements
             // Exact equality with 1 records only orders whose counts divide out to exactly one.
             if (colSix.Progress == 1)
             {
-                OrderProgress xx = new OrderProgress();
+                OrderProgress progress = new OrderProgress();
                 // A positive customer-order id sends the entry to the customer list. Otherwise it
                 // is treated as a transfer order.
                 if (order.CustomerOrderId > 0)
                 {
-                    xx.OrderId = order.CustomerOrderId;
-                    xx.IsCompleted = 1;
+                    progress.OrderId = order.CustomerOrderId;
+                    progress.IsCompleted = 1;
                     // Nothing checks for an existing entry, so each appearance of a complete row
                     // adds another one.
-                    PickingPage.percentComplete.Add(xx);
+                    PickingPage.percentComplete.Add(progress);
                 }
                 else
                 {
-                    xx.OrderId = order.TransferOrderId;
-                    xx.IsCompleted = 1;
-                    PickingPage.transferPercentComplete.Add(xx);
+                    progress.OrderId = order.TransferOrderId;
+                    progress.IsCompleted = 1;
+                    PickingPage.transferPercentComplete.Add(progress);
                 }
             }
             }
@@ -224,7 +223,7 @@ namespace Pelviria.Elements
                     if (colSix.Progress == 1)
                     {
                         Order order = (Order)this.BindingContext;
-                        OrderProgress xx = new OrderProgress();
+                        OrderProgress progress = new OrderProgress();
                         // The binding context may already be cleared by the time this runs, for
                         // example after the row is recycled. In that case completion is not
                         // recorded.
@@ -232,15 +231,15 @@ namespace Pelviria.Elements
                         {
                             if (order.CustomerOrderId > 0)
                             {
-                                xx.OrderId = order.CustomerOrderId;
-                                xx.IsCompleted = 1;
-                                PickingPage.percentComplete.Add(xx);
+                                progress.OrderId = order.CustomerOrderId;
+                                progress.IsCompleted = 1;
+                                PickingPage.percentComplete.Add(progress);
                             }
                             else
                             {
-                                xx.OrderId = order.TransferOrderId;
-                                xx.IsCompleted = 1;
-                                PickingPage.transferPercentComplete.Add(xx);
+                                progress.OrderId = order.TransferOrderId;
+                                progress.IsCompleted = 1;
+                                PickingPage.transferPercentComplete.Add(progress);
                             }
                         }
                     }

@@ -50,7 +50,7 @@ namespace Pelviria.Elements
 
 		ItemCard itemCard;
 
-		int userID;
+		int companyId;
 		String imgsrc;
 		String itemImg;
 		string locationName;
@@ -73,7 +73,7 @@ namespace Pelviria.Elements
 		public PickItemDataListCell() : base()
 		{
 			mItem = Lexicon.GetConcept("ITEMMASTER");
-			userID = App.Settings.lastcompanyid;
+			companyId = App.Settings.lastcompanyid;
 			itemQTYLessThanPicked = false;
 			totalQty = 0;
 
@@ -212,7 +212,7 @@ namespace Pelviria.Elements
 
 			itemImg = DataAccess.GetItemImageById(itemID);
 
-			imgsrc = App.Settings.webserviceurl + "/customer/" + userID.ToString() + "/images/items/" + itemImg;
+			imgsrc = App.Settings.webserviceurl + "/customer/" + companyId.ToString() + "/images/items/" + itemImg;
 
 			ItemImage.Source = imgsrc;
 
@@ -231,17 +231,17 @@ namespace Pelviria.Elements
 				if ((itemID == arg[0]) && (item.CustomerOrderItemId == arg[1]))
 				{
 					// Shown as "picked/required", e.g. "3/5".
-					QtyLabel.Text = $"{QuantityLabelUtility.QtyLabelAdjustment(QtyLabel, (double)item.PickedQuantity)}/";
+					QtyLabel.Text = $"{QuantityLabelUtility.QtyLabelAdjustment(QtyLabel, item.PickedQuantity)}/";
 					QtyLabel.Text += QuantityLabelUtility.QtyLabelAdjustment(QtyLabel, itemQTY);
 
 					CheckPickedItemsLessThanQty(item.PickedQuantity, itemQTY);
 				}
 			});
 
-			QtyLabel.Text = $"{QuantityLabelUtility.QtyLabelAdjustment(QtyLabel, (double)item.PickedQuantity)}/";
+			QtyLabel.Text = $"{QuantityLabelUtility.QtyLabelAdjustment(QtyLabel, item.PickedQuantity)}/";
 			QtyLabel.Text += QuantityLabelUtility.QtyLabelAdjustment(QtyLabel, itemQTY);
 
-			QuantityLabelUtility.AdjustQtyLabelAfterPicking(QtyLabel, (double)item.PickedQuantity, itemQTY);
+			QuantityLabelUtility.AdjustQtyLabelAfterPicking(QtyLabel, item.PickedQuantity, itemQTY);
 			CheckPickedItemsLessThanQty(item.PickedQuantity, itemQTY);
 			QtyLabel.FontAttributes = FontAttributes.Bold;
 			QtyLabel.SetAppThemeColor(VisualElement.BackgroundColorProperty, ZenColor.ListCellBackgroundEven, ZenColor.ListCellBackgroundEvenDark);

@@ -41,7 +41,7 @@ namespace Pelviria.Elements
 		public StackLayout LocationView;
 		
 		private string mItem;
-		private int userID;
+		private int companyId;
 		private string imgsrc;
 		private string itemImg;
         private string locationName;
@@ -61,7 +61,7 @@ namespace Pelviria.Elements
             // Prepare dynamic label text
             mItem = Lexicon.GetConcept("ITEMMASTER");
 			// This company id is the one used in the image URL path below.
-			userID = App.Settings.lastcompanyid;
+			companyId = App.Settings.lastcompanyid;
 
             // Sku and Quantity Labels //
             SkuLabel = new DataListCellLabel();
@@ -216,7 +216,7 @@ namespace Pelviria.Elements
 			itemImg = Pelviria.Data.ItemMasterDataAccess.GetItemImageById(itemID);
 			
             // Builds the URL as <service url>/customer/<company id>/images/items/<image name>.
-            imgsrc = App.Settings.webserviceurl + "/customer/" + userID.ToString() + "/images/items/" + itemImg;
+            imgsrc = App.Settings.webserviceurl + "/customer/" + companyId.ToString() + "/images/items/" + itemImg;
             ItemImage.Source = imgsrc;
 
 

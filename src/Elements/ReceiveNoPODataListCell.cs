@@ -40,10 +40,10 @@ namespace Pelviria.Elements
         public StackLayout ImageStack;
 
 
-        int userID;
+        int companyId;
         string imgsrc;
         string itemImg;
-        string itemID;
+        string itemSku;
         double itemQTY;
         /// <summary>
         /// Static, so the value is shared by every row of this type, not kept per cell.
@@ -68,7 +68,7 @@ namespace Pelviria.Elements
         {
             // Captured once at construction and used later to build the image URL. A company
             // change after the cell exists is not picked up.
-            userID = App.Settings.lastcompanyid;
+            companyId = App.Settings.lastcompanyid;
             SkuLabel = new DataListCellLabel();
             SkuLabel.SetAppThemeColor(VisualElement.BackgroundColorProperty, ZenColor.GridCellBackground, ZenColor.GridCellBackgroundDark);
             QtyLabel = new DataListCellLabel();
@@ -143,15 +143,15 @@ namespace Pelviria.Elements
             base.OnAppearing();
             // The binding context must be a ReceiveNoPOViewModel, or this cast throws.
             ReceiveNoPOViewModel rpovm = (ReceiveNoPOViewModel)BindingContext;
-            itemID = rpovm.polvitemno;
+            itemSku = rpovm.polvitemno;
             itemQTY = rpovm.polqty;
-            itemImg = ItemMasterDataAccess.GetItemImageBySku(itemID);
-            imgsrc = App.Settings.webserviceurl + "/customer/" + userID.ToString() + "/images/items/" + itemImg;
+            itemImg = ItemMasterDataAccess.GetItemImageBySku(itemSku);
+            imgsrc = App.Settings.webserviceurl + "/customer/" + companyId.ToString() + "/images/items/" + itemImg;
             QtyLabel.FontAttributes = FontAttributes.Bold;
             QtyLabelTag.FontAttributes = FontAttributes.Bold;
             LocationDataAccess.GetLocationsForWarehouse(App.LoggedInUser.whid);
             // Takes the first item-master match for the SKU. An empty result throws here.
-            int imasterid = ItemMasterDataAccess.GetItemMasterBySKU(itemID)[0].imasterid;
+            int imasterid = ItemMasterDataAccess.GetItemMasterBySKU(itemSku)[0].imasterid;
             int locationFromWebsiteID;
             try
             {
@@ -206,7 +206,7 @@ namespace Pelviria.Elements
              });
              // A per-item message lets the items page set this row's location from its item-level
              // combo box.
-             MessagingCenter.Subscribe<ReceiveWithoutPOItemsPage>(this, "updateLocationsInList" + itemID, (sender) =>
+             MessagingCenter.Subscribe<ReceiveWithoutPOItemsPage>(this, "updateLocationsInList" + itemSku, (sender) =>
               {
                   try
                   {

@@ -33,7 +33,7 @@ namespace Pelviria.Elements
         public ContentView QtyView;
         public StackLayout ImageStack;
         ItemCard itemCard;
-        int userID;
+        int companyId;
         string imgsrc;
         string itemImg;
         string defaultLocationName;
@@ -72,7 +72,7 @@ namespace Pelviria.Elements
 
         public ReceivePODataListCell()
         {
-            userID = App.Settings.lastcompanyid;
+            companyId = App.Settings.lastcompanyid;
             CurrentPOLineTapped = null;           
             try
             {
@@ -239,7 +239,7 @@ namespace Pelviria.Elements
             itemImg = ItemMasterDataAccess.GetItemImageById(itemID);
             // Image URL is built from the service URL, the company id read in the constructor and
             // the item's image name, e.g. base + "/customer/12/images/items/" + name.
-            imgsrc = App.Settings.webserviceurl + "/customer/" + userID + "/images/items/" + itemImg;
+            imgsrc = App.Settings.webserviceurl + "/customer/" + companyId + "/images/items/" + itemImg;
             ItemImage.Source = imgsrc;
 
             // A zero ordered quantity shows an icon glyph in place of a number.

@@ -38,15 +38,15 @@ namespace Pelviria.Elements
 
             // Hard cast: any binding context other than a SerialViewModelContainer throws here,
             // while null is allowed and leaves the row unchanged.
-            var moveItem = (SerialViewModelContainer)BindingContext;
+            var serialItem = (SerialViewModelContainer)BindingContext;
 
-            if (moveItem != null)
+            if (serialItem != null)
             {
-                serialCol.Text = moveItem.SVM.SerialNumber;
+                serialCol.Text = serialItem.SVM.SerialNumber;
                 // The serial is passed as the command parameter so one shared remove command can
                 // tell which row was tapped.
-                removeBtn.CommandParameter = moveItem.SVM.SerialNumber;
-                removeBtn.Command = moveItem.SVM.RemoveSerialCommand;
+                removeBtn.CommandParameter = serialItem.SVM.SerialNumber;
+                removeBtn.Command = serialItem.SVM.RemoveSerialCommand;
             }
         }
 
