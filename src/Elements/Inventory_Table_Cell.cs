@@ -110,8 +110,7 @@ namespace Pelviria.Elements
                 // Sets the suggestion index before the text changes, so the selected index matches
                 // the chosen entry.
                 InventorySAYT.GetSuggestionIndex(o); //Setting the index to access item matching selection
-                string displaystring = o.ToString();
-                InventorySAYT.Text = displaystring;
+                InventorySAYT.Text = o.ToString();
             });
 
             InventorySAYT = new XLabs.Forms.Controls.AutoCompleteView();
