@@ -566,7 +566,7 @@ namespace Pelviria
                 if (!savePressed)
                 {
                     savePressed = true;
-                    List<int> existingCycleCountLocIds = new List<int>();
+                    List<int> newCountLocIds = new List<int>();
                     List<int> failedLocIds = new List<int>();
                     // A location goes to the count when the user added it and it is not already in
                     // another cycle count. A location already in a count goes to failedLocIds
@@ -575,20 +575,20 @@ namespace Pelviria
                     {
                         if (!l.AlreadyInCycleCount && l.AddedToCycleCount)
                         {
-                            existingCycleCountLocIds.Add(l.ilid);
+                            newCountLocIds.Add(l.ilid);
                         }
                         else if (l.AlreadyInCycleCount)
                         {
                             failedLocIds.Add(l.ilid);
                         }
                     }
-                    if (existingCycleCountLocIds.Count > 0)
+                    if (newCountLocIds.Count > 0)
                     {
                         try
                         {
                             // The count is created unclaimed, as the offline one below; the returned object is
                             // not used and the page only closes.
-                            CycleCount serverResult = await RestManager.CreateCycleCount(existingCycleCountLocIds, 0);
+                            CycleCount serverResult = await RestManager.CreateCycleCount(newCountLocIds, 0);
                             Device.BeginInvokeOnMainThread(async () => await Navigation.PopModalAsync());
                         }
                         catch (OfflineException offline)
@@ -624,7 +624,7 @@ namespace Pelviria
 
                             // Removes any already-counted ids from the tree list. This matters if
                             // GetTreeListForIdList returns locations beyond the requested ids.
-                            List<InvLocation> foundLocations = LocationDataAccess.GetTreeListForIdList(existingCycleCountLocIds);
+                            List<InvLocation> foundLocations = LocationDataAccess.GetTreeListForIdList(newCountLocIds);
                             foreach (int existingCCLocId in failedLocIds)
                             {
                                 InvLocation cc = foundLocations.Find(i => i.ilid == existingCCLocId);
@@ -715,7 +715,7 @@ namespace Pelviria
                         savePressed = false;
                     }
                     failedLocIds = null;
-                    existingCycleCountLocIds = null;
+                    newCountLocIds = null;
                 }
             }
             else

@@ -89,8 +89,8 @@ namespace Pelviria
                     }
                     else
                     {
-                        ZenAlert FoundZenAlert = new ZenAlert("", mFailedToScan, mOk);
-                        await FoundZenAlert.DisplayZenAlert();
+                        ZenAlert failedScanAlert = new ZenAlert("", mFailedToScan, mOk);
+                        await failedScanAlert.DisplayZenAlert();
                     }
                 }
                 else
@@ -104,7 +104,7 @@ namespace Pelviria
 
         public static Classes.EntryKeyboardToggle locationSearchBar;
         public CycleLocationListLoadable adjustedLocations;
-        List<InvLocation> CycleCountLocations;
+        List<InvLocation> warehouseLocations;
         List<CycleCountLocation> searchBarCycleCountLocationsList;
         List<CycleCountLocation> filteredCCLocationList;
         InvLocation DefaultLocation;
@@ -468,7 +468,7 @@ namespace Pelviria
                                 {
                                     searchBarCycleCountLocationsList.Add(location);
 
-                                    CycleCountLocations = LocationDataAccess.GetLocationsForWarehouse(App.LoggedInUser.whid);
+                                    warehouseLocations = LocationDataAccess.GetLocationsForWarehouse(App.LoggedInUser.whid);
                                     try
                                     {
                                         DefaultLocation = LocationDataAccess.GetDefaultLocation(App.LoggedInUser.whid);
@@ -480,7 +480,7 @@ namespace Pelviria
                                     }
                                     catch (Exception)
                                     {
-                                        _ = CycleCountLocations[0].ilid;
+                                        _ = warehouseLocations[0].ilid;
                                     }
                                 }
                             }
@@ -555,7 +555,7 @@ namespace Pelviria
                                     {
                                         searchBarCycleCountLocationsList.Add(location);
 
-                                        CycleCountLocations = LocationDataAccess.GetLocationsForWarehouse(App.LoggedInUser.whid);
+                                        warehouseLocations = LocationDataAccess.GetLocationsForWarehouse(App.LoggedInUser.whid);
                                         try
                                         {
                                             DefaultLocation = LocationDataAccess.GetDefaultLocation(App.LoggedInUser.whid);
@@ -563,7 +563,7 @@ namespace Pelviria
                                         }
                                         catch (Exception)
                                         {
-                                            _ = CycleCountLocations[0].ilid;
+                                            _ = warehouseLocations[0].ilid;
                                         }
                                     }
                                 }
