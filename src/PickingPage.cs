@@ -257,22 +257,19 @@ namespace Pelviria
 										App.ReportException(exe);
 									}
 
-                                    bool partialOrderCompleted = false;
-                                    // Unlike customer orders, the transfer progress list sets
-                                    // partialOrderCompleted and the allocation check sets
-                                    // isCompleted, and the alerts follow those flags.
+                                    bool isCompleted = false;
                                     foreach (OrderProgress o in transferPercentComplete)
 									{
 										if (o.OrderId == order.TransferOrderId)
 										{
 											if (o.IsCompleted == 1)
 											{
-                                                partialOrderCompleted = true;
+                                                isCompleted = true;
 											}
 										}
 									}
 
-									bool isCompleted = false;
+									bool partialOrderCompleted = false;
 									List<TransferOrderItemAllocation> items = new List<TransferOrderItemAllocation>();
 									try
 									{
@@ -292,7 +289,7 @@ namespace Pelviria
 										var nonEmpty = items.FindAll(nonEmptyOrder => nonEmptyOrder.AllocatedQuantity != 0);
 										if (nonEmpty.Count == 0)
 										{
-											isCompleted = true;
+											partialOrderCompleted = true;
 										}
 									}
 
@@ -301,11 +298,11 @@ namespace Pelviria
 									{
 										await new ZenAlert("", mAlreadyClaimedMessageCO, mOk, "", true).DisplayZenAlert();
 									}
-                                    else if (partialOrderCompleted)
+                                    else if (isCompleted)
 									{
 										await new ZenAlert("", mAlreadyCompletedMessage, mOk, "", true).DisplayZenAlert();
 									}
-									else if (isCompleted)
+									else if (partialOrderCompleted)
 									{
 										await new ZenAlert("", mPartialOrderCompletedMessage, mOk, "", true).DisplayZenAlert();
 									}
