@@ -148,11 +148,11 @@ namespace Pelviria
                     if (Navigation.NavigationStack.Contains(this))
                     {
                         DeviceSettings settings = DeviceSettingsDataAccess.GetDeviceSettings();
-                        string devURL = "http://app.stockroom.example";
+                        string oldURL = "http://app.stockroom.example";
                         string newURL = "https://app.stockroom.example";
                         if(App.QuaralixMode)
                         {
-                            devURL = "http://app.warehouse.example";
+                            oldURL = "http://app.warehouse.example";
                             newURL = "https://app.warehouse.example";
 
 
@@ -162,7 +162,7 @@ namespace Pelviria
                             // A saved URL that exactly matches the plain-http address for the
                             // current mode is rewritten to its https form; any other text is
                             // stored as typed.
-                            if (devURL.Equals(WebServerURL.Text))
+                            if (oldURL.Equals(WebServerURL.Text))
                             {
                                 settings.webserviceurl = newURL;
 
