@@ -277,8 +277,7 @@ namespace Pelviria
             Rest.ZenDatabases dbs = null;
             if (App.restfulSession != null) //don't like it, but adding null for local service or to not call a actual null
             {
-                var rest = await Rest.RestManager.GetZenDatabases();
-                dbs = rest;
+                dbs = await Rest.RestManager.GetZenDatabases();
             }
 
             // Downloading runs off the UI thread; stage results come back through MessagingCenter,

@@ -238,11 +238,10 @@ namespace Pelviria {
 		}
 
 		public static void ReportException(Exception e) {
-			Exception ex = e;
 			var logValues = new Dictionary<String, String>();
 			logValues.Add("error-local-time", DateTime.Now.ToString());
 			logValues.Add("error-utc-time", DateTime.UtcNow.ToString());
-			Xamarin.Insights.Report(ex, logValues, Xamarin.Insights.Severity.Warning);
+			Xamarin.Insights.Report(e, logValues, Xamarin.Insights.Severity.Warning);
 		}
 
 		protected override void OnStart() {

@@ -113,7 +113,7 @@ namespace Pelviria
                 }
             };
 
-            Button loadMore_Button = new Button
+            loadMoreItems = new Button
             {
                 IsEnabled = false,
                 IsVisible = false,
@@ -123,9 +123,8 @@ namespace Pelviria
                 WidthRequest = 120,
                 CornerRadius = 5
             };
-            loadMoreItems = loadMore_Button;
 
-            Button loadPrev_Button = new Button
+            loadPrevious = new Button
             {
                 IsEnabled = false,
                 IsVisible = false,
@@ -135,7 +134,6 @@ namespace Pelviria
                 WidthRequest = 120,
                 CornerRadius = 5
             };
-            loadPrevious = loadPrev_Button;
 
             loadMoreItems.Clicked += (sender, e) =>
             {

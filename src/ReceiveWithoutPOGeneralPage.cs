@@ -386,10 +386,9 @@ namespace Pelviria
 			StackLayout sLayout = new StackLayout() {HorizontalOptions = LayoutOptions.CenterAndExpand};
 			sLayout.Children.Add(sLabel);
 
-			var headerLayout = sLayout;
-			headerLayout.SetAppThemeColor(BackgroundColorProperty, ZenColor.PageBackground, ZenColor.PageBackgroundDark);
+			sLayout.SetAppThemeColor(BackgroundColorProperty, ZenColor.PageBackground, ZenColor.PageBackgroundDark);
 
-			Supplier.Header = headerLayout;
+			Supplier.Header = sLayout;
 
 			Warehouse.Title = mSelectWarehouse;
 			Warehouse.SelectedIndexChanged += (sender, e) => WarehouseId = warehouses[Warehouse.SelectedIndex].whid;
@@ -447,11 +446,10 @@ namespace Pelviria
 				}
 			};
 
-			var suppLabel = new Label
+			SupplierBtn = new Label
 			{
 				Text = mSelectSupplier, FontSize = 18, VerticalTextAlignment = TextAlignment.Center, WidthRequest = 350, HeightRequest = 40, Padding = 5,
 			};
-			SupplierBtn = suppLabel;
 			SupplierBtn.SetAppThemeColor(Label.TextColorProperty, Color.Black, Color.White);
 			SupplierBtn.SetAppThemeColor(BackgroundColorProperty, ZenColor.EntryBackground, ZenColor.EntryBackgroundDark);
 

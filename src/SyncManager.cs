@@ -112,8 +112,7 @@ namespace Pelviria
             ZenDatabases dbs = null;
             if (App.restfulSession != null)
             {
-                ZenDatabases res = await RestManager.GetZenDatabases();
-                dbs = res;
+                dbs = await RestManager.GetZenDatabases();
             }
             else
             {
@@ -589,9 +588,7 @@ namespace Pelviria
         {
             MD5 md5Hash = MD5.Create();
 
-            byte[] data = input;
-
-            byte[] hashinput = md5Hash.ComputeHash(data);
+            byte[] hashinput = md5Hash.ComputeHash(input);
             StringBuilder returning = new StringBuilder();
 
             for (int i = 0; i < hashinput.Length; i++)

@@ -200,8 +200,7 @@ namespace Pelviria
 
                 if (App.restfulSession != null)
                 {
-                    ZenDatabases res = await RestManager.GetZenDatabases();
-                    dbs = res;
+                    dbs = await RestManager.GetZenDatabases();
                 }
                 await Task.Run(() => { SyncManager.DownloadDatabases(dbs, zenSoap); });
                 await OfflineManager.SaveOfflineTableData(false);
