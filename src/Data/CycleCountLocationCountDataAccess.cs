@@ -506,11 +506,11 @@ namespace Pelviria.Data
         public static bool LastLocationInCycleCount(int cycleCountId, int offlineCycleCountId = 0)
         {
             var cycleCountLocations = new List<OfflineCycleCountLocation>();
-            var ccid = cycleCountId != 0 ? $"CycleCountId = {cycleCountId}" : $"OfflineCycleCountId = {offlineCycleCountId}";
+            var whereSql = cycleCountId != 0 ? $"CycleCountId = {cycleCountId}" : $"OfflineCycleCountId = {offlineCycleCountId}";
             lock (locker)
             {
                 cycleCountLocations = BaseConn.Query<OfflineCycleCountLocation>(
-                    string.Format("select * from offlinecyclecountlocation where {0} and CompanyId = {1} and Completed = 0", ccid, App.Settings.lastcompanyid));
+                    string.Format("select * from offlinecyclecountlocation where {0} and CompanyId = {1} and Completed = 0", whereSql, App.Settings.lastcompanyid));
             }
             if (cycleCountLocations != null && cycleCountLocations.Count == 1)
             {
@@ -528,11 +528,11 @@ namespace Pelviria.Data
         public static bool AreCycleCountLocationsSavedOffline(int cycleCountId, int offlineCycleCountId = 0)
         {
             List<OfflineCycleCountLocation> cycleCountLocations = new List<OfflineCycleCountLocation>();
-            var ccid = cycleCountId != 0 ? $"CycleCountId = {cycleCountId}" : $"OfflineCycleCountId = {offlineCycleCountId}";
+            var whereSql = cycleCountId != 0 ? $"CycleCountId = {cycleCountId}" : $"OfflineCycleCountId = {offlineCycleCountId}";
             lock (locker)
             {
                 cycleCountLocations = BaseConn.Query<OfflineCycleCountLocation>(
-                    string.Format("select * from offlinecyclecountlocation where {0} and CompanyId = {1}", ccid, App.Settings.lastcompanyid));
+                    string.Format("select * from offlinecyclecountlocation where {0} and CompanyId = {1}", whereSql, App.Settings.lastcompanyid));
             }
             if (cycleCountLocations != null && cycleCountLocations.Count > 0)
             {
