@@ -105,8 +105,7 @@ namespace Pelviria.Droid
             App.BaseContext = BaseContext;
             App.QuaralixMode = false;
             Context context = Android.App.Application.Context;
-            string versionName = context.PackageManager.GetPackageInfo(context.PackageName, 0).VersionName;
-            App.VersionNumber = versionName;
+            App.VersionNumber = context.PackageManager.GetPackageInfo(context.PackageName, 0).VersionName;
             LoadApplication(new App());
         }
 

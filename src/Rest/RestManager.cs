@@ -768,8 +768,7 @@ namespace Pelviria.Rest
                         datelost = DateTime.Parse("0001-01-01 00:00:00"),
                         temp = 1
                     };
-                    int offlineid = InventoryDataAccess.InsertNewInvItem(offlineinvitemtemp);
-                    item.OfflineInvItemId = offlineid;
+                    item.OfflineInvItemId = InventoryDataAccess.InsertNewInvItem(offlineinvitemtemp);
                 }
 
             }

@@ -994,9 +994,7 @@ namespace Pelviria.Views
                 {
                     var iMaster = ItemMasterDataAccess.GetItemMasterById(item.imasterid);
 
-                    var stockAtRequestedWarehouse = InventoryDataAccess.GetInventoryFromWarehouse(requestedWarehouseId, item.imasterid);
-
-                    item.stockAtRequestedWarehouse = stockAtRequestedWarehouse;
+                    item.stockAtRequestedWarehouse = InventoryDataAccess.GetInventoryFromWarehouse(requestedWarehouseId, item.imasterid);
                     item.iMasterImage = iMaster.imasterimage;
                     item.description = iMaster.imasterdesc;
 
