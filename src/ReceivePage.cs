@@ -70,7 +70,7 @@ namespace Pelviria
 
         /// <summary>
         /// Routes the tap through MessagingCenter so the permission check and scan run in the
-        /// subscription made at 231.
+        /// GetCamPermission subscription made in OnAppearing.
         /// </summary>
         public Command MessageScan
         {
@@ -194,8 +194,8 @@ namespace Pelviria
 
         public static void ItemClickEvent(object sender, EventArgs e, ContentPage page = null)
         {
-            // Local flag, always false when tested at 181: the guard against a double push is the
-            // ReceivePOPage check at 184, not this variable. The `itemClicked` field of the same
+            // Local flag, always false when tested below: the guard against a double push is the
+            // ReceivePOPage check on the navigation stack, not this variable. The `itemClicked` field of the same
             // name is hidden here.
             var itemClicked = false;
 
@@ -215,7 +215,7 @@ namespace Pelviria
                                 var selectedPO = (Receivable)PurchaseOrdersList.Table.SelectedItem;
                                 // Clearing the selection before the push lets the same row fire
                                 // ItemSelected again when the user returns. The handler re-enters
-                                // on this null assignment and exits at 179.
+                                // on this null assignment and exits at the SelectedItem check.
                                 PurchaseOrdersList.Table.SelectedItem = null;
                                 await page.Navigation.PushAsync(new ReceivePOPage(selectedPO.Id, selectedPO.IsTransferOrder, selectedPO.OfflineId));
                                 itemClicked = false;
@@ -247,7 +247,7 @@ namespace Pelviria
             if (App.Settings.enablebarcodeapplication == 1)
             {
                 // Left over from a pick-list landscape layout. The flag makes the next size change
-                // at 280 shrink the bar by another 100.
+                // in OnSizeAllocated shrink the bar by another 100.
                 if (ScreenMode == "PickListLandscape") { searchWidthReset = true; }
                 
                 // Narrows the search bar once per page instance to leave room for the barcode
@@ -267,7 +267,7 @@ namespace Pelviria
             MessagingCenter.Subscribe(this, "GetCamPermission", async (ReceivePage sender, PermissionStatus arg) =>
             {
                 // The incoming argument is ignored. Permission is checked or requested afresh, and
-                // the resulting status decides at 82 whether the scanner opens.
+                // the resulting status decides in Scan whether the scanner opens.
                 arg = await CameraPermissionAtRuntime();
                 Scan.Execute(arg);
             });

@@ -627,7 +627,7 @@ namespace Pelviria
 				if (selected != null) {
 					cb_entry.Placeholder = "Location: " + selected.RowText;
 				}
-			} else if (cb_entry.Text.StartsWith("LOC+")) { //2. Place LOC+ secret code that allows the system to scan it and have it immediately make the select in the field because it is an exact match
+			} else if (cb_entry.Text.StartsWith("LOC+")) { // Place LOC+ secret code that allows the system to scan it and have it immediately make the select in the field because it is an exact match
 				// Drops the 4-character "LOC+" prefix, so "LOC+12" looks up id 12. A non-number or
 				// unknown id lands in the catch.
 				string tempText = cb_entry.Text.Substring(4, cb_entry.Text.Length - 4);
@@ -638,7 +638,7 @@ namespace Pelviria
 					cb_entry.Text = invLoc.ilname;
 				} catch (Exception ex) {
 					//not valuable
-					//3. If the LOC is not in the system, throw an alert that says location not found.
+					// If the LOC is not in the system, throw an alert that says location not found.
 					if (!cb_entry.IsFocused) {
 						ShowLocationNotFoundAlert();
 					}
@@ -661,7 +661,7 @@ namespace Pelviria
 					}
                     locationComboBox.DropDown.HeightRequest = tempList.Count < 3 ? locationComboBox.DropDown.RowHeight * tempList.Count : locationComboBox.DropDown.RowHeight * 3;
 				} else {
-					//1. Complete Encoding will happen the moment the count of locations is = 1. 
+					// Complete Encoding will happen the moment the count of locations is = 1. 
 					//On Focus Encoding will happen when Focus is removed from the Entry text field and it equals one of the Locations
 					ComboBoxListData completedText = comboBoxData.Find(loc => loc.RowText.ToLower().Equals(cb_entry.Text.ToLower()));
 					if (completedText != null) {
@@ -675,7 +675,7 @@ namespace Pelviria
 								i.BackgroundColor = BackgroundColor;
 							}
 						}
-					} else { //3. If the listitems =  0 throw an alert that says location not found.				
+					} else { // If the listitems =  0 throw an alert that says location not found.				
 						ShowLocationNotFoundAlert();
 					}
 				}
