@@ -28,8 +28,7 @@ namespace Pelviria
         {
             base.Insert(index, value);
             // The event carries the index, so listeners place the item where it was inserted.
-            this.OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, value, index));
-            this.OnPropertyChanged(value.ToString());
+            this.OnNotifyAdd(value, index);
         }
 
         new public void Clear()
@@ -48,9 +47,9 @@ namespace Pelviria
         #endregion
 
         #region private methods to call the event handlers
-        private void OnNotifyAdd(T value)
+        private void OnNotifyAdd(T value, int index = -1)
         {
-            this.OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, value));
+            this.OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, value, index));
             // The property name is built from the item's text: 42 gives "Item[42]".
             this.OnPropertyChanged(value.ToString());
         }

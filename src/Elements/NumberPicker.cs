@@ -100,10 +100,7 @@ namespace Pelviria.Elements
 		/// </summary>
 		void SetValue(int value)
 		{
-			string valueString = value.ToString();
-			if(valueString.Length < Children.Count) {
-				valueString = valueString.PadLeft(Children.Count, '0');
-			}
+			string valueString = value.ToString().PadLeft(Children.Count, '0');
 
 			for(int i = 0; i < Children.Count; i++) {
 				NumberPickerDigit digit = (NumberPickerDigit)Children[i];
