@@ -76,25 +76,23 @@ namespace Pelviria.Tests
 				Assert.Equal(4, server.Scalar<double>("select quantity from stock where imasterid = 102 and invlocationid = 5 and lotnumber = 'LOT-NEW'"));
 				Assert.True(Rows().Any(r => r == "Aisle B Qty: 4"));
 				// A second lot there is added once; adding it again is refused.
-				for (int i = 0; i < 2; i++)
+				Page AddLotTwo()
 				{
 					Click(Ui.Run(() => Top), "Add Unexpected Item");
-					unexpected = WaitPage("StockAdjustPage");
-					Type(unexpected, e => e.AutomationId == "locationSearchBar", "Aisle B");
-					Type(unexpected, e => e.AutomationId == "lotOrSerialEntry", "LOT-TWO");
-					Type(unexpected, e => e.AutomationId == "foundEntry", "2");
-					Loaded(unexpected);
-					if (i == 0)
-					{
-						SubmitAndSync(unexpected);
-						WaitPage("PopupElement");
-						continue;
-					}
-					Click(unexpected, App.GetString("Submit"));
-					Assert.True(AnswerAlert("Ok").Contains("The item already exists."));
-					Click(unexpected, App.GetString("Cancel"));
-					WaitPage("PopupElement");
+					var page = WaitPage("StockAdjustPage");
+					Type(page, e => e.AutomationId == "locationSearchBar", "Aisle B");
+					Type(page, e => e.AutomationId == "lotOrSerialEntry", "LOT-TWO");
+					Type(page, e => e.AutomationId == "foundEntry", "2");
+					Loaded(page);
+					return page;
 				}
+				SubmitAndSync(AddLotTwo());
+				WaitPage("PopupElement");
+				unexpected = AddLotTwo();
+				Click(unexpected, App.GetString("Submit"));
+				Assert.True(AnswerAlert("Ok").Contains("The item already exists."));
+				Click(unexpected, App.GetString("Cancel"));
+				WaitPage("PopupElement");
 				Assert.Equal(2, server.Scalar<double>("select sum(quantity) from stock where imasterid = 102 and invlocationid = 5 and lotnumber = 'LOT-TWO'"));
 
 				// Stock the server gained after the phone's download is held once on the phone, however
