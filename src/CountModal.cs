@@ -962,7 +962,8 @@ namespace Pelviria {
                 {
                     fieldsRemaining.Add("Serial Number");
                 }
-                if (String.IsNullOrEmpty(ccItemMaster.LotNumber) && itemMaster.tracklot == 1)
+                // A serialized item's entry fills only the serial, so its lot is not asked for.
+                if (String.IsNullOrEmpty(ccItemMaster.LotNumber) && itemMaster.tracklot == 1 && itemMaster.serialized != 1)
                 {
                     fieldsRemaining.Add("Lot Number");
                 }

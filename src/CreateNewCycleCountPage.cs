@@ -304,11 +304,9 @@ namespace Pelviria
                     {
                         if (locationSearchSelected)
                         {
-                            // Filters the list that is currently shown, not the full list, so each
-                            // keystroke narrows the previous result. The full list is restored
-                            // only when the text is cleared. The match is on name or description
-                            // and ignores case.
-                            List<InvLocation> filteredLocations = ((List<InvLocation>)locationListView.ItemsSource).FindAll(loc => (loc.ilname.ToLower().Contains(textToLower) || loc.ildescription.ToLower().Contains(textToLower)));
+                            // Filters the full list, so a shorter text shows its matches again.
+                            // The match is on name or description and ignores case.
+                            List<InvLocation> filteredLocations = locations.FindAll(loc => (loc.ilname.ToLower().Contains(textToLower) || loc.ildescription.ToLower().Contains(textToLower)));
                             locationListView.ItemsSource = filteredLocations;
                         }
                         else

@@ -977,7 +977,6 @@ namespace Pelviria
                     {
                         if (receivedItemInside.imasterid == imasterid)
                         {
-                            receivedItemInside.deliveredquantity++;
                             if (App.LoggedInUser.specifyputaway == 1)
                             {
                                 receivedItemInside.invlocationid = PutawayLocationId;
@@ -1239,10 +1238,10 @@ namespace Pelviria
                 {
                     // Saving an existing line remembers the chosen dropdown location in
                     // previousLocationSelected. The next dialog is seeded with it through
-                    // SetDefaultLocationForComboBox. A null SelectedItem makes the Id read below
-                    // throw.
+                    // SetDefaultLocationForComboBox. With no location selected, the page-level
+                    // receive location applies.
                     previousLocationSelected = (ComboBoxListData)this.itemLevelLocationComboBox.DropDown.SelectedItem;
-                    ReceiveWithoutPOGeneralPage.IndividualReceiveLocationID = previousLocationSelected.Id;
+                    ReceiveWithoutPOGeneralPage.IndividualReceiveLocationID = previousLocationSelected?.Id ?? 0;
                     receivedItem.deliveredquantity = Convert.ToDouble(quantity);
                     found = true;
                     relevantItem = receivedItem;

@@ -423,7 +423,7 @@ namespace Pelviria.Data
                         res[0].parlevel = itm.parlevel;
                         res[0].requestCount = res[0].parlevel - res[0].instock;
                         invItems.Add(res[0]);
-                    } else if(res.Count == 0 && itm.parlevel > 0)
+                    } else if(res.Count == 0 && itm.parlevel > 0 && InventoryConn.Table<InvItem>().Count(i => i.whid == itm.warehouseid && i.imasterid == itm.imasterid) == 0)
                     {
                         InvItem iv = new InvItem
                         {
@@ -481,7 +481,7 @@ namespace Pelviria.Data
                     // This assumes every invlocationid resolves to a location, because ilname is
                     // read from the result with no null check.
                     invItemLocation.Location = LocationDataAccess.GetInvLocation(invItem.invlocationid).ilname;
-                    invItemLocation.ExpiryDate = invItemLocation.ExpiryDate;
+                    invItemLocation.ExpiryDate = invItem.expirydate.ToString("yyyy-MM-dd HH:mm:ss");
 
                     invItemsLocationList.Add(invItemLocation);
 

@@ -237,8 +237,7 @@ namespace Pelviria.Elements {
                     // never match unless the term is "0".
                     List<CycleCount> filteredCCs = _CycleCounts.FindAll(orders => orders.CycleCountId.ToString().Contains(searchTerm));
 
-                    // When every count matches, the table is left as it is and the search is not
-                    // marked as modified.
+                    // When every count matches, the full list is shown again.
                     if (filteredCCs.Count != _CycleCounts.Count)
                     {
                         for (int i = 0; i < filteredCCs.Count; i++)
@@ -247,6 +246,10 @@ namespace Pelviria.Elements {
                         }
                         this._Table.ItemsSource = filteredCCs;
                         _Modified = true;
+                    }
+                    else
+                    {
+                        ClearSearch();
                     }
                 }
             }
@@ -520,8 +523,8 @@ namespace Pelviria.Elements {
     {
         private List<ItemMaster> _Items;
 
-        public static List<ItemMaster> allItems;
-        public static List<ItemMaster> groupedItems; // Holds grouped items
+        public List<ItemMaster> allItems;
+        public List<ItemMaster> groupedItems; // Holds grouped items
 
         protected void OnPropertyChanged(string propertyName)
         {
@@ -559,8 +562,6 @@ namespace Pelviria.Elements {
 
         private void GroupItems()
         {
-            // groupedItems is static, so every instance shares it and clearing it here also
-            // empties the list another screen may be showing.
             GroupedItems.Clear(); // Clear existing grouped items
 
             List<ItemMaster> tempAllItems = allItems.ToList();

@@ -134,11 +134,10 @@ namespace Pelviria.Rest
                     head = "rest";
                     // The Basic credential is base64 of "securekey:mobiletoken" in UTF-8. For
                     // example, "ab" and "cd" encode "ab:cd" as "YWI6Y2Q=". When GainAccessToRest
-                    // is set, it is sent in place of this value.
-                    var Key = Convert.ToBase64String(Encoding.UTF8.GetBytes(((App.LoggedInUser.securekey) + ":" + (App.LoggedInUser.mobiletoken))));
+                    // is set, it is sent in place of this value, and LoggedInUser is not read.
                     var token = App.GainAccessToRest != null
                         ? App.GainAccessToRest
-                        : Key;
+                        : Convert.ToBase64String(Encoding.UTF8.GetBytes(((App.LoggedInUser.securekey) + ":" + (App.LoggedInUser.mobiletoken))));
                     client.DefaultRequestHeaders.Add("Authorization", "Basic " + token);
                     client.DefaultRequestHeaders.Add("X-ZenMobileAuth", "1");
                 }

@@ -134,10 +134,8 @@ namespace Pelviria.Rest
                         foreach (CycleCountLocationCount completedLocation in completedCycleCountLocations)
                         {
                             completedLocation.cyclecountid = cycCountNew.CycleCountId;
-                            // Find returns null when the server count lacks this location, which
-                            // throws here and falls into the catch that deletes the whole offline
-                            // count.
-                            completedLocation.cyclecountlocationid = cycCountNew.CycleCountLocations.Find(l => l.Location.Id == completedLocation.locationid).CycleCountLocationId;
+                            // A location the server count lacks gets no server location id.
+                            completedLocation.cyclecountlocationid = cycCountNew.CycleCountLocations.Find(l => l.Location.Id == completedLocation.locationid)?.CycleCountLocationId ?? 0;
                         }
                         CycleCountLocationCountDataAccess.updateCompletedCycleCountLocations(completedCycleCountLocations);
                     }
@@ -386,8 +384,7 @@ namespace Pelviria.Rest
                     foreach (int locationId in locationIds)
                     {
                         List<TransferOrderItemReceiveExtra> itemsByLocation = items.FindAll(i => i.LocationId == locationId);
-                        // This sends the whole items list for each location, not itemsByLocation.
-                        TransferOrder receivedtTO = await RestManager.ReceiveTransferOrder(items, to.TransferOrderId, locationId, false);
+                        TransferOrder receivedtTO = await RestManager.ReceiveTransferOrder(itemsByLocation, to.TransferOrderId, locationId, false);
                         if (receivedtTO != null)
                         {
                             if (receivedtTO.Completed)
@@ -427,6 +424,7 @@ namespace Pelviria.Rest
             _RemoveCycleCountLocation = true;
             // delete rows from removedLocations table from RestRecover Manager
             List<OfflineRemovedCycleCountLocation> removedLocations = CycleCountLocationCountDataAccess.GetRemoveCycleCountLocations();
+            bool error = false;
             foreach (OfflineRemovedCycleCountLocation location in removedLocations)
             {
                
@@ -447,15 +445,18 @@ namespace Pelviria.Rest
                 }
                 catch (OfflineException oe)
                 {
-                    //continue
+                    error = true;
                 }
                 catch (Exception e)
                 {
+                    error = true;
                 }
             }
-            // Deletes every removed-location row, including ones that failed or were offline
-            // above, so those removals are not retried.
-            CycleCountLocationCountDataAccess.DeleteRemovedCycleCountLocations();
+            // The rows are kept for the next run while any removal failed or was offline.
+            if (!error)
+            {
+                CycleCountLocationCountDataAccess.DeleteRemovedCycleCountLocations();
+            }
             _RemoveCycleCountLocation = false;
         }
 
@@ -471,12 +472,10 @@ namespace Pelviria.Rest
             try
             {
                 List<TransferOrderRequest> transferOrderRequests = TransferOrderRequestDataAccess.GetTransferOrderRequests();
-                // Declared outside the loop, so after one failure every later request is also kept
-                // locally.
-                bool error = false;
 
                 foreach (TransferOrderRequest toReq in transferOrderRequests)
                 {
+                    bool error = false;
                     try
                     {
                         await RestManager.CreateTransferOrderRequest(toReq);
@@ -492,8 +491,7 @@ namespace Pelviria.Rest
                     }
                     if (!error)
                     {
-                        // Takes no id, so the call may affect more rows than the one just sent.
-                        TransferOrderRequestDataAccess.DeleteTransferOrderRequest();
+                        TransferOrderRequestDataAccess.DeleteTransferOrderRequestById(toReq.OfflineRequestId);
                     }
                 }
             }
@@ -512,6 +510,7 @@ namespace Pelviria.Rest
             try
             {
                 List<EditedOfflineTransferOrderRequest> tors = TransferOrderRequestDataAccess.GetEditedTransferOrderRequests();
+                bool anyError = false;
                
                 foreach (EditedOfflineTransferOrderRequest etor in tors)
                 {
@@ -558,11 +557,15 @@ namespace Pelviria.Rest
                         // delete edited TOFO...
                         TransferOrderRequestDataAccess.DeleteEditedTransferOrderRequestById(etor.editedId);
                     }
+                    anyError |= error;
                 }
                
-                // Clears all edited requests after the loop, including ones kept for retry because
+                // Clears all edited requests after the loop, unless one was kept for retry because
                 // of an error.
-                TransferOrderRequestDataAccess.DeleteEditedTransferOrderRequests();
+                if (!anyError)
+                {
+                    TransferOrderRequestDataAccess.DeleteEditedTransferOrderRequests();
+                }
                 // Saves transfer receives after the edits have been sent.
                 await OfflineManager.SaveTransferOrderReceivesOffline();
             }

@@ -67,6 +67,13 @@ namespace Pelviria.Tests
 				Click(create, App.GetString("Save"));
 				Assert.True(Ui.WaitUntil(() => Dialogs.Log.Any(d => d.Message.StartsWith("Select at least one valid")), Long));
 				var locations = Find<ListView>(create);
+				// Searching locations: a shorter text lists again what the longer one left out.
+				Click(create, Ui.Run(() => Lexicon.GetConcept("LOCATION")));
+				var bar = Find<SearchBar>(create, b => b is ComboBoxEntry);
+				Ui.Run(() => bar.Text = "A-01");
+				Ui.Run(() => bar.Text = "A-0");
+				Assert.Equal("A-01 A-02", Ui.Run(() => string.Join(" ", ((IEnumerable<InvLocation>)locations.ItemsSource).Select(l => l.ilname))));
+				Ui.Run(() => bar.Text = "");
 				foreach (string name in new[] { "A-01", "B-01" })
 					Ui.Run(() => Find<Switch>(CellOf(locations, (InvLocation l) => l.ilname == name).View).IsToggled = true);
 				Click(create, App.GetString("Save"));
@@ -80,7 +87,8 @@ namespace Pelviria.Tests
 		[Fact]
 		public void CountModalRefusesDamagedOverFoundAndAsksForTheLotOfAScannedLotItem()
 		{
-			using (var server = new Server())
+			// CABLE-005 is lot-tracked and serialized in this seed.
+			using (var server = new Server(SeedWith("'cable.png', 0, 0, 1, 0, 0, 0, 0,", "'cable.png', 0, 1, 1, 0, 0, 0, 1,")))
 			{
 				var list = OpenCycleCounts(server);
 				TapRow(CycleCountPage.CycleCountList.Table, (CycleCount c) => c.CycleCountId == 8001);
@@ -108,6 +116,11 @@ namespace Pelviria.Tests
 					Type(modal, e => e.AutomationId == "lotOrSerialEntry", "LOT-A1");
 					Submit();
 				}
+				// An item both lot-tracked and serialized is taken with its serial alone.
+				Search(detail, "CABLE-005");
+				Type(WaitPage("CountModal"), e => e.AutomationId == "lotOrSerialEntry", "SN-7001");
+				Submit();
+				Assert.True(Ui.WaitUntil(() => Top == detail && Rows(detail).Any(r => r.Serial == "SN-7001"), Long), string.Join(" | ", Dialogs.Log));
 				var rows = Rows(detail);
 				Assert.Equal(5, rows.Single(r => r.SKU == "WIDGET-001").Damaged);
 				Assert.Equal(3, rows.Single(r => r.SKU == "RESIN-002" && r.Expected == 0).Found);

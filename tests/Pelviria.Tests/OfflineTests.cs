@@ -64,22 +64,23 @@ namespace Pelviria.Tests
 				Ui.Run(() => Application.Current.MainPage.SendBackButtonPressed());
 				WaitFor<HomePage>();
 
-				// The phone's network goes off: finalise a cycle-count location and request a transfer.
+				// The phone's network goes off: remove a cycle-count location, finalise another (its
+				// save tries the queues while still offline) and request a transfer.
 				server = new Server(restartOf: server);
 				Phone.NetworkAccess = NetworkAccess.None;
 				OpenMenu(home, Ui.Run(() => Lexicon.GetConcept("CYCLECOUNT")));
 				var counts = WaitFor<CycleCountPage>();
 				TapRow(CycleCountPage.CycleCountList.Table, (CycleCount c) => c.CycleCountId == 8001);
 				AnswerAlert(App.GetString("Yes"));
-				var detail = CycleCountTests.OpenLocation(counts, "A-02", false);
-				CycleCountTests.Count(detail, "WIDGET-001", "9", null);
-				CycleCountTests.Count(detail, "MILK-003", "20", null);
-				CycleCountTests.Finalise(detail, null);
 				// B-01 is removed with the menu's red cross.
-				detail = CycleCountTests.OpenLocation(WaitFor<CycleCountPage>(), "B-01", true);
+				var detail = CycleCountTests.OpenLocation(counts, "B-01", false);
 				Ui.Run(() => ((IMenuItemController)detail.ToolbarItems.First(t => t.ClassId == "Menu")).Activate());
 				Tap(Find<Image>(WaitPage("PopupElement"), i => i.Source is FileImageSource f && f.File == "RedX.png"));
 				AnswerAlert(App.GetString("Yes"));
+				detail = CycleCountTests.OpenLocation(WaitFor<CycleCountPage>(), "A-02", true);
+				CycleCountTests.Count(detail, "WIDGET-001", "9", null);
+				CycleCountTests.Count(detail, "MILK-003", "20", null);
+				CycleCountTests.Finalise(detail, null);
 				WaitFor<CycleCountPage>();
 				Ui.Run(() => Application.Current.MainPage.SendBackButtonPressed());
 				WaitFor<HomePage>();

@@ -62,7 +62,8 @@ namespace Pelviria.Tests
 		[Fact]
 		public void ReceiveATransferOrderInTwoParts()
 		{
-			using (var server = new Server())
+			// Cables go to N-Aisle 1 (12) in this seed.
+			using (var server = new Server(SeedWith("(105, 2, 5, 20, 'N-1-01', 13)", "(105, 2, 5, 20, 'N-Aisle 1', 12)")))
 			{
 				Start(server);
 				var home = Login("transfer", "transfer123");
@@ -81,13 +82,16 @@ namespace Pelviria.Tests
 				page = OpenOrder("TO# 9002");
 				Assert.Equal("Warehouse: Main Warehouse", Find<Label>(page).Text);
 				Assert.Equal("0/4 0/2 0/1", Shown(page));
+				// Received offline, each line reaches its own location when the network comes back.
+				Phone.NetworkAccess = Xamarin.Essentials.NetworkAccess.None;
 				Receive(page, 0, "2");
 				Receive(page, 1, "2");
 				Click(page, "Accept Delivery");
 				WaitFor<ReceivePage>();
-				Assert.Equal("2 2 0", Delivered(server));
+				Phone.NetworkAccess = Xamarin.Essentials.NetworkAccess.Internet;
+				Assert.True(Ui.WaitUntil(() => Delivered(server) == "2 2 0", Long), Delivered(server));
 				Assert.Equal(2, server.Scalar<double>("select quantity from stock where invlocationid = 13 and imasterid = 102 and lotnumber = 'LOT-A1'"));
-				Assert.Equal(2, server.Scalar<double>("select quantity from stock where invlocationid = 13 and imasterid = 105"));
+				Assert.Equal(2, server.Scalar<double>("select quantity from stock where invlocationid = 12 and imasterid = 105"));
 
 				// A synchronise in between sends nothing again.
 				Ui.Run(() => receive.Navigation.PopToRootAsync());

@@ -20,6 +20,9 @@ namespace Pelviria.Views.Elements
         bool isModal;
         bool result = false;
         TaskCompletionSource<bool> closed;
+        // Set once closing starts, so a second tap during the close animation neither changes
+        // the result nor pops the page below.
+        bool closing;
 
         StackLayout buttonStack;
         Label title;
@@ -207,6 +210,7 @@ namespace Pelviria.Views.Elements
             var tap2 = new TapGestureRecognizer();
             tap2.Tapped += (s, e) =>
             {
+                if (closing) return;
                 SetBackgroundFade = true;
                 result = false;
                 ClosePopupElement();
@@ -288,6 +292,7 @@ namespace Pelviria.Views.Elements
 
         void Accept_Clicked(object sender, System.EventArgs e)
         {
+            if (closing) return;
             SetBackgroundFade = true;
             result = true;
             ClosePopupElement();
@@ -295,6 +300,7 @@ namespace Pelviria.Views.Elements
 
         void Cancel_Clicked(object sender, EventArgs e)
         {
+            if (closing) return;
             SetBackgroundFade = true;
             result = false;
             ClosePopupElement();
@@ -333,6 +339,8 @@ namespace Pelviria.Views.Elements
         /// </summary>
         public async void ClosePopupElement()
         {
+            if (closing) return;
+            closing = true;
             backgroundBox.FadeTo(0, 250, null);
             await alertGrid.ScaleTo(0, 250, null);
             if (!isModal)
